@@ -1,10 +1,7 @@
 using System; 
 using System.Collections;
 
-using _ACString = StructuredUtil.ACString;
-using _ACWString = StructuredUtil.ACWString;
 
-using K_d = SolvenoDataDef;
 
 
 namespace NorviLia

@@ -2,10 +2,8 @@ using System.IO;
 using System.Security.Cryptography;
 
 using ECCabUtil;
-using ECStructuredUtil;
 
 using DSSECURITYLEVEL = NorviLia.DSSECURITYLEVEL;
-using DSDATAPROTECTION = NorviLia.DSDATAPROTECTION;
 using DSUSER = NorviLia.DSUSER;
 
 

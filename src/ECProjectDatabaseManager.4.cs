@@ -1,6 +1,5 @@
 using System.IO;
 using NorviLia;
-using ESCabUtil;
 
 namespace NorviLia
 {

@@ -1,5 +1,4 @@
 using System.IO;
-using ECUtil;
 using ECCabUtil;
 
 namespace NorviLia

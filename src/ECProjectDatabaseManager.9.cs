@@ -1,5 +1,4 @@
 using System.IO;
-using ECStructuredUtil;
 using ECCabUtil;
 
 namespace NorviLia

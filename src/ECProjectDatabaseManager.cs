@@ -1,19 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using DSUSER = ECSSUserValueType2.DSUSER;
-using DSSECURITYLEVEL = ECSSUserValueType2.DSSECURITYLEVEL;
-using ECSSUserInfCtrlItem2;
-using DSWORKSPACE = ECSSBuildDataBaseValueType2.DSWORKSPACE;
-using DSPROJECT = ECSSBuildDataBaseValueType2.DSPROJECT;
-using DSPROJECTDATA = ECSSBuildDataBaseValueType2.DSPROJECTDATA;
-using DSDATAPROTECTION = ECSSBuildDataBaseValueType2.DSDATAPROTECTION;
-using DSCHECKOUT = ECSSBuildDataBaseValueType2.DSCHECKOUT;
-using DSHISTORY = ECSSBuildDataBaseValueType2.DSHISTORY;
-using DSSTOREDHISTORY = ECSSBuildDataBaseValueType2.DSSTOREDHISTORY;
-using DSLINKLABELHISTORY = ECSSBuildDataBaseValueType2.DSLINKLABELHISTORY;
-using ECSSProjectInfCtrlItem2;
 using ECCabUtil;
-using ECStructuredUtil;
 
 namespace NorviLia
 {

@@ -2,7 +2,6 @@ using System;
 
 using System.IO;
 
-using ESStructuredUtil;
 
 namespace NorviLia{
     /// <summary>
