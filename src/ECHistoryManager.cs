@@ -25,6 +25,8 @@ namespace NorviLia
         /// ソートに用いる文字列：作成日時、降順
         /// </summary>
         public const string SORT_CREATEHISTORYTIME_DESC = "dtFileTimeStamp DESC";
+        public const string HISTORY_XML_DUP = ECDefine.XMLDBDUPNAME_PROJECTHISTORY;    // ロックファイル名
+        public const string STOREDHISTORY_XML_DUP = ECDefine.XMLDBDUPNAME_SOTREDPROJECTHISTORY;
 
         /// <summary>
         /// Current history lives in m_dsHistory and history.xml; stored history lives in

@@ -111,6 +111,11 @@ namespace NorviLia
         // 入力切り替え処理用定数定義
         public const int GETRECORDMODE_NOMAL = 1;
         public const int GETRECORDMODE_ALLDB2RECORD = 2;
+        public const int SCRAPFLAG_NO_SEARCH = GETRECORDMODE_ALLDB2RECORD;
+        public const int OPERATIONFLAG_PERMISSION = ECCommon.GXD2P_ADMINPERMISSION;      // CheckProjectPermissionの権限種別
+        public const int PROJECTPERMISSION_ADDUSER = ECCommon.GXD2P_ADMINPERMISSION;
+        public const String USER_XMLDUP = ECDefine.XMLDBDUPNAME_USER;                    // ロックファイル名
+        public const String SECURITYLEVEL_XMLDUP = ECDefine.XMLDBDUPNAME_SECURITYLEVEL;
 
         // ProjectDB2クラス参照
         private ECProjectDatabaseManager m_cManager;

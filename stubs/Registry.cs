@@ -1,0 +1,148 @@
+// Stand-in for the Windows registry (Microsoft.Win32.Registry / Microsoft.Win32.RegistryKey).
+// On this platform the framework's Registry.LocalMachine and Registry.CurrentUser are null. These
+// source types shadow the framework's (warning CS0436) and read the store file registry.txt that
+// ships in stubs/ and is copied next to the assembly. Only LocalMachine, CurrentUser, OpenSubKey,
+// GetValue and Close are here, read-only.
+//
+// Store format (a subset of a .reg export): "[HKEY_LOCAL_MACHINE\Key\Path]" starts a key, and
+// "Name"="text", "Name"=dword:0000002a or "Name"=relpath:"folder" give its values. A relpath value
+// is a string resolved against the folder that holds the store file. Lines starting with ';' or
+// '#' are comments.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Globalization;
+
+namespace Microsoft.Win32
+{
+    public static class Registry
+    {
+        public static readonly RegistryKey LocalMachine = new RegistryKey("HKEY_LOCAL_MACHINE");
+        public static readonly RegistryKey CurrentUser = new RegistryKey("HKEY_CURRENT_USER");
+    }
+
+    public sealed class RegistryKey
+    {
+        private const string STORE_FILENAME = "registry.txt";
+
+        private static readonly object s_cLock = new object();
+        private static Dictionary<string, Dictionary<string, object>> s_dicStore;
+
+        private readonly string m_szName;
+
+        internal RegistryKey(string szName)
+        {
+            m_szName = szName;
+        }
+
+        public RegistryKey OpenSubKey(string name)
+        {
+            string szFull = m_szName + "\\" + name.Trim('\\');
+            foreach (string szKey in GetStore().Keys)
+            {
+                if (string.Equals(szKey, szFull, StringComparison.OrdinalIgnoreCase)
+                    || szKey.StartsWith(szFull + "\\", StringComparison.OrdinalIgnoreCase))
+                {
+                    return new RegistryKey(szFull);
+                }
+            }
+            return null;
+        }
+
+        public object GetValue(string name)
+        {
+            return GetValue(name, null);
+        }
+
+        public object GetValue(string name, object defaultValue)
+        {
+            Dictionary<string, object> dicValues;
+            object oValue;
+            if (GetStore().TryGetValue(m_szName, out dicValues) && dicValues.TryGetValue(name ?? string.Empty, out oValue))
+            {
+                return oValue;
+            }
+            return defaultValue;
+        }
+
+        public void Close()
+        {
+        }
+
+        private static Dictionary<string, Dictionary<string, object>> GetStore()
+        {
+            lock (s_cLock)
+            {
+                if (null == s_dicStore)
+                {
+                    s_dicStore = LoadStore();
+                }
+                return s_dicStore;
+            }
+        }
+
+        private static Dictionary<string, Dictionary<string, object>> LoadStore()
+        {
+            Dictionary<string, Dictionary<string, object>> dicStore =
+                new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
+            string szDir = Path.GetDirectoryName(typeof(RegistryKey).Assembly.Location);
+            if (string.IsNullOrEmpty(szDir))
+            {
+                szDir = AppContext.BaseDirectory;
+            }
+            string szStore = Path.Combine(szDir, STORE_FILENAME);
+            if (!File.Exists(szStore))
+            {
+                return dicStore;
+            }
+            Dictionary<string, object> dicValues = null;
+            foreach (string szRaw in File.ReadAllLines(szStore))
+            {
+                string szLine = szRaw.Trim();
+                if (0 == szLine.Length || szLine.StartsWith(";") || szLine.StartsWith("#"))
+                {
+                    continue;
+                }
+                if (szLine.StartsWith("[") && szLine.EndsWith("]"))
+                {
+                    string szKey = szLine.Substring(1, szLine.Length - 2).Trim('\\');
+                    if (!dicStore.TryGetValue(szKey, out dicValues))
+                    {
+                        dicValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                        dicStore.Add(szKey, dicValues);
+                    }
+                    continue;
+                }
+                int iEq = szLine.IndexOf("\"=", StringComparison.Ordinal);
+                if (null == dicValues || !szLine.StartsWith("\"") || iEq < 1)
+                {
+                    continue;
+                }
+                string szName = szLine.Substring(1, iEq - 1);
+                string szData = szLine.Substring(iEq + 2);
+                if (szData.StartsWith("dword:", StringComparison.OrdinalIgnoreCase))
+                {
+                    dicValues[szName] = unchecked((int)uint.Parse(szData.Substring(6), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+                }
+                else if (szData.StartsWith("relpath:", StringComparison.OrdinalIgnoreCase))
+                {
+                    dicValues[szName] = Path.GetFullPath(Path.Combine(szDir, Unquote(szData.Substring(8))));
+                }
+                else
+                {
+                    dicValues[szName] = Unquote(szData);
+                }
+            }
+            return dicStore;
+        }
+
+        private static string Unquote(string szData)
+        {
+            if (szData.Length >= 2 && szData.StartsWith("\"") && szData.EndsWith("\""))
+            {
+                szData = szData.Substring(1, szData.Length - 2);
+            }
+            return szData.Replace("\\\\", "\\").Replace("\\\"", "\"");
+        }
+    }
+}
