@@ -212,12 +212,18 @@ namespace NorviLia
 
         /// <summary>
         /// Renumbers the labels 1..n in ascending ID order and rewrites the label IDs of the link
-        /// rows with the same map. Returns NOTNEEDCLEAN (50528409), which the caller counts as
-        /// success without writing, when the IDs are already 1..n.
+        /// rows with the same map, and moves the label snapshots in the expanded _storedhdb
+        /// (caller decompresses and packs it back) to the new IDs. Returns NOTNEEDCLEAN
+        /// (50528409), which the caller counts as success without writing, when the IDs are
+        /// already 1..n.
         /// </summary>
         public int CleanLabelID()
         {
             int i = 0;
+            int iRet = 0;
+            string szStorage = string.Empty;
+            this.m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szStorage);
+            szStorage = Path.Combine(szStorage, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME);
             DSLABEL.D_LabelRow[] rowArray = (DSLABEL.D_LabelRow[])this.m_dsLabel.D_Label.Select(
                 string.Empty, LABELROW_ID + " ASC");
             if (0 == rowArray.Length)
@@ -239,12 +245,23 @@ namespace NorviLia
                 return ECErrorDefine.ESDB2_NOTNEEDCLEAN_MESSEAGE;
             }
 
-            // New IDs never exceed old ones, so a rewritten link ID is never met again by a later
-            // pair.
+            // New IDs never exceed old ones, so a rewritten link ID (or snapshot name) is never met
+            // again by a later pair.
             for (i = 0; i < rowArray.Length; ++i)
             {
                 if (iIDVal[i, 0] != iIDVal[i, 1])
                 {
+                    iRet = LocalMoveStoredElement(szStorage, iIDVal[i, 0] + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION, iIDVal[i, 1] + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION);
+                    if (0 != iRet)
+                    {
+                        return iRet;
+                    }
+                    iRet = LocalMoveStoredElement(szStorage, iIDVal[i, 0] + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL, iIDVal[i, 1] + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL);
+                    if (0 != iRet)
+                    {
+                        return iRet;
+                    }
+
                     DSLINKLABELHISTORY.L_Label_HistoryRow[] rowLink = (DSLINKLABELHISTORY.L_Label_HistoryRow[])this.m_dsLinkLabelHistory.L_Label_History.Select(
                         ECDataSetSupport.GetSelectStr(LINKROW_LABELID, iIDVal[i, 0]));
                     for (int j = 0; j < rowLink.Length; j++)
@@ -410,15 +427,36 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P8): drops every link row of the label, so its histories are no
-        /// longer tied to it; the label row stays. storedhistory.xml is neither locked nor written
-        /// by the caller, so stored history rows are left alone.
+        /// Undetermined point (P8): drops every link row of the label (the label row stays), then
+        /// deletes the stored histories no other label holds, with their bodies in the expanded
+        /// _storedhdb that the caller packs back. The caller probes storedhistory.xml but neither
+        /// reads nor writes it, so this reads and writes it.
         /// </summary>
         public int DeleteHistoryRelatedLabel(int iLabelID)
         {
+            int iRet = 0;
+            int[] iProjectdataID = null;
+            int[] iHistoryID = null;
+
+            GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
             DeleteLinkRows(ECDataSetSupport.GetSelectStr(LINKROW_LABELID, iLabelID));
 
-            return 0;
+            iRet = this.m_cManager.m_cHistoryMgr.ReadStoredXMLDB();
+            if (0 != iRet)
+            {
+                return iRet;
+            }
+            for (int i = 0; i < iHistoryID.Length; i++)
+            {
+                // A history another label still holds is kept.
+                iRet = this.m_cManager.m_cHistoryMgr.DeleteStoredHistory(iHistoryID[i]);
+                if ((0 != iRet) && (ECProjectDatabaseManager.ECERROR_LABEL_RELATED_HISTORY != iRet))
+                {
+                    return iRet;
+                }
+            }
+
+            return this.m_cManager.m_cHistoryMgr.WriteStoredXMLDB();
         }
 
         public bool CheckProjectdataRelatedLabel(int iProjectdataID)
@@ -572,6 +610,41 @@ namespace NorviLia
 
             this.m_dsLinkLabelHistory.L_Label_History.AddL_Label_HistoryRow(rowNewLink);
             this.m_cLinkLabelHistoryXMLDBSupport.SetUpdatedDataSetFlag();
+
+            return 0;
+        }
+
+        // A label made outside user-managed mode has no snapshot: a missing storage or element
+        // is left alone.
+        private static int LocalMoveStoredElement(string szStorage, string szOldElement, string szNewElement)
+        {
+            int iRet = 0;
+            uint uiSize = 0;
+            byte[] ucContents = new byte[0];
+            StructuredUtil.ECStructuredUtil cStructuredUtil;
+
+            try
+            {
+                cStructuredUtil = new StructuredUtil.ECStructuredUtil();
+            }
+            catch
+            {
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
+            }
+
+            iRet = cStructuredUtil.Read(szStorage, szOldElement, ucContents, ref uiSize);
+            if (ECDefine.COMERR_STG_E_FILENOTFOUND == iRet)
+            {
+                return 0;
+            }
+            ucContents = new byte[uiSize];
+            if (0 != iRet
+                || 0 != cStructuredUtil.Read(szStorage, szOldElement, ucContents, ref uiSize)
+                || 0 != cStructuredUtil.Write(szStorage, szNewElement, ucContents, ref uiSize)
+                || 0 != cStructuredUtil.Remove(szStorage, szOldElement))
+            {
+                return ECErrorDefine.ESDB2_HDBFILERENAMEFAIL_ERR;
+            }
 
             return 0;
         }

@@ -16,8 +16,8 @@ namespace NorviLia
         public int CleanLabelID()                                                      // clean label id
         {
             // Takes the dup-file locks in a fixed order: checkout.xmldup, then label.xmldup, then
-            // labellink.xmldup. Every failure after the first lock calls CloseAllDupFile, so no
-            // lock outlives the call.
+            // labellink.xmldup, then _storedhdb.hdbdup. Every failure after the first lock calls
+            // CloseAllDupFile, so no lock outlives the call.
             int iRetCode = 0;
             string szDataFullPath = string.Empty;
     
@@ -129,6 +129,19 @@ namespace NorviLia
                 return iRetCode;
             }
 
+            // decompress _storedhdb (the label snapshots in it are keyed by label ID)
+            if (!(m_cDupSupport.OpenDupFile(szDataFullPath, "_storedhdb.hdbdup")))
+            {
+                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                return 50531074;
+            }
+            iRetCode = LocalDecompressStoredHdb(1);
+            if (iRetCode != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                return iRetCode;
+            }
+
             // clean label id                                                                   
             iRetCode = m_cLabelMgr.CleanLabelID();
             if (iRetCode != 0)
@@ -140,6 +153,14 @@ namespace NorviLia
                 {
                     return 0;
                 }
+                return iRetCode;
+            }
+
+            // compress _storedhdb
+            iRetCode = LocalCompressStoredHdb();
+            if (iRetCode != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szDataFullPath);
                 return iRetCode;
             }
 

@@ -214,6 +214,18 @@ namespace NorviLia
                 return iRetval;
             }
 
+            // The stored bodies are renumbered in the expanded copy, packed back below.
+            if (!(m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")))
+            {
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorCodeDefinition.ERR_CODE_FILE_DUP_ERROR;
+            }
+            iRetval = LocalDecompressStoredHdb(1);
+            if (iRetval != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return iRetval;
+            }
 
             iRetval = m_cHistoryMgr.CleanStoredHistoryID();
             if (iRetval != 0)
@@ -237,6 +249,13 @@ namespace NorviLia
                 return iRetval;
             }
 
+
+            iRetval = LocalCompressStoredHdb();
+            if (iRetval != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return iRetval;
+            }
 
             // Stored history and label link are written on every run that gets this far. The
             // project data list and protection are written only when the scrap purge reported

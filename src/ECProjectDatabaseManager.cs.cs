@@ -743,6 +743,11 @@ namespace NorviLia{
             m_cWorkspacehomeMgr.SetWorkspacehomePath(szWorkspacehomePath);
 
             //ワークスペース一覧を取得
+            iErrorCode = m_cWorkspaceMgr.ReadWorkspaceXMLDB();
+            if (iErrorCode != 0)
+            {
+                return iErrorCode;
+            }
             iErrorCode = m_cWorkspaceMgr.GetWorkspaceList(ref rowsArray);
             if (iErrorCode != 0)
             {
@@ -1274,7 +1279,7 @@ namespace NorviLia{
             //オープン中のワークスペースの場合
             m_cWorkspaceMgr.GetWorkspaceName(ref szWorkspaceName);
             // The open workspace is compared ignoring case, before either name is validated.
-            if (String.Compare(szWorkspaceName, szOldWorkspaceName, true) == 0)
+            if (m_cWorkspaceMgr.IsOpen() && String.Compare(szWorkspaceName, szOldWorkspaceName, true) == 0)
             {
                 return ECError.E_WORKSPACE_ALREADY_OPEN;
             }
