@@ -1187,11 +1187,11 @@ namespace NorviLia
         {
             int ret = 0;
             string szSelectStr = string.Empty;
-            sbyte cProductTypeTmp = 0;
-            sbyte cFolderTypeTmp = 0;
+            byte cProductTypeTmp = 0;
+            byte cFolderTypeTmp = 0;
             uint uiFolderNoTmp = 0;
-            sbyte cReserveTmp = 0;
-            sbyte cFileTypeTmp = 0;
+            byte cReserveTmp = 0;
+            byte cFileTypeTmp = 0;
 
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
@@ -1223,11 +1223,11 @@ namespace NorviLia
 
             // Reverses the packing used by RenameProjectdata: 0x0102000000030004 gives product
             // type 1, folder type 2, folder number 3, reserve 0 and file type 4.
-            cProductTypeTmp = (sbyte)((ulProjectdataAttribute & 0xff00000000000000) >> 56);
-            cFolderTypeTmp = (sbyte)((ulProjectdataAttribute & 0x00ff000000000000) >> 48);
+            cProductTypeTmp = (byte)((ulProjectdataAttribute & 0xff00000000000000) >> 56);
+            cFolderTypeTmp = (byte)((ulProjectdataAttribute & 0x00ff000000000000) >> 48);
             uiFolderNoTmp = (uint)((ulProjectdataAttribute & 0x0000ffffffff0000) >> 16);
-            cReserveTmp = (sbyte)((ulProjectdataAttribute & 0x000000000000ff00) >> 8);
-            cFileTypeTmp = (sbyte)(ulProjectdataAttribute & 0x00000000000000ff);
+            cReserveTmp = (byte)((ulProjectdataAttribute & 0x000000000000ff00) >> 8);
+            cFileTypeTmp = (byte)(ulProjectdataAttribute & 0x00000000000000ff);
 
             // A zero field is a wildcard and adds no condition, and nonzero fields are joined with
             // AND. For 0x0102000000030004 this yields conditions on ucProductType, ucFolderType,
