@@ -60,11 +60,7 @@ namespace ECCabUtil
                     alOffset[i] = lFolderSize;
                     lFolderSize += alSize[i];
 
-                    bool bAscii = true;
-                    foreach (char c in szNames[i])
-                    {
-                        bAscii &= (c < 0x80);
-                    }
+                    bool bAscii = Ascii.IsValid(szNames[i]);
                     abNames[i] = bAscii ? Encoding.ASCII.GetBytes(szNames[i]) : Encoding.UTF8.GetBytes(szNames[i]);
                     ausAttr[i] = (ushort)(bAscii ? ATTR_ARCH : (ATTR_ARCH | ATTR_NAME_IS_UTF));
                     lFileTable += 16 + abNames[i].Length + 1;

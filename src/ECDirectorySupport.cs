@@ -68,10 +68,6 @@ namespace NorviLia
 
         public bool CheckExportFileName(string szFullPath)
         {
-            if (null == szFullPath)
-            {
-                return false;
-            }
             string szFolder = Path.GetDirectoryName(szFullPath);
             string szName = Path.GetFileName(szFullPath);
             if (!CheckPathString(szFolder) || !Directory.Exists(szFolder))
@@ -251,12 +247,7 @@ namespace NorviLia
             }
             try
             {
-                using (FileStream fs = new FileStream(szPath, FileMode.Open, FileAccess.Read, FileShare.Read))
-                {
-                    byte[] abRead = new byte[fs.Length];
-                    fs.ReadExactly(abRead, 0, abRead.Length);
-                    abData = abRead;
-                }
+                abData = File.ReadAllBytes(szPath);
             }
             catch
             {
@@ -308,10 +299,6 @@ namespace NorviLia
             if (!Directory.Exists(szOld))
             {
                 return ECErrorDefine.ESDB2_FOLDERNOTEXIST_ERR;
-            }
-            if (CheckFileFolderExist(szParent, szNewName))
-            {
-                return ECErrorDefine.ESDB2_FOLDERRENAMEFAIL_ERR;
             }
             try
             {

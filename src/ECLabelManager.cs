@@ -219,7 +219,6 @@ namespace NorviLia
         /// </summary>
         public int CleanLabelID()
         {
-            int i = 0;
             int iRet = 0;
             string szStorage = string.Empty;
             this.m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szStorage);
@@ -231,44 +230,39 @@ namespace NorviLia
                 return ECErrorDefine.ESDB2_NOTNEEDCLEAN_MESSEAGE;
             }
 
-            int[,] iIDVal = new int[rowArray.Length, 2];
-            for (i = 0; i < rowArray.Length; ++i)
-            {
-                iIDVal[i, 0] = rowArray[i].iID;
-                iIDVal[i, 1] = i + 1;
-            }
-
-            // With ascending, distinct, positive IDs, a last row equal to its position means every
-            // row is.
-            if (iIDVal[i - 1, 0] == iIDVal[i - 1, 1])
+            // With ascending, distinct, positive IDs, a last ID equal to the count means every
+            // row is already numbered 1..n.
+            if (rowArray[rowArray.Length - 1].iID == rowArray.Length)
             {
                 return ECErrorDefine.ESDB2_NOTNEEDCLEAN_MESSEAGE;
             }
 
             // New IDs never exceed old ones, so a rewritten link ID (or snapshot name) is never met
-            // again by a later pair.
-            for (i = 0; i < rowArray.Length; ++i)
+            // again by a later row.
+            for (int i = 0; i < rowArray.Length; ++i)
             {
-                if (iIDVal[i, 0] != iIDVal[i, 1])
+                int iOldID = rowArray[i].iID;
+                int iNewID = i + 1;
+                if (iOldID != iNewID)
                 {
-                    iRet = LocalMoveStoredElement(szStorage, iIDVal[i, 0] + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION, iIDVal[i, 1] + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION);
+                    iRet = ECProjectdataManager.LocalMoveRealFile(szStorage, iOldID + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION, iNewID + "_" + ECDefine.XMLDBNAME_PROJECTDATAPROTECTION);
                     if (0 != iRet)
                     {
                         return iRet;
                     }
-                    iRet = LocalMoveStoredElement(szStorage, iIDVal[i, 0] + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL, iIDVal[i, 1] + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL);
+                    iRet = ECProjectdataManager.LocalMoveRealFile(szStorage, iOldID + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL, iNewID + "_" + ECDefine.XMLDBNAME_SECURITYLEVEL);
                     if (0 != iRet)
                     {
                         return iRet;
                     }
 
                     DSLINKLABELHISTORY.L_Label_HistoryRow[] rowLink = (DSLINKLABELHISTORY.L_Label_HistoryRow[])this.m_dsLinkLabelHistory.L_Label_History.Select(
-                        ECDataSetSupport.GetSelectStr(LINKROW_LABELID, iIDVal[i, 0]));
+                        ECDataSetSupport.GetSelectStr(LINKROW_LABELID, iOldID));
                     for (int j = 0; j < rowLink.Length; j++)
                     {
-                        rowLink[j].iLabelID = iIDVal[i, 1];
+                        rowLink[j].iLabelID = iNewID;
                     }
-                    rowArray[i].iID = iIDVal[i, 1];
+                    rowArray[i].iID = iNewID;
                 }
             }
 
@@ -374,14 +368,16 @@ namespace NorviLia
         {
             int[] iProjectdataID = null;
 
-            return GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            return 0;
         }
 
         public int GetProjectdataIDListRelatedLabel(int iLabelID, ref int[] iProjectdataID)
         {
             int[] iHistoryID = null;
 
-            return GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            return 0;
         }
 
         /// <summary>
@@ -391,7 +387,8 @@ namespace NorviLia
         /// </summary>
         public int GetProjectdataIDListHistoryIDListRelatedLabel(int iLabelID, ref int[] iProjectdataID, ref int[] iHistoryID)
         {
-            return GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
+            return 0;
         }
 
         /// <summary>
@@ -406,12 +403,7 @@ namespace NorviLia
             int[] iProjectdataID = null;
             int[] iHistoryID = null;
 
-            iRet = GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
-            if (0 != iRet)
-            {
-                return iRet;
-            }
-
+            GetLinkIDList(iLabelID, ref iProjectdataID, ref iHistoryID);
             for (int i = 0; i < iProjectdataID.Length; i++)
             {
                 iRet = this.m_cManager.RestoreProjectdata(iProjectdataID[i]);
@@ -614,41 +606,6 @@ namespace NorviLia
             return 0;
         }
 
-        // A label made outside user-managed mode has no snapshot: a missing storage or element
-        // is left alone.
-        private static int LocalMoveStoredElement(string szStorage, string szOldElement, string szNewElement)
-        {
-            int iRet = 0;
-            uint uiSize = 0;
-            byte[] ucContents = new byte[0];
-            StructuredUtil.ECStructuredUtil cStructuredUtil;
-
-            try
-            {
-                cStructuredUtil = new StructuredUtil.ECStructuredUtil();
-            }
-            catch
-            {
-                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
-            }
-
-            iRet = cStructuredUtil.Read(szStorage, szOldElement, ucContents, ref uiSize);
-            if (ECDefine.COMERR_STG_E_FILENOTFOUND == iRet)
-            {
-                return 0;
-            }
-            ucContents = new byte[uiSize];
-            if (0 != iRet
-                || 0 != cStructuredUtil.Read(szStorage, szOldElement, ucContents, ref uiSize)
-                || 0 != cStructuredUtil.Write(szStorage, szNewElement, ucContents, ref uiSize)
-                || 0 != cStructuredUtil.Remove(szStorage, szOldElement))
-            {
-                return ECErrorDefine.ESDB2_HDBFILERENAMEFAIL_ERR;
-            }
-
-            return 0;
-        }
-
         private void DeleteLinkRows(string szSelect)
         {
             DSLINKLABELHISTORY.L_Label_HistoryRow[] rowLink = (DSLINKLABELHISTORY.L_Label_HistoryRow[])this.m_dsLinkLabelHistory.L_Label_History.Select(szSelect);
@@ -662,7 +619,7 @@ namespace NorviLia
         /// <summary>
         /// Both ID lists of the label's link rows, from one pass, link order kept.
         /// </summary>
-        private int GetLinkIDList(int iLabelID, ref int[] iProjectdataID, ref int[] iHistoryID)
+        private void GetLinkIDList(int iLabelID, ref int[] iProjectdataID, ref int[] iHistoryID)
         {
             List<int> listProjectdataID = new List<int>();
             List<int> listHistoryID = new List<int>();
@@ -683,8 +640,6 @@ namespace NorviLia
 
             iProjectdataID = listProjectdataID.ToArray();
             iHistoryID = listHistoryID.ToArray();
-
-            return 0;
         }
 
         #endregion

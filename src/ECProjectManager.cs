@@ -159,15 +159,11 @@ namespace NorviLia
             int iRet = 0;
             int iProjectID = 0;
 
+            DSPROJECT.D_ProjectRow[] rowProjects = null;
             iRet = ReadProjectXMLDB();
-            if (iRet == 0)
+            if (iRet == 0 && SelectProjectFromName(m_szProjectName, ref rowProjects) == 0)
             {
-                String szSelect = ECDataSetSupport.GetSelectStr(ECProjectManager.PROJECTNAME, m_szProjectName);
-                DSPROJECT.D_ProjectRow[] rowProjects = (DSPROJECT.D_ProjectRow[])m_dsProject.D_Project.Select(szSelect);
-                if (rowProjects.Length == 1)
-                {
-                    iProjectID = rowProjects[0].iID;
-                }
+                iProjectID = rowProjects[0].iID;
             }
 
             return Open(iProjectID);
@@ -180,18 +176,16 @@ namespace NorviLia
         /// </summary>
         public int Close()
         {
-            if (String.Empty != m_szProjectTempDirectoryFullPath)
+            ECDirectorySupport cDirSupport;
+            try
             {
-                ECDirectorySupport cDirSupport;
-                try
-                {
-                    cDirSupport = new ECDirectorySupport();
-                    cDirSupport.DeleteTempDirectory(m_szProjectTempDirectoryFullPath);
-                }
-                catch
-                {
-                    // Leaving the directory behind does not stop the close.
-                }
+                cDirSupport = new ECDirectorySupport();
+                // "" is left alone.
+                cDirSupport.DeleteTempDirectory(m_szProjectTempDirectoryFullPath);
+            }
+            catch
+            {
+                // Leaving the directory behind does not stop the close.
             }
 
             m_iOpenProjectID = 0;
@@ -477,8 +471,8 @@ namespace NorviLia
                 ECDefine.XMLDBNAME_STOREDPROJECTHISTORY,
                 ECDefine.XMLDBNAME_USER,
                 ECDefine.XMLDBNAME_SECURITYLEVEL,
-                "_hdb",
-                "_storedhdb" };
+                ECDefine.HISTORY_PROJECTDATA_STRAGENAME,
+                ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME };
             for (int i = 0; i < arrFileName.Length; i++)
             {
                 // A missing file counts as deleted. A failure does not stop the others.

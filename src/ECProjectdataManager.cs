@@ -360,12 +360,8 @@ namespace NorviLia
             // Undetermined: no re-read of the XMLDB, scrapped rows left out, a zero attribute field
             // is a wildcard, and the name matches without regard to case (no ExtractDataRow), so
             // that a case-only rename finds the row itself (PDM.7.cs:1069-1078).
-            string szSelect = LocalGetAttributeSelectStr(ulProjectdataAttribute);
-            if (string.Empty != szSelect)
-            {
-                szSelect = szSelect + " AND ";
-            }
-            szSelect = szSelect + ECDataSetSupport.GetSelectStr(PROJECTDATAROW_NAME, szProjectdataName) + ECDataSetSupport.SCRAP_FALSE_AND;
+            string szSelect = LocalAppendAnd(LocalGetAttributeSelectStr(ulProjectdataAttribute),
+                ECDataSetSupport.GetSelectStr(PROJECTDATAROW_NAME, szProjectdataName)) + ECDataSetSupport.SCRAP_FALSE_AND;
 
             DSPROJECTDATA.D_ProjectdataRow[] rowArray = (DSPROJECTDATA.D_ProjectdataRow[])m_dsProjectdata.D_Projectdata.Select(szSelect);
             if (0 == rowArray.Length)
@@ -552,7 +548,7 @@ namespace NorviLia
 
         public int ReplaceProjectdataXMLLinkID(string szFieldName, int[,] iID)
         {
-            if (PROJECTDATAROW_CREATER != szFieldName && PROJECTDATAROW_ID != szFieldName)
+            if (PROJECTDATAROW_CREATER != szFieldName)
             {
                 return ECErrorDefine.ESDB2_MODEWRONG_ERR;
             }
@@ -577,14 +573,7 @@ namespace NorviLia
                 }
                 for (int j = 0; j < rowTargets[i].Length; j++)
                 {
-                    if (PROJECTDATAROW_CREATER == szFieldName)
-                    {
-                        rowTargets[i][j].iCreaterID = iID[i, 1];
-                    }
-                    else
-                    {
-                        rowTargets[i][j].iID = iID[i, 1];
-                    }
+                    rowTargets[i][j].iCreaterID = iID[i, 1];
                 }
             }
 
@@ -731,7 +720,7 @@ namespace NorviLia
 
         public int ReplaceProjectdataProtectionXMLLinkID(string szFieldName, int[,] iID)
         {
-            if (PROTECTIONROW_SECURITYLEVELID != szFieldName && PROTECTIONROW_PROJECTDATAID != szFieldName)
+            if (PROTECTIONROW_SECURITYLEVELID != szFieldName)
             {
                 return ECErrorDefine.ESDB2_MODEWRONG_ERR;
             }
@@ -755,14 +744,7 @@ namespace NorviLia
                 }
                 for (int j = 0; j < rowTargets[i].Length; j++)
                 {
-                    if (PROTECTIONROW_SECURITYLEVELID == szFieldName)
-                    {
-                        rowTargets[i][j].iSecuritylevelID = iID[i, 1];
-                    }
-                    else
-                    {
-                        rowTargets[i][j].iProjectdataID = iID[i, 1];
-                    }
+                    rowTargets[i][j].iSecuritylevelID = iID[i, 1];
                 }
             }
 
@@ -788,7 +770,7 @@ namespace NorviLia
                 ECUserManager.GETRECORDMODE_ALLDB2RECORD,
                 ECDataSetSupport.GetSelectStr("iID", iSecuritylevelID) + ECDataSetSupport.SCRAP_FALSE_AND,
                 ref rowOriginal);
-            if (null == rowOriginal || 1 != rowOriginal.Length)
+            if (1 != rowOriginal.Length)
             {
                 return false;
             }
@@ -804,7 +786,7 @@ namespace NorviLia
                     + ECDataSetSupport.GetSelectStr("iRank", rowOriginal[0].iRank) + ECDataSetSupport.SCRAP_FALSE_AND,
                 string.Empty,
                 ref rowTarget);
-            if (null == rowTarget || 1 != rowTarget.Length)
+            if (1 != rowTarget.Length)
             {
                 return false;
             }
@@ -821,7 +803,7 @@ namespace NorviLia
             int iRet = 0;
             string szTempPath = string.Empty;
             string szFileName = LocalGetStoredProtectionName(iLabelID);
-            byte[] ucContents = new byte[0];
+            byte[] ucContents = null;
             uint uiSize = 0;
             bool bExist = false;
             ECDirectorySupport cDirSupport;
@@ -851,16 +833,10 @@ namespace NorviLia
                     return ECErrorDefine.ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR;
                 }
 
-                iRet = cStructuredUtil.Read(Path.Combine(szTempPath, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME), szFileName, ucContents, ref uiSize);
+                iRet = LocalReadRealFile(Path.Combine(szTempPath, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME), szFileName, ref uiSize, ref ucContents);
                 if (0 != iRet)
                 {
-                    return ECErrorDefine.ESDB2_HDBFILEREADFAIL_ERR;
-                }
-                ucContents = new byte[uiSize];
-                iRet = cStructuredUtil.Read(Path.Combine(szTempPath, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME), szFileName, ucContents, ref uiSize);
-                if (0 != iRet)
-                {
-                    return ECErrorDefine.ESDB2_HDBFILEREADFAIL_ERR;
+                    return iRet;
                 }
 
                 iRet = cDirSupport.WriteFile(szTempPath, szFileName, ucContents);
@@ -880,14 +856,11 @@ namespace NorviLia
             string szTempPath = string.Empty;
             string szFileName = LocalGetStoredProtectionName(iLabelID);
             byte[] ucContents = null;
-            uint uiSize = 0;
             ECDirectorySupport cDirSupport;
-            StructuredUtil.ECStructuredUtil cStructuredUtil;
 
             try
             {
                 cDirSupport = new ECDirectorySupport();
-                cStructuredUtil = new StructuredUtil.ECStructuredUtil();
             }
             catch
             {
@@ -904,14 +877,7 @@ namespace NorviLia
                 return iRet;
             }
 
-            uiSize = (uint)ucContents.Length;
-            iRet = cStructuredUtil.Write(Path.Combine(szTempPath, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME), szFileName, ucContents, ref uiSize);
-            if (0 != iRet)
-            {
-                return ECErrorDefine.ESDB2_HDBFILEWRITEFAIL_ERR;
-            }
-
-            return 0;
+            return LocalWriteRealFile(Path.Combine(szTempPath, ECDefine.HISTORY_STOREDPROJECTDATA_STRAGENAME), szFileName, ucContents);
         }
 
         public int DeleteStoredProjectdataProtectionXMLDB(int iLabelID, ref bool bDeleteXMLDB)
@@ -1433,8 +1399,8 @@ namespace NorviLia
         }
 
         // Moves an element inside one storage (read, write under the new name, remove). A missing
-        // source element is left alone.
-        private static int LocalMoveRealFile(string szStorage, string szOldElement, string szNewElement)
+        // source element is left alone (also a label snapshot, which only user-managed mode makes).
+        internal static int LocalMoveRealFile(string szStorage, string szOldElement, string szNewElement)
         {
             int iRet = 0;
             uint uiSize = 0;

@@ -14,10 +14,6 @@ namespace StructuredUtil
     /// </summary>
     public class ECStructuredUtil
     {
-        public ECStructuredUtil()
-        {
-        }
-
         // Call with a buffer shorter than the stream (or null) to get its size in uiSize; call
         // again with a buffer of that size to fill it.
         public int Read(string szStorageFile, string szStreamName, byte[] ucBuffer, ref uint uiSize)
@@ -61,10 +57,6 @@ namespace StructuredUtil
         // ucData[0..uiSize).
         public int Write(string szStorageFile, string szStreamName, byte[] ucData, ref uint uiSize)
         {
-            if (null == ucData || uiSize > ucData.Length)
-            {
-                return ECErrorDefine.ESDB2_HDBFILEWRITEFAIL_ERR;
-            }
             RootStorage cRoot = null;
             int iRet;
             if (File.Exists(szStorageFile))

@@ -439,7 +439,6 @@ namespace NorviLia
                         for (int count = 0; count < dsCopy.Tables.Count; count++)
                         {
                             string szTable = dsCopy.Tables[count].TableName;
-                            string szDelete;
                             if (ECDefine.TABLENAME_SECURITYKEY == szTable)
                             {
                                 // D_SecurityKey is rewritten only after SetUpdateSecurityKeyFlag(true)
@@ -464,15 +463,7 @@ namespace NorviLia
                             }
                             else
                             {
-                                if ("D_DBVersion" == szTable)
-                                {
-                                    szDelete = ECDefine.MDB_DELETE_DBVERSION;
-                                }
-                                else
-                                {
-                                    szDelete = "DELETE " + szTable + ".* FROM " + szTable;
-                                }
-                                using (OleDbCommand odd_delete = new OleDbCommand(szDelete, olecon))
+                                using (OleDbCommand odd_delete = new OleDbCommand("DELETE " + szTable + ".* FROM " + szTable, olecon))
                                 {
                                     odd_delete.ExecuteNonQuery();
                                 }

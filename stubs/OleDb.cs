@@ -6,8 +6,8 @@
 //
 // A database is the file named by "data source" in the connection string. It holds a first line
 // "STANDIN-OLEDB-DB 1" followed by the tables as DataSet XML with schema, so it never begins with
-// '<'. The password is not checked. Statements that run: SELECT T.* FROM T (or SELECT * FROM T),
-// DELETE T.* FROM T (or DELETE FROM T), CREATE TABLE T(c TYPE, ...) and INSERT INTO T (c, ...)
+// '<'. The password is not checked. Statements that run are the forms the callers write:
+// SELECT T.* FROM T, DELETE T.* FROM T, CREATE TABLE T(c TEXT, ...), and INSERT INTO T (c, ...)
 // VALUES (?, ...) with positional parameters, as OleDbCommandBuilder builds it. Every change is
 // written to the file when the statement ends. Real Jet files cannot be read.
 using System;
@@ -65,18 +65,9 @@ namespace System.Data.OleDb
 
         public override void Open()
         {
-            if (ConnectionState.Open == m_eState)
-            {
-                throw new InvalidOperationException("The connection is already open.");
-            }
             DbConnectionStringBuilder cBuilder = new DbConnectionStringBuilder();
             cBuilder.ConnectionString = m_szConnectionString;
-            object oSource;
-            if (!cBuilder.TryGetValue("data source", out oSource) || string.IsNullOrEmpty(Convert.ToString(oSource)))
-            {
-                throw new OleDbException("No data source in the connection string.");
-            }
-            m_szDataSource = Convert.ToString(oSource);
+            m_szDataSource = Convert.ToString(cBuilder["data source"]);
             m_dsDatabase = Load(m_szDataSource);
             m_eState = ConnectionState.Open;
         }
@@ -99,10 +90,6 @@ namespace System.Data.OleDb
 
         internal DataSet GetDatabase()
         {
-            if (ConnectionState.Open != m_eState)
-            {
-                throw new InvalidOperationException("The connection is not open.");
-            }
             return m_dsDatabase;
         }
 
@@ -160,20 +147,15 @@ namespace System.Data.OleDb
     /// </summary>
     public sealed class OleDbCommand : DbCommand
     {
-        private const string NAME = @"\[?(\w+)\]?";
-        private static readonly Regex s_rxSelect = new Regex(@"^\s*SELECT\s+(?:" + NAME + @"\.)?\*\s+FROM\s+" + NAME + @"\s*;?\s*$", RegexOptions.IgnoreCase);
-        private static readonly Regex s_rxDelete = new Regex(@"^\s*DELETE\s+(?:(?:" + NAME + @"\.)?\*\s+)?FROM\s+" + NAME + @"\s*;?\s*$", RegexOptions.IgnoreCase);
-        private static readonly Regex s_rxCreate = new Regex(@"^\s*CREATE\s+TABLE\s+" + NAME + @"\s*\((.*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex s_rxInsert = new Regex(@"^\s*INSERT\s+INTO\s+" + NAME + @"\s*\(([^)]*)\)\s*VALUES\s*\(([^)]*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex s_rxSelect = new Regex(@"^SELECT \w+\.\* FROM (\w+)$");
+        private static readonly Regex s_rxDelete = new Regex(@"^DELETE \w+\.\* FROM (\w+);?$");
+        private static readonly Regex s_rxCreate = new Regex(@"^CREATE TABLE (\w+)\((.*)\)$");
+        private static readonly Regex s_rxInsert = new Regex(@"^INSERT INTO (\w+) \(([^)]*)\) VALUES \([?, ]*\)$");
 
         private string m_szCommandText;
         private OleDbConnection m_cConnection;
         private DbTransaction m_cTransaction;
         private readonly OleDbParameterCollection m_cParameters = new OleDbParameterCollection();
-
-        public OleDbCommand()
-        {
-        }
 
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
@@ -221,35 +203,30 @@ namespace System.Data.OleDb
 
         public override object ExecuteScalar()
         {
-            using (DbDataReader cReader = ExecuteDbDataReader(CommandBehavior.Default))
-            {
-                return cReader.Read() ? cReader.GetValue(0) : null;
-            }
+            throw new NotSupportedException();
         }
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            DataSet dsDatabase = GetConnection().GetDatabase();
-            Match m = s_rxSelect.Match(m_szCommandText ?? string.Empty);
+            Match m = s_rxSelect.Match(m_szCommandText);
             if (!m.Success)
             {
                 throw new OleDbException("Statement not supported: " + m_szCommandText);
             }
-            DataTable dtTable = GetTable(dsDatabase, m.Groups[2].Value);
+            DataTable dtTable = GetTable(m_cConnection.GetDatabase(), m.Groups[1].Value);
             DataTable dtResult = (0 != (behavior & CommandBehavior.SchemaOnly)) ? dtTable.Clone() : dtTable.Copy();
             return dtResult.CreateDataReader();
         }
 
         public override int ExecuteNonQuery()
         {
-            OleDbConnection cConnection = GetConnection();
-            DataSet dsDatabase = cConnection.GetDatabase();
-            string szText = m_szCommandText ?? string.Empty;
+            DataSet dsDatabase = m_cConnection.GetDatabase();
+            string szText = m_szCommandText;
             int iCount;
             Match m;
             if ((m = s_rxDelete.Match(szText)).Success)
             {
-                DataTable dtTable = GetTable(dsDatabase, m.Groups[2].Value);
+                DataTable dtTable = GetTable(dsDatabase, m.Groups[1].Value);
                 iCount = dtTable.Rows.Count;
                 dtTable.Rows.Clear();
             }
@@ -260,7 +237,7 @@ namespace System.Data.OleDb
             }
             else if ((m = s_rxInsert.Match(szText)).Success)
             {
-                Insert(GetTable(dsDatabase, m.Groups[1].Value), m.Groups[2].Value, m.Groups[3].Value);
+                Insert(GetTable(dsDatabase, m.Groups[1].Value), m.Groups[2].Value);
                 iCount = 1;
             }
             else
@@ -268,17 +245,8 @@ namespace System.Data.OleDb
                 throw new OleDbException("Statement not supported: " + szText);
             }
             dsDatabase.AcceptChanges();
-            cConnection.Save();
+            m_cConnection.Save();
             return iCount;
-        }
-
-        private OleDbConnection GetConnection()
-        {
-            if (null == m_cConnection)
-            {
-                throw new InvalidOperationException("The command has no connection.");
-            }
-            return m_cConnection;
         }
 
         private static DataTable GetTable(DataSet dsDatabase, string szTable)
@@ -291,97 +259,30 @@ namespace System.Data.OleDb
             return dtTable;
         }
 
+        // The only CREATE TABLE (ECDefine.MDB_CREATE_DBSECURITYKEY) has TEXT columns only
         private static void CreateTable(DataSet dsDatabase, string szTable, string szColumns)
         {
-            if (dsDatabase.Tables.Contains(szTable))
-            {
-                throw new OleDbException("Table '" + szTable + "' already exists.");
-            }
             DataTable dtTable = new DataTable(szTable);
             foreach (string szColumn in szColumns.Split(','))
             {
-                string[] szParts = szColumn.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (szParts.Length < 2)
+                string[] szParts = szColumn.Trim().Split(' ');
+                if ("TEXT" != szParts[1])
                 {
                     throw new OleDbException("Syntax error in field definition '" + szColumn.Trim() + "'.");
                 }
-                dtTable.Columns.Add(szParts[0].Trim('[', ']'), GetColumnType(szParts[1]));
+                dtTable.Columns.Add(szParts[0], typeof(string));
             }
             dsDatabase.Tables.Add(dtTable);
         }
 
-        private static Type GetColumnType(string szType)
-        {
-            string szName = szType.ToUpperInvariant();
-            int iParen = szName.IndexOf('(');
-            if (iParen >= 0)
-            {
-                szName = szName.Substring(0, iParen);
-            }
-            switch (szName)
-            {
-                case "TEXT":
-                case "CHAR":
-                case "VARCHAR":
-                case "MEMO":
-                case "LONGTEXT":
-                    return typeof(string);
-                case "INTEGER":
-                case "INT":
-                case "LONG":
-                    return typeof(int);
-                case "SHORT":
-                case "SMALLINT":
-                    return typeof(short);
-                case "BYTE":
-                    return typeof(byte);
-                case "BIT":
-                case "YESNO":
-                    return typeof(bool);
-                case "DOUBLE":
-                case "FLOAT":
-                    return typeof(double);
-                case "DATETIME":
-                    return typeof(DateTime);
-                default:
-                    throw new OleDbException("Syntax error in field definition: unknown type '" + szType + "'.");
-            }
-        }
-
-        private void Insert(DataTable dtTable, string szColumns, string szValues)
+        // The builder gives one parameter per column, in order, holding the row's value
+        private void Insert(DataTable dtTable, string szColumns)
         {
             string[] szNames = szColumns.Split(',');
-            string[] szMarks = szValues.Split(',');
-            if (szNames.Length != szMarks.Length)
-            {
-                throw new OleDbException("Number of query values and destination fields are not the same.");
-            }
             DataRow row = dtTable.NewRow();
             for (int i = 0; i < szNames.Length; i++)
             {
-                string szName = szNames[i].Trim().Trim('[', ']');
-                if ("?" != szMarks[i].Trim())
-                {
-                    throw new OleDbException("Only parameter markers are supported in VALUES.");
-                }
-                if (i >= m_cParameters.Count)
-                {
-                    throw new OleDbException("No value given for one or more required parameters.");
-                }
-                DataColumn dcColumn = dtTable.Columns[szName];
-                if (null == dcColumn)
-                {
-                    throw new OleDbException("The INSERT INTO statement contains the unknown field name '" + szName + "'.");
-                }
-                object oValue = m_cParameters[i].Value;
-                if (null == oValue || DBNull.Value == oValue)
-                {
-                    row[dcColumn] = DBNull.Value;
-                }
-                else
-                {
-                    row[dcColumn] = Convert.ChangeType(oValue, dcColumn.DataType, CultureInfo.InvariantCulture);
-                }
+                row[szNames[i].Trim()] = m_cParameters[i].Value;
             }
             dtTable.Rows.Add(row);
         }
@@ -393,10 +294,6 @@ namespace System.Data.OleDb
     public sealed class OleDbDataAdapter : DbDataAdapter
     {
         internal event EventHandler<RowUpdatingEventArgs> RowUpdatingInternal;
-
-        public OleDbDataAdapter()
-        {
-        }
 
         public new OleDbCommand SelectCommand
         {
@@ -493,11 +390,6 @@ namespace System.Data.OleDb
 
         public override int Count { get { return m_lstItems.Count; } }
         public override object SyncRoot { get { return ((ICollection)m_lstItems).SyncRoot; } }
-
-        public new OleDbParameter this[int index]
-        {
-            get { return m_lstItems[index]; }
-        }
 
         public override int Add(object value)
         {

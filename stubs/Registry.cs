@@ -4,10 +4,9 @@
 // ships in stubs/ and is copied next to the assembly. Only LocalMachine, CurrentUser, OpenSubKey,
 // GetValue and Close are here, read-only.
 //
-// Store format (a subset of a .reg export): "[HKEY_LOCAL_MACHINE\Key\Path]" starts a key, and
-// "Name"="text", "Name"=dword:0000002a or "Name"=relpath:"folder" give its values. A relpath value
-// is a string resolved against the folder that holds the store file. Lines starting with ';' or
-// '#' are comments.
+// Store format (modelled on a .reg export): "[HKEY_LOCAL_MACHINE\Key\Path]" starts a key, and
+// "Name"=dword:0000002a or "Name"=relpath:"folder" give its values. A relpath value is a string
+// resolved against the folder that holds the store file. Lines starting with ';' are comments.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,8 +24,7 @@ namespace Microsoft.Win32
     {
         private const string STORE_FILENAME = "registry.txt";
 
-        private static readonly object s_cLock = new object();
-        private static Dictionary<string, Dictionary<string, object>> s_dicStore;
+        private static readonly Dictionary<string, Dictionary<string, object>> s_dicStore = LoadStore();
 
         private readonly string m_szName;
 
@@ -37,16 +35,8 @@ namespace Microsoft.Win32
 
         public RegistryKey OpenSubKey(string name)
         {
-            string szFull = m_szName + "\\" + name.Trim('\\');
-            foreach (string szKey in GetStore().Keys)
-            {
-                if (string.Equals(szKey, szFull, StringComparison.OrdinalIgnoreCase)
-                    || szKey.StartsWith(szFull + "\\", StringComparison.OrdinalIgnoreCase))
-                {
-                    return new RegistryKey(szFull);
-                }
-            }
-            return null;
+            string szFull = m_szName + "\\" + name;
+            return s_dicStore.ContainsKey(szFull) ? new RegistryKey(szFull) : null;
         }
 
         public object GetValue(string name)
@@ -58,7 +48,7 @@ namespace Microsoft.Win32
         {
             Dictionary<string, object> dicValues;
             object oValue;
-            if (GetStore().TryGetValue(m_szName, out dicValues) && dicValues.TryGetValue(name ?? string.Empty, out oValue))
+            if (s_dicStore.TryGetValue(m_szName, out dicValues) && dicValues.TryGetValue(name, out oValue))
             {
                 return oValue;
             }
@@ -69,27 +59,11 @@ namespace Microsoft.Win32
         {
         }
 
-        private static Dictionary<string, Dictionary<string, object>> GetStore()
-        {
-            lock (s_cLock)
-            {
-                if (null == s_dicStore)
-                {
-                    s_dicStore = LoadStore();
-                }
-                return s_dicStore;
-            }
-        }
-
         private static Dictionary<string, Dictionary<string, object>> LoadStore()
         {
             Dictionary<string, Dictionary<string, object>> dicStore =
                 new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
             string szDir = Path.GetDirectoryName(typeof(RegistryKey).Assembly.Location);
-            if (string.IsNullOrEmpty(szDir))
-            {
-                szDir = AppContext.BaseDirectory;
-            }
             string szStore = Path.Combine(szDir, STORE_FILENAME);
             if (!File.Exists(szStore))
             {
@@ -99,7 +73,7 @@ namespace Microsoft.Win32
             foreach (string szRaw in File.ReadAllLines(szStore))
             {
                 string szLine = szRaw.Trim();
-                if (0 == szLine.Length || szLine.StartsWith(";") || szLine.StartsWith("#"))
+                if (0 == szLine.Length || szLine.StartsWith(";"))
                 {
                     continue;
                 }
@@ -126,23 +100,10 @@ namespace Microsoft.Win32
                 }
                 else if (szData.StartsWith("relpath:", StringComparison.OrdinalIgnoreCase))
                 {
-                    dicValues[szName] = Path.GetFullPath(Path.Combine(szDir, Unquote(szData.Substring(8))));
-                }
-                else
-                {
-                    dicValues[szName] = Unquote(szData);
+                    dicValues[szName] = Path.GetFullPath(Path.Combine(szDir, szData.Substring(8).Trim('"')));
                 }
             }
             return dicStore;
-        }
-
-        private static string Unquote(string szData)
-        {
-            if (szData.Length >= 2 && szData.StartsWith("\"") && szData.EndsWith("\""))
-            {
-                szData = szData.Substring(1, szData.Length - 2);
-            }
-            return szData.Replace("\\\\", "\\").Replace("\\\"", "\"");
         }
     }
 }
