@@ -16,13 +16,7 @@ namespace NorviLia.Tests
         // plain data F1.txt with bytes of its own, and label L1.
         private static ECProjectDatabaseManager MakeProject(TempFolder t, bool bSecurityMode)
         {
-            ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-            Assert.Equal(0, cMgr.CreateWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.OpenWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.CreateWorkspace("WS1"));
-            Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
-            Assert.Equal(0, cMgr.CreateProject("P1", 1));
-            Assert.Equal(0, cMgr.OpenProject("P1"));
+            ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
             int iID = 0;
             uint uiSize = 0;
             byte[] abBody = null;
@@ -31,18 +25,12 @@ namespace NorviLia.Tests
             Assert.Equal(0, cMgr.CheckinProjectdata(0, iID, "c1", true, Encoding.ASCII.GetBytes("first"), 0));
             Assert.Equal(0, cMgr.CheckinProjectdata(0, iID, "c2", false, Encoding.ASCII.GetBytes(BODY), 0));
             Assert.Equal(0, cMgr.CreateProjectdataWithFile("F1.txt", 0, ref iID));
-            File.WriteAllText(Path.Combine(t.Sub("home"), "WS1", "P1", "F1.txt"), "plain bytes");
+            File.WriteAllText(Path.Combine(TestProject.ProjectPath(t), "F1.txt"), "plain bytes");
             int iLabelID = 0;
             Assert.Equal(0, cMgr.CreateLabel("L1", "after c2", ref iLabelID));
             if (bSecurityMode)
             {
-                DSSECURITYLEVEL.D_SecuritylevelRow rowLevel = new DSSECURITYLEVEL().D_Securitylevel.NewD_SecuritylevelRow();
-                rowLevel.szName = "Managers";
-                rowLevel.iRank = 100;
-                DSUSER.D_UserRow rowUser = new DSUSER().D_User.NewD_UserRow();
-                rowUser.szName = "admin";
-                rowUser.szPassword = "pw";
-                Assert.Equal(0, cMgr.SetSecurityModeProject(1, rowLevel, rowUser));
+                Assert.Equal(0, TestProject.SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
                 Assert.Equal(0, cMgr.Logout());
             }
             Assert.Equal(0, cMgr.CloseProject());
@@ -64,17 +52,14 @@ namespace NorviLia.Tests
             Assert.Equal(0, cMgr.GetProjectdataList(true, ref rows, ref abCheckout));
             Assert.Equal(new[] { "D1", "F1.txt" }, rows.Select(r => r.szName).OrderBy(s => s, StringComparer.Ordinal));
             Assert.DoesNotContain(true, abCheckout);
-            uint uiSize = 0;
-            byte[] abBody = null;
-            Assert.Equal(0, cMgr.ReadProjectdata(rows.First(r => r.szName == "D1").iID, ref uiSize, ref abBody));
-            Assert.Equal(BODY, Encoding.ASCII.GetString(abBody, 0, (int)uiSize));
+            Assert.Equal(BODY, Encoding.ASCII.GetString(TestProject.Read(cMgr, rows.First(r => r.szName == "D1").iID)));
             Assert.Equal("plain bytes", File.ReadAllText(Path.Combine(t.Sub("home"), "WS1", szName, "F1.txt")));
             DSLABEL.D_LabelRow[] rowLabels = null;
             Assert.Equal(0, cMgr.GetLabelList(0, ref rowLabels));
             Assert.Equal(new[] { "L1" }, rowLabels.Select(r => r.szName));
             // The first check-in's body, kept in the stored history (_storedhdb).
-            uiSize = 0;
-            abBody = null;
+            uint uiSize = 0;
+            byte[] abBody = null;
             Assert.Equal(0, cMgr.ReadProjectdataAtHistory(0, rowLabels[0].iID, 1, ref uiSize, ref abBody));
             Assert.Equal("first", Encoding.ASCII.GetString(abBody, 0, (int)uiSize));
         }
@@ -112,9 +97,7 @@ namespace NorviLia.Tests
             using (TempFolder t = new TempFolder())
             {
                 MakeProject(t, false);
-                ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-                Assert.Equal(0, cMgr.OpenWorkspacehome(t.Sub("home")));
-                Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
+                ECProjectDatabaseManager cMgr = TestProject.OpenWorkspace(t.Sub("home"), "WS1");
                 DSPROJECT.D_ProjectRow row = null;
                 Assert.Equal(0, cMgr.GetProjectInfo("P1", ref row));
 
@@ -140,10 +123,7 @@ namespace NorviLia.Tests
                 DSPROJECTDATA.D_ProjectdataRow rowData = null;
                 bool bCheckout = false;
                 Assert.Equal(0, cMgr.GetProjectdataInfo("D1", 0, ref rowData, ref bCheckout));
-                uint uiSize = 0;
-                byte[] abBody = null;
-                Assert.Equal(0, cMgr.ReadProjectdata(rowData.iID, ref uiSize, ref abBody));
-                Assert.Equal(BODY, Encoding.ASCII.GetString(abBody, 0, (int)uiSize));
+                Assert.Equal(BODY, Encoding.ASCII.GetString(TestProject.Read(cMgr, rowData.iID)));
                 Assert.Equal(0, cMgr.CloseProject());
 
                 // A missing part stops the import before a project is made.

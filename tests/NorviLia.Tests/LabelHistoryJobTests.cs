@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using NorviLia;
 using Xunit;
@@ -12,29 +11,14 @@ namespace NorviLia.Tests
     {
         private const int STORED = ECProjectDatabaseManager.WRITEMODE_STORED;
 
-        private static ECProjectDatabaseManager OpenProject(TempFolder t)
-        {
-            ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-            Assert.Equal(0, cMgr.CreateWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.OpenWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.CreateWorkspace("WS1"));
-            Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
-            Assert.Equal(0, cMgr.CreateProject("P1", 1));
-            Assert.Equal(0, cMgr.OpenProject("P1"));
-            return cMgr;
-        }
-
         // Creates the data and checks it out and in iWrites times.
         private static int WriteData(ECProjectDatabaseManager cMgr, string szName, int iWrites)
         {
             int iID = 0;
-            uint uiSize = 0;
-            byte[] ucBody = null;
             Assert.Equal(0, cMgr.CreateProjectdata(0, szName, 0, ref iID));
             for (int i = 1; i <= iWrites; i++)
             {
-                Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iID, ECProjectDatabaseManager.CHECKOUTMODE_PERFORCE, ref uiSize, ref ucBody));
-                Assert.Equal(0, cMgr.CheckinProjectdata(0, iID, "v" + i, false, Body(i), STORED));
+                TestProject.CheckIn(cMgr, iID, "v" + i, Body(i), STORED);
             }
             return iID;
         }
@@ -42,11 +26,6 @@ namespace NorviLia.Tests
         private static byte[] Body(int i)
         {
             return new byte[] { (byte)i, (byte)i, (byte)i };
-        }
-
-        private static string Project(TempFolder t)
-        {
-            return Path.Combine(t.Sub("home"), "WS1", "P1");
         }
 
         private static int Label(ECProjectDatabaseManager cMgr, string szName, params int[] iHistoryID)
@@ -67,29 +46,6 @@ namespace NorviLia.Tests
             return cMgr.ReadProjectdataAtHistory(0, iLabelID, iHistoryID, ref uiSize, ref ucBody);
         }
 
-        // The names among szNames that the project's _storedhdb holds, joined with ",".
-        private static string Stored(TempFolder t, params string[] szNames)
-        {
-            List<string> listFound = new List<string>();
-            string szCab = Path.Combine(Project(t), "_storedhdb");
-            if (File.Exists(szCab))
-            {
-                string szOut = t.Sub(Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(szOut);
-                Assert.True(new ECDirectorySupport().Decompress(szCab, szOut));
-                foreach (string szName in szNames)
-                {
-                    bool bExist = false;
-                    Assert.Equal(0, new StructuredUtil.ECStructuredUtil().Exists(Path.Combine(szOut, "_storedhdb"), szName, ref bExist));
-                    if (bExist)
-                    {
-                        listFound.Add(szName);
-                    }
-                }
-            }
-            return string.Join(",", listFound);
-        }
-
         private static int[] LabelIDs(ECProjectDatabaseManager cMgr)
         {
             DSLABEL.D_LabelRow[] rowLabel = null;
@@ -102,11 +58,11 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 WriteData(cMgr, "a.dat", 2);
                 int iLabelID = 0;
                 Assert.Equal(0, cMgr.CreateLabel("L1", "first", ref iLabelID));
-                Assert.Contains("L1", File.ReadAllText(Path.Combine(Project(t), "label.xml")));
+                Assert.Contains("L1", File.ReadAllText(Path.Combine(TestProject.ProjectPath(t), "label.xml")));
 
                 DSLABEL.D_LabelRow[] rowLabel = null;
                 for (int iSortMode = ECDefine.ESPRJ2_LABELSORT_NONE; iSortMode <= ECDefine.ESPRJ2_LABELSORT_DESCC; iSortMode++)
@@ -135,7 +91,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iLabelID = Label(cMgr, "L1");
                 DSLABEL.D_LabelRow rowInfo = null;
                 DSLABEL.D_LabelRow rowSet = new DSLABEL().D_Label.NewD_LabelRow();
@@ -155,7 +111,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iDataID = WriteData(cMgr, "a.dat", 3);
                 int iLabelID = Label(cMgr, "L1", 1, 2, 3);
                 Assert.Equal(0, cMgr.AppendProjectdataToLabel(0, iDataID, iLabelID));
@@ -187,14 +143,12 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iDataID = WriteData(cMgr, "a.dat", 2);
                 int iLabelID = Label(cMgr, "L1", 1);
-                uint uiSize = 0;
-                byte[] ucBody = null;
-                Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iDataID, ECProjectDatabaseManager.CHECKOUTMODE_PERFORCE, ref uiSize, ref ucBody));
-                Assert.Equal(0, cMgr.CheckinProjectdata(0, iDataID, "v3", false, new byte[] { 9, 9, 9, 9 }, STORED));
+                TestProject.CheckIn(cMgr, iDataID, "v3", new byte[] { 9, 9, 9, 9 }, STORED);
 
+                byte[] ucBody = null;
                 Assert.Equal(0, ReadAt(cMgr, iLabelID, 1, ref ucBody));
                 Assert.Equal(Body(1), ucBody);
                 Assert.Equal(0, ReadAt(cMgr, iLabelID, 3, ref ucBody));
@@ -211,7 +165,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iTiedID = WriteData(cMgr, "a.dat", 1);
                 int iFreeID = WriteData(cMgr, "b.dat", 1);
                 int iLabelID = Label(cMgr, "L1", 1);
@@ -228,7 +182,7 @@ namespace NorviLia.Tests
 
                 Assert.Equal(0, cMgr.RestoreProjectdataRelatedLabel(iLabelID));
                 DSPROJECTDATA dsOnDisk = new DSPROJECTDATA();
-                dsOnDisk.ReadXml(Path.Combine(Project(t), "projectdatalist.xml"));
+                dsOnDisk.ReadXml(Path.Combine(TestProject.ProjectPath(t), "projectdatalist.xml"));
                 Assert.Single(dsOnDisk.D_Projectdata.Rows);
                 Assert.False(((DSPROJECTDATA.D_ProjectdataRow)dsOnDisk.D_Projectdata.Rows[0]).bScrapFlag);
                 // The deleted data lost its current history; its body stays in the label's history.
@@ -244,18 +198,18 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 WriteData(cMgr, "a.dat", 3);
                 int iLabel1 = Label(cMgr, "L1", 1, 2);
                 int iLabel2 = Label(cMgr, "L2", 2);
-                Assert.Equal("1,2,3", Stored(t, "1", "2", "3"));
+                Assert.Equal("1,2,3", TestProject.Stored(t, "1", "2", "3"));
 
                 // History 1 was kept only for L1; L2 still holds history 2.
                 Assert.Equal(0, cMgr.DeleteHistoryRelatedLabel(iLabel1));
                 int[] iHistoryID = null;
                 Assert.Equal(0, cMgr.GetHistoryIDListRelatedLabel(iLabel1, ref iHistoryID));
                 Assert.Empty(iHistoryID);
-                Assert.Equal("2,3", Stored(t, "1", "2", "3"));
+                Assert.Equal("2,3", TestProject.Stored(t, "1", "2", "3"));
                 byte[] ucBody = null;
                 Assert.Equal(ECErrorDefine.ESDB2_STOREDHISTORYNOTEXIST_ERR, ReadAt(cMgr, iLabel1, 1, ref ucBody));
                 Assert.Equal(0, ReadAt(cMgr, iLabel2, 2, ref ucBody));
@@ -277,34 +231,32 @@ namespace NorviLia.Tests
             {
                 using (TempFolder t = new TempFolder())
                 {
-                    ECProjectDatabaseManager cMgr = OpenProject(t);
+                    ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                     int iDataID = WriteData(cMgr, "a.dat", 3);
                     Label(cMgr, "L1", 1);
                     int iLabel2 = Label(cMgr, "L2", 2);
                     Assert.Equal(0, cMgr.DeleteAllHistory(iMode));
 
                     DSHISTORY dsStored = new DSHISTORY();
-                    dsStored.ReadXml(Path.Combine(Project(t), "storedhistory.xml"));
+                    dsStored.ReadXml(Path.Combine(TestProject.ProjectPath(t), "storedhistory.xml"));
                     byte[] ucBody = null;
                     if (CModelDefine.HISTORY_DELETE_INITIAL == iMode)
                     {
                         // Back to the initial state: no label, no stored history.
                         Assert.Empty(LabelIDs(cMgr));
                         Assert.Empty(dsStored.D_History.Rows);
-                        Assert.False(File.Exists(Path.Combine(Project(t), "_storedhdb")));
+                        Assert.False(File.Exists(Path.Combine(TestProject.ProjectPath(t), "_storedhdb")));
                     }
                     else
                     {
                         // Only the latest label and the history it holds stay.
                         Assert.Equal(new[] { iLabel2 }, LabelIDs(cMgr));
                         Assert.Single(dsStored.D_History.Rows);
-                        Assert.Equal("2", Stored(t, "1", "2", "3"));
+                        Assert.Equal("2", TestProject.Stored(t, "1", "2", "3"));
                         Assert.Equal(0, ReadAt(cMgr, iLabel2, 2, ref ucBody));
                         Assert.Equal(Body(2), ucBody);
                     }
-                    uint uiSize = 0;
-                    Assert.Equal(0, cMgr.ReadProjectdata(iDataID, ref uiSize, ref ucBody));
-                    Assert.Equal(Body(3), ucBody);
+                    Assert.Equal(Body(3), TestProject.Read(cMgr, iDataID));
 
                     Assert.Equal(ECErrorCodeDefinition.ERR_CODE_ARG_INVALID, cMgr.DeleteAllHistory(ECDefine.DELETEMODE_EXCEPTLABELREGIST));
                     Assert.Equal(0, cMgr.CloseProject());
@@ -317,7 +269,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iDataID = WriteData(cMgr, "a.dat", 4);
                 int iLabel1 = Label(cMgr, "L1");
                 int iLabel2 = Label(cMgr, "L2");
@@ -338,7 +290,7 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CleanStoredHistoryID());
                 Assert.Equal(0, cMgr.GetHistoryIDListRelatedLabel(1, ref iHistoryID));
                 Assert.Equal(new[] { 1, 2 }, iHistoryID);
-                Assert.Equal("1,2", Stored(t, "1", "2", "3", "4"));
+                Assert.Equal("1,2", TestProject.Stored(t, "1", "2", "3", "4"));
                 byte[] ucBody = null;
                 Assert.Equal(0, ReadAt(cMgr, 1, 1, ref ucBody));
                 Assert.Equal(Body(2), ucBody);
@@ -353,7 +305,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iDataID = WriteData(cMgr, "a.dat", 2);
                 Label(cMgr, "L1", 1);
                 Label(cMgr, "L2", 2);
@@ -361,13 +313,13 @@ namespace NorviLia.Tests
                 DateTime dtOld = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 foreach (string szName in szFiles)
                 {
-                    File.SetLastWriteTimeUtc(Path.Combine(Project(t), szName), dtOld);
+                    File.SetLastWriteTimeUtc(Path.Combine(TestProject.ProjectPath(t), szName), dtOld);
                 }
                 Assert.Equal(0, cMgr.CleanLabelID());
                 Assert.Equal(0, cMgr.CleanStoredHistoryID());
                 foreach (string szName in szFiles)
                 {
-                    Assert.Equal(dtOld, File.GetLastWriteTimeUtc(Path.Combine(Project(t), szName)));
+                    Assert.Equal(dtOld, File.GetLastWriteTimeUtc(Path.Combine(TestProject.ProjectPath(t), szName)));
                 }
 
                 uint uiSize = 0;
@@ -384,20 +336,14 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 WriteData(cMgr, "a.dat", 2);
-                DSSECURITYLEVEL.D_SecuritylevelRow rowLevel = new DSSECURITYLEVEL().D_Securitylevel.NewD_SecuritylevelRow();
-                rowLevel.szName = "Admins";
-                rowLevel.iRank = 1;
-                DSUSER.D_UserRow rowUser = new DSUSER().D_User.NewD_UserRow();
-                rowUser.szName = "admin";
-                rowUser.szPassword = "Passw0rd";
-                Assert.Equal(0, cMgr.SetSecurityModeProject(1, rowLevel, rowUser));
+                Assert.Equal(0, TestProject.SetSecurityMode(cMgr, "Admins", 1, "admin", "Passw0rd"));
 
                 int iLabel1 = Label(cMgr, "L1", 1);
                 int iLabel2 = Label(cMgr, "L2", 2);
                 Assert.Equal("1_dataprotection.xml,1_securitylevel.xml,2_dataprotection.xml,2_securitylevel.xml",
-                    Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
+                    TestProject.Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
                 byte[] ucBody = null;
                 Assert.Equal(0, ReadAt(cMgr, iLabel1, 1, ref ucBody));
                 Assert.Equal(Body(1), ucBody);
@@ -405,10 +351,10 @@ namespace NorviLia.Tests
                 // Deleting L1 drops its snapshot; renumbering L2 to 1 moves its snapshot along.
                 Assert.Equal(0, cMgr.DeleteLabel(iLabel1));
                 Assert.Equal("2_dataprotection.xml,2_securitylevel.xml",
-                    Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
+                    TestProject.Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
                 Assert.Equal(0, cMgr.CleanLabelID());
                 Assert.Equal("1_dataprotection.xml,1_securitylevel.xml",
-                    Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
+                    TestProject.Stored(t, "1_dataprotection.xml", "1_securitylevel.xml", "2_dataprotection.xml", "2_securitylevel.xml"));
                 Assert.Equal(0, ReadAt(cMgr, 1, 2, ref ucBody));
                 Assert.Equal(Body(2), ucBody);
                 Assert.Equal(0, cMgr.CloseProject());

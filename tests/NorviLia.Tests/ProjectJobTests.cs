@@ -9,16 +9,9 @@ namespace NorviLia.Tests
     // copy with users and history, forced open, size optimisation and exclusion flags.
     public class ProjectJobTests
     {
-        // A manager with the home szHome and its workspace "WS1" open.
-        static ECProjectDatabaseManager OpenWorkspace(string szHome)
-        {
-            ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-            Assert.Equal(0, cMgr.CreateWorkspacehome(szHome));
-            Assert.Equal(0, cMgr.OpenWorkspacehome(szHome));
-            Assert.Equal(0, cMgr.CreateWorkspace("WS1"));
-            Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
-            return cMgr;
-        }
+        // The databases of every project folder.
+        static readonly string[] DATABASES = { "projectdatalist.xml", "dataprotection.xml", "checkout.xml", "history.xml",
+            "storedhistory.xml", "label.xml", "labellink.xml", "securitylevel.xml", "user.xml" };
 
         // Every user of the open project, as the user manager reads user.xml.
         static string[] UserNames(ECProjectDatabaseManager cMgr)
@@ -39,25 +32,8 @@ namespace NorviLia.Tests
         {
             int iID = 0;
             Assert.Equal(0, cMgr.CreateProjectdata(0, szName, 0, ref iID));
-            Checkin(cMgr, iID, ucBody);
+            TestProject.CheckIn(cMgr, iID, "c1", ucBody, ECProjectDatabaseManager.WRITEMODE_NEW);
             return iID;
-        }
-
-        // Checks the data out and in again with ucBody over its latest history.
-        static void Checkin(ECProjectDatabaseManager cMgr, int iID, byte[] ucBody)
-        {
-            uint uiSize = 0;
-            byte[] ucOut = null;
-            Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iID, ECDefine.CHECKOUTMODE_CHECKOUTREAD, ref uiSize, ref ucOut));
-            Assert.Equal(0, cMgr.CheckinProjectdata(0, iID, "c1", false, ucBody, ECProjectDatabaseManager.WRITEMODE_NEW));
-        }
-
-        static byte[] ReadData(ECProjectDatabaseManager cMgr, int iID)
-        {
-            uint uiSize = 0;
-            byte[] ucBody = null;
-            Assert.Equal(0, cMgr.ReadProjectdata(iID, ref uiSize, ref ucBody));
-            return ucBody;
         }
 
         [Fact]
@@ -65,13 +41,12 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal(0, cMgr.CreateProject("P2", 2));
                 foreach (string szProject in new string[] { "P1", "P2" })
                 {
-                    foreach (string szName in new string[] { "projectdatalist.xml", "dataprotection.xml", "checkout.xml", "history.xml",
-                        "storedhistory.xml", "label.xml", "labellink.xml", "securitylevel.xml", "user.xml" })
+                    foreach (string szName in DATABASES)
                     {
                         Assert.True(File.Exists(Path.Combine(t.Sub("home"), "WS1", szProject, szName)), szProject + "/" + szName);
                     }
@@ -104,7 +79,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal((int)ECErrorDef.Code.INVALID_PROJECT_NAME, cMgr.CreateProject("P|1", 1));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal((int)ECErrorDef.Code.PROJECT_ALREADY_EXIST, cMgr.CreateProject("P1", 1));
@@ -119,16 +94,17 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
-                string szProject = Path.Combine(t.Sub("home"), "WS1", "P1");
+                string szProject = TestProject.ProjectPath(t);
 
                 Assert.Equal(0, cMgr.OpenProject("P1"));
                 Assert.NotEqual((byte)'<', File.ReadAllBytes(Path.Combine(szProject, "user.xml"))[0]);
                 Assert.NotEqual((byte)'<', File.ReadAllBytes(Path.Combine(szProject, "securitylevel.xml"))[0]);
                 Assert.Equal(new string[] { "Administrator" }, UserNames(cMgr));
                 Assert.Equal(0, cMgr.CloseProject());
-                Assert.Empty(Directory.GetFiles(szProject, "*dup"));
+                // the databases stay, and no lock file
+                Assert.Equal(DATABASES.OrderBy(s => s, System.StringComparer.Ordinal), Directory.GetFileSystemEntries(szProject).Select(Path.GetFileName).OrderBy(s => s, System.StringComparer.Ordinal));
 
                 DSPROJECT.D_ProjectRow rowInfo = null;
                 Assert.Equal(0, cMgr.GetProjectInfo("P1", ref rowInfo));
@@ -143,9 +119,9 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
-                string szLevel = Path.Combine(t.Sub("home"), "WS1", "P1", "securitylevel.xml");
+                string szLevel = Path.Combine(TestProject.ProjectPath(t), "securitylevel.xml");
                 DSSECURITYLEVEL dsOld = new DSSECURITYLEVEL();
                 dsOld.ReadXml(szLevel);
                 DSSECURITYLEVEL.D_SecuritylevelRow rowAdmins = (DSSECURITYLEVEL.D_SecuritylevelRow)dsOld.D_Securitylevel.Rows[0];
@@ -175,7 +151,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal(0, cMgr.CreateProject("P2", 1));
                 Assert.Equal((int)ECErrorDef.Code.NOT_EXIST_PROJECT, cMgr.OpenProject("nope"));
@@ -190,9 +166,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
-                Assert.Equal(0, cMgr.CreateProject("P1", 1));
-                Assert.Equal(0, cMgr.OpenProject("P1"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iData = WriteData(cMgr, "D1", new byte[] { 1, 2, 3 });
                 Assert.Equal((int)ECErrorDef.Code.OPEN_PROJECT_SAME_NAME, cMgr.RenameProject("P1", "Q1"));
                 Assert.Equal(0, cMgr.CloseProject());
@@ -209,7 +183,7 @@ namespace NorviLia.Tests
                 Assert.Equal("R1", Assert.Single(rowProject).szName);
 
                 Assert.Equal(0, cMgr.OpenProject("R1"));
-                Assert.Equal(new byte[] { 1, 2, 3 }, ReadData(cMgr, iData));
+                Assert.Equal(new byte[] { 1, 2, 3 }, TestProject.Read(cMgr, iData));
             }
         }
 
@@ -218,7 +192,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal(0, cMgr.CreateProject("P2", 1));
                 Assert.Equal(0, cMgr.OpenProject("P1"));
@@ -245,10 +219,10 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 // A project folder copied in from another workspace
-                ECProjectDatabaseManager cOther = OpenWorkspace(t.Sub("other"));
+                ECProjectDatabaseManager cOther = TestProject.CreateWorkspace(t.Sub("other"));
                 Assert.Equal(0, cOther.CreateProject("X1", 2));
                 string szWorkspace = Path.Combine(t.Sub("home"), "WS1");
                 Directory.Move(Path.Combine(t.Sub("other"), "WS1", "X1"), Path.Combine(szWorkspace, "X1"));
@@ -279,25 +253,23 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 2));
                 Assert.Equal((int)ECErrorDef.Code.NOT_OPEN_CURRENT_PROJECT, cMgr.CopyProjectWithUserHistory(t.Sub("ref"), "RW", "C1"));
                 Assert.False(Directory.Exists(t.Sub("ref")));
                 Assert.Equal(0, cMgr.OpenProject("P1"));
                 int iData = WriteData(cMgr, "D1", new byte[] { 7, 8, 9 });
-                string szHistory = File.ReadAllText(Path.Combine(t.Sub("home"), "WS1", "P1", "history.xml"));
+                string szHistory = File.ReadAllText(Path.Combine(TestProject.ProjectPath(t), "history.xml"));
 
                 Assert.Equal(0, cMgr.CopyProjectWithUserHistory(t.Sub("ref"), "RW", "C1"));
 
-                ECProjectDatabaseManager cRef = new ECProjectDatabaseManager();
-                Assert.Equal(0, cRef.OpenWorkspacehome(t.Sub("ref")));
-                Assert.Equal(0, cRef.OpenWorkspace("RW"));
+                ECProjectDatabaseManager cRef = TestProject.OpenWorkspace(t.Sub("ref"), "RW");
                 DSPROJECT.D_ProjectRow rowInfo = null;
                 Assert.Equal(0, cRef.GetProjectInfo("C1", ref rowInfo));
                 Assert.Equal(2, rowInfo.iProjectAttributeID);
                 Assert.Equal(0, cRef.OpenProject("C1"));
                 Assert.Equal(UserNames(cMgr), UserNames(cRef));
-                Assert.Equal(new byte[] { 7, 8, 9 }, ReadData(cRef, iData));
+                Assert.Equal(new byte[] { 7, 8, 9 }, TestProject.Read(cRef, iData));
                 Assert.Equal(szHistory, File.ReadAllText(Path.Combine(t.Sub("ref"), "RW", "C1", "history.xml")));
             }
         }
@@ -307,20 +279,18 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
-                Assert.Equal(0, cMgr.CreateProject("P1", 1));
-                Assert.Equal(0, cMgr.OpenProject("P1"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iData = WriteData(cMgr, "D1", new byte[] { 4, 5 });
                 Assert.Equal(0, cMgr.CloseProject());
 
                 ECProjectDatabaseManager cForce = new ECProjectDatabaseManager();
                 Assert.Equal((int)RETURN_INFO.FILE_NOT_FOUND, cForce.OpenProjectForcibly(Path.Combine(t.Sub("home"), "WS1"), 1));
-                Assert.Equal(0, cForce.OpenProjectForcibly(Path.Combine(t.Sub("home"), "WS1", "P1"), 1));
+                Assert.Equal(0, cForce.OpenProjectForcibly(TestProject.ProjectPath(t), 1));
                 DSPROJECTDATA.D_ProjectdataRow[] rowData = null;
                 bool[] bCheckout = null;
                 Assert.Equal(0, cForce.GetProjectdataList(true, ref rowData, ref bCheckout));
                 Assert.Equal("D1", Assert.Single(rowData).szName);
-                Assert.Equal(new byte[] { 4, 5 }, ReadData(cForce, iData));
+                Assert.Equal(new byte[] { 4, 5 }, TestProject.Read(cForce, iData));
             }
         }
 
@@ -329,7 +299,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenWorkspace(t.Sub("home"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal((int)RETURN_INFO.PROJECT_NOT_OPEN, cMgr.OptimizeProjectSize());
                 Assert.Equal(0, cMgr.OpenProject("P1"));
@@ -338,14 +308,14 @@ namespace NorviLia.Tests
                 int iD1 = WriteData(cMgr, "D1", ucBig);
                 int iD2 = WriteData(cMgr, "D2", ucBig);
                 // Overwriting with fewer bytes leaves free space in _hdb
-                Checkin(cMgr, iD1, new byte[] { 1, 2, 3 });
-                string szHdb = Path.Combine(t.Sub("home"), "WS1", "P1", "_hdb");
+                TestProject.CheckIn(cMgr, iD1, "c1", new byte[] { 1, 2, 3 }, ECProjectDatabaseManager.WRITEMODE_NEW);
+                string szHdb = Path.Combine(TestProject.ProjectPath(t), "_hdb");
                 long lBefore = new FileInfo(szHdb).Length;
 
                 Assert.Equal(0, cMgr.OptimizeProjectSize());
                 Assert.True(new FileInfo(szHdb).Length < lBefore - 150000);
-                Assert.Equal(new byte[] { 1, 2, 3 }, ReadData(cMgr, iD1));
-                Assert.Equal(ucBig, ReadData(cMgr, iD2));
+                Assert.Equal(new byte[] { 1, 2, 3 }, TestProject.Read(cMgr, iD1));
+                Assert.Equal(ucBig, TestProject.Read(cMgr, iD2));
             }
         }
 

@@ -15,35 +15,17 @@ namespace NorviLia.Tests
         private const int PERFORCE = ECProjectDatabaseManager.CHECKOUTMODE_PERFORCE;
         private const int STORED = ECProjectDatabaseManager.WRITEMODE_STORED;
 
-        // An open project P1 at t/home/WS1/P1.
-        private static ECProjectDatabaseManager OpenProject(TempFolder t)
-        {
-            ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-            Assert.Equal(0, cMgr.CreateWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.OpenWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cMgr.CreateWorkspace("WS1"));
-            Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
-            Assert.Equal(0, cMgr.CreateProject("P1", 1));
-            Assert.Equal(0, cMgr.OpenProject("P1"));
-            return cMgr;
-        }
-
-        private static string ProjectPath(TempFolder t)
-        {
-            return Path.Combine(t.Sub("home"), "WS1", "P1");
-        }
-
         [Fact]
         public void CreateProjectdataAndLookItUp()
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iD1 = 0, iF1 = 0;
                 Assert.Equal(0, cMgr.CreateProjectdata(0, "D1", ATTR, ref iD1));
                 Assert.Equal(0, cMgr.CreateProjectdataWithFile("F1.txt", ATTR_HIGH, ref iF1));
                 Assert.NotEqual(iD1, iF1);
-                Assert.Equal(0, new FileInfo(Path.Combine(ProjectPath(t), "F1.txt")).Length);
+                Assert.Equal(0, new FileInfo(Path.Combine(TestProject.ProjectPath(t), "F1.txt")).Length);
                 Assert.Equal(0, Assert.Single(Histories(t, "history.xml", iF1)).iFileSize);
                 Assert.Empty(Histories(t, "history.xml", iD1));
 
@@ -78,7 +60,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iD1 = 0, iID = 0;
                 Assert.Equal(0, cMgr.CreateProjectdata(0, "D1", ATTR, ref iD1));
                 Assert.Equal(ECErrorDefine.ESDB2_PROJECTDATANAMEWRONG_ERR, cMgr.CreateProjectdata(0, "D*1", ATTR, ref iID));
@@ -90,7 +72,7 @@ namespace NorviLia.Tests
                 bool[] abCheckout = null;
                 Assert.Equal(0, cMgr.GetProjectdataList(false, ref rows, ref abCheckout));
                 Assert.Equal(iD1, Assert.Single(rows).iID);
-                Assert.Empty(Directory.GetFiles(ProjectPath(t), "F*"));
+                Assert.Empty(Directory.GetFiles(TestProject.ProjectPath(t), "F*"));
             }
         }
 
@@ -98,17 +80,8 @@ namespace NorviLia.Tests
         private static DSHISTORY.D_HistoryRow[] Histories(TempFolder t, string szFile, int iProjectdataID)
         {
             DSHISTORY ds = new DSHISTORY();
-            ds.ReadXml(Path.Combine(ProjectPath(t), szFile), System.Data.XmlReadMode.IgnoreSchema);
+            ds.ReadXml(Path.Combine(TestProject.ProjectPath(t), szFile), System.Data.XmlReadMode.IgnoreSchema);
             return (DSHISTORY.D_HistoryRow[])ds.D_History.Select("iProjectdataID = " + iProjectdataID, "iID");
-        }
-
-        private static byte[] Read(ECProjectDatabaseManager cMgr, int iID)
-        {
-            uint uiSize = 0;
-            byte[] ab = null;
-            Assert.Equal(0, cMgr.ReadProjectdata(iID, ref uiSize, ref ab));
-            Assert.Equal((uint)ab.Length, uiSize);
-            return ab;
         }
 
         private static bool IsCheckedOut(ECProjectDatabaseManager cMgr, int iID)
@@ -124,7 +97,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iD1 = 0;
                 Assert.Equal(0, cMgr.CreateProjectdata(0, "D1", ATTR, ref iD1));
                 uint uiSize = 0;
@@ -138,8 +111,8 @@ namespace NorviLia.Tests
                 byte[] ab1 = new byte[] { 1, 2, 3, 250 };
                 Assert.Equal(0, cMgr.CheckinProjectdata(0, iD1, "c1", false, ab1, STORED));
                 Assert.False(IsCheckedOut(cMgr, iD1));
-                Assert.Equal(ab1, Read(cMgr, iD1));
-                Assert.True(File.Exists(Path.Combine(ProjectPath(t), "_hdb")));
+                Assert.Equal(ab1, TestProject.Read(cMgr, iD1));
+                Assert.True(File.Exists(Path.Combine(TestProject.ProjectPath(t), "_hdb")));
                 Assert.Equal("c1", Assert.Single(Histories(t, "history.xml", iD1)).szComment);
                 Assert.Equal("c1", Assert.Single(Histories(t, "storedhistory.xml", iD1)).szComment);
 
@@ -147,7 +120,7 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iD1, NORMAR, ref uiSize, ref ab));
                 Assert.Equal(ab1, ab);
                 Assert.Equal(0, cMgr.CheckinProjectdata(0, iD1, "c2", false, ab2, STORED));
-                Assert.Equal(ab2, Read(cMgr, iD1));
+                Assert.Equal(ab2, TestProject.Read(cMgr, iD1));
                 Assert.Equal(2, Histories(t, "storedhistory.xml", iD1).Length);
                 Assert.Equal("c2", Assert.Single(Histories(t, "history.xml", iD1)).szComment);
 
@@ -155,7 +128,7 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iD1, PERFORCE, ref uiSize, ref ab));
                 Assert.Equal(0, cMgr.WriteProjectdata(0, iD1, ab3, "w", ECProjectDatabaseManager.WRITEMODE_NEW));
                 Assert.True(IsCheckedOut(cMgr, iD1));
-                Assert.Equal(ab3, Read(cMgr, iD1));
+                Assert.Equal(ab3, TestProject.Read(cMgr, iD1));
                 Assert.Equal(2, Histories(t, "storedhistory.xml", iD1).Length);
                 Assert.Equal(0, cMgr.CloseProject());
             }
@@ -165,11 +138,8 @@ namespace NorviLia.Tests
         private static int CreateD1(ECProjectDatabaseManager cMgr, byte[] ab)
         {
             int iD1 = 0;
-            uint uiSize = 0;
-            byte[] abOut = null;
             Assert.Equal(0, cMgr.CreateProjectdata(0, "D1", ATTR, ref iD1));
-            Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iD1, PERFORCE, ref uiSize, ref abOut));
-            Assert.Equal(0, cMgr.CheckinProjectdata(0, iD1, "c1", false, ab, STORED));
+            TestProject.CheckIn(cMgr, iD1, "c1", ab, STORED);
             return iD1;
         }
 
@@ -178,7 +148,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 byte[] ab1 = new byte[] { 1, 2, 3 };
                 int iD1 = CreateD1(cMgr, ab1);
                 uint uiSize = 0;
@@ -186,9 +156,9 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CheckoutProjectdata(0, true, iD1, NORMAR, ref uiSize, ref ab));
                 Assert.Equal(0, cMgr.CheckoutCancel(0, iD1));
                 Assert.False(IsCheckedOut(cMgr, iD1));
-                Assert.Equal(ab1, Read(cMgr, iD1));
+                Assert.Equal(ab1, TestProject.Read(cMgr, iD1));
                 Assert.Equal(ECErrorDefine.ESDB2_PROJECTDATANOTCHECKOUTED_ERR, cMgr.CheckinProjectdata(0, iD1, "c2", false, new byte[] { 4 }, STORED));
-                Assert.Equal(ab1, Read(cMgr, iD1));
+                Assert.Equal(ab1, TestProject.Read(cMgr, iD1));
                 Assert.Equal(0, cMgr.CloseProject());
             }
         }
@@ -198,7 +168,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iD1 = CreateD1(cMgr, new byte[] { 1, 2, 3 });
                 int iF1 = 0;
                 Assert.Equal(0, cMgr.CreateProjectdataWithFile("F1.txt", ATTR, ref iF1));
@@ -219,8 +189,8 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.GetProjectdataInfo(iD1, ref row, ref bCheckout));
                 Assert.Equal("D2", row.szName);
                 Assert.Equal(0, cMgr.RenameProjectdata(iF1, "F2.txt"));
-                Assert.False(File.Exists(Path.Combine(ProjectPath(t), "F1.txt")));
-                Assert.True(File.Exists(Path.Combine(ProjectPath(t), "F2.txt")));
+                Assert.False(File.Exists(Path.Combine(TestProject.ProjectPath(t), "F1.txt")));
+                Assert.True(File.Exists(Path.Combine(TestProject.ProjectPath(t), "F2.txt")));
 
                 // Mode 1 with no label removes the row and its stored history.
                 Assert.Equal(0, cMgr.DeleteProjectdata(0, iD1, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
@@ -236,7 +206,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 int iD1 = 0, iD2 = 0;
                 Assert.Equal(0, cMgr.CreateProjectdata(0, "D1", ATTR, ref iD1));
                 Assert.Equal(0, cMgr.CreateProjectdata(0, "D2", ATTR, ref iD2));
@@ -259,17 +229,10 @@ namespace NorviLia.Tests
         // level "Readers" (rank 500, no create right) with user bob, logged in through cBob.
         private static ECProjectDatabaseManager SecureProject(TempFolder t, ref ECProjectDatabaseManager cBob)
         {
-            ECProjectDatabaseManager cMgr = OpenProject(t);
-            DSSECURITYLEVEL dsLevel = new DSSECURITYLEVEL();
-            DSSECURITYLEVEL.D_SecuritylevelRow rowAdmins = dsLevel.D_Securitylevel.NewD_SecuritylevelRow();
-            rowAdmins.szName = "Admins";
-            rowAdmins.iRank = 1000;
-            DSUSER.D_UserRow rowAdmin = new DSUSER().D_User.NewD_UserRow();
-            rowAdmin.szName = "admin";
-            rowAdmin.szPassword = "Admin123";
-            Assert.Equal(0, cMgr.SetSecurityModeProject(1, rowAdmins, rowAdmin));
+            ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
+            Assert.Equal(0, TestProject.SetSecurityMode(cMgr, "Admins", 1000, "admin", "Admin123"));
 
-            DSSECURITYLEVEL.D_SecuritylevelRow rowReaders = dsLevel.D_Securitylevel.NewD_SecuritylevelRow();
+            DSSECURITYLEVEL.D_SecuritylevelRow rowReaders = new DSSECURITYLEVEL().D_Securitylevel.NewD_SecuritylevelRow();
             rowReaders.szName = "Readers";
             rowReaders.iRank = 500;
             rowReaders.bAdminPermission = false;
@@ -281,9 +244,7 @@ namespace NorviLia.Tests
             Assert.Equal(0, cMgr.GetSecuritylevelList(ref aLevel));
             Assert.Equal(0, cMgr.CreateUser(1, 0, "bob", "Bob12345", Array.Find(aLevel, r => r.szName == "Readers").iID));
 
-            cBob = new ECProjectDatabaseManager();
-            Assert.Equal(0, cBob.OpenWorkspacehome(t.Sub("home")));
-            Assert.Equal(0, cBob.OpenWorkspace("WS1"));
+            cBob = TestProject.OpenWorkspace(t.Sub("home"), "WS1");
             Assert.Equal(0, cBob.OpenProject("P1"));
             Assert.Equal(0, cBob.Login("bob", "Bob12345"));
             return cMgr;
@@ -304,7 +265,7 @@ namespace NorviLia.Tests
                 DSUSER.D_UserRow rowAdmin = null;
                 Assert.Equal(0, cMgr.GetUserInfo("admin", ref rowAdmin));
                 DSCHECKOUT dsCheckout = new DSCHECKOUT();
-                dsCheckout.ReadXml(Path.Combine(ProjectPath(t), "checkout.xml"), System.Data.XmlReadMode.IgnoreSchema);
+                dsCheckout.ReadXml(Path.Combine(TestProject.ProjectPath(t), "checkout.xml"), System.Data.XmlReadMode.IgnoreSchema);
                 DSCHECKOUT.L_CheckoutRow rowMark = (DSCHECKOUT.L_CheckoutRow)Assert.Single(dsCheckout.L_Checkout.Rows);
                 Assert.Equal(iD1, rowMark.iProjectdataID);
                 Assert.Equal(rowAdmin.iID, rowMark.iUserID);
@@ -317,7 +278,7 @@ namespace NorviLia.Tests
 
                 byte[] ab1 = new byte[] { 5, 6, 7 };
                 Assert.Equal(0, cMgr.CheckinProjectdata(0, iD1, "c1", false, ab1, STORED));
-                Assert.Equal(ab1, Read(cBob, iD1));
+                Assert.Equal(ab1, TestProject.Read(cBob, iD1));
                 Assert.Equal(0, cBob.CheckoutProjectdata(0, true, iD1, NORMAR, ref uiSize, ref ab));
                 Assert.Equal(ab1, ab);
                 Assert.Equal(ECErrorDefine.ESDB2_PROJECTDATACHECKOUTED_ERR, cMgr.CheckoutProjectdata(0, true, iD1, PERFORCE, ref uiSize, ref ab));
@@ -341,14 +302,14 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.DeleteProjectdata(0, iD2, ECDefine.ESPRJ2_TEMPORARYDELETE));
                 Assert.Equal(ECErrorDefine.ESDB2_DATACREATENOTPERMIT_ERR, cBob.RestoreProjectdata(iD2));
                 Assert.Equal(0, cMgr.RestoreProjectdata(iD2));
-                Assert.Equal(ab1, Read(cBob, iD1));
+                Assert.Equal(ab1, TestProject.Read(cBob, iD1));
 
                 // New data gives every level the rights of the level above it, so the made input
                 // takes the read right of "Readers" away in dataprotection.xml.
                 DSSECURITYLEVEL.D_SecuritylevelRow[] aLevel = null;
                 Assert.Equal(0, cMgr.GetSecuritylevelList(ref aLevel));
                 int iReaders = Array.Find(aLevel, r => r.szName == "Readers").iID;
-                string szProtection = Path.Combine(ProjectPath(t), "dataprotection.xml");
+                string szProtection = Path.Combine(TestProject.ProjectPath(t), "dataprotection.xml");
                 DSPROJECTDATAPROTECTION ds = new DSPROJECTDATAPROTECTION();
                 ds.ReadXml(szProtection, System.Data.XmlReadMode.IgnoreSchema);
                 DSPROJECTDATAPROTECTION.L_ProjectdataProtectionRow rowRight = (DSPROJECTDATAPROTECTION.L_ProjectdataProtectionRow)
@@ -362,7 +323,7 @@ namespace NorviLia.Tests
                 Assert.Null(ab);
                 Assert.Equal(ECErrorDefine.ESDB2_DATAREADNOTPERMIT_ERR, cBob.CheckoutProjectdata(0, true, iD1, NORMAR, ref uiSize, ref ab));
                 Assert.False(IsCheckedOut(cMgr, iD1));
-                Assert.Equal(ab1, Read(cMgr, iD1));
+                Assert.Equal(ab1, TestProject.Read(cMgr, iD1));
                 Assert.Equal(0, cBob.CloseProject());
                 Assert.Equal(0, cMgr.CloseProject());
             }
@@ -373,7 +334,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenProject(t);
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
                 byte[] ab1 = new byte[] { 1 };
                 int iD1 = CreateD1(cMgr, ab1);
 

@@ -14,35 +14,11 @@ namespace NorviLia.Tests
         private const string SYSTEMUSER = "system-user-name-of-at-least-33-chars";
         private const string SYSTEMPASSWORD = "system-password-of-at-least-33-chars";
 
-        // An open project P1 in workspace WS1 of a fresh home.
-        private static ECProjectDatabaseManager OpenProject(TempFolder t)
-        {
-            ECProjectDatabaseManager cMgr = new ECProjectDatabaseManager();
-            Ok(cMgr.CreateWorkspacehome(t.Sub("home")));
-            Ok(cMgr.OpenWorkspacehome(t.Sub("home")));
-            Ok(cMgr.CreateWorkspace("WS1"));
-            Ok(cMgr.OpenWorkspace("WS1"));
-            Ok(cMgr.CreateProject("P1", 1));
-            Ok(cMgr.OpenProject("P1"));
-            return cMgr;
-        }
-
-        private static int SetSecurityMode(ECProjectDatabaseManager cMgr, string szLevel, int iRank, string szUser, string szPassword)
-        {
-            DSSECURITYLEVEL.D_SecuritylevelRow rowLevel = new DSSECURITYLEVEL().D_Securitylevel.NewD_SecuritylevelRow();
-            rowLevel.szName = szLevel;
-            rowLevel.iRank = iRank;
-            DSUSER.D_UserRow rowUser = new DSUSER().D_User.NewD_UserRow();
-            rowUser.szName = szUser;
-            rowUser.szPassword = szPassword;
-            return cMgr.SetSecurityModeProject(1, rowLevel, rowUser);
-        }
-
         // An open project in security mode, "admin"/"pw" of level "Managers" (rank 100) logged in.
         private static ECProjectDatabaseManager OpenSecureProject(TempFolder t)
         {
-            ECProjectDatabaseManager cMgr = OpenProject(t);
-            Ok(SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
+            ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
+            Ok(TestProject.SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
             return cMgr;
         }
 
@@ -88,7 +64,7 @@ namespace NorviLia.Tests
 
         private static string ProjectFile(TempFolder t, string szName)
         {
-            return Path.Combine(t.Sub("home"), "WS1", "P1", szName);
+            return Path.Combine(TestProject.ProjectPath(t), szName);
         }
 
         // The rows of a database file that match szFilter, read from disk.
@@ -141,16 +117,10 @@ namespace NorviLia.Tests
             return aszName;
         }
 
-        // Whether the label's security levels and data protection are kept in the project's _storedhdb.
-        private static bool LabelHasStoredSecurity(TempFolder t, int iLabelID, string szSub)
+        // The label's security levels and data protection that the project's _storedhdb keeps.
+        private static string StoredSecurity(TempFolder t, int iLabelID)
         {
-            bool bLevel = false, bProtection = false;
-            Directory.CreateDirectory(t.Sub(szSub));
-            Assert.True(new ECDirectorySupport().Decompress(ProjectFile(t, "_storedhdb"), t.Sub(szSub)));
-            new StructuredUtil.ECStructuredUtil().Exists(Path.Combine(t.Sub(szSub), "_storedhdb"), iLabelID + "_securitylevel.xml", ref bLevel);
-            new StructuredUtil.ECStructuredUtil().Exists(Path.Combine(t.Sub(szSub), "_storedhdb"), iLabelID + "_dataprotection.xml", ref bProtection);
-            Assert.Equal(bLevel, bProtection);
-            return bLevel;
+            return TestProject.Stored(t, iLabelID + "_securitylevel.xml", iLabelID + "_dataprotection.xml");
         }
 
         // No lock file is left behind in the workspace or project folder.
@@ -164,13 +134,13 @@ namespace NorviLia.Tests
         {
             string szSystem = ECUserManager.SYSTEMUSER_DNAVIZERO;
             using TempFolder t = new TempFolder();
-            ECProjectDatabaseManager cMgr = OpenProject(t);
+            ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
             int iData = 0, iAdminData = 0;
             Ok(cMgr.CreateProjectdataWithFile("d1.txt", 0, ref iData));
             Ok(cMgr.CreateSystemSecuritylevel(SYSTEMLEVEL));
             Ok(cMgr.CreateSystemUser(szSystem, SYSTEMPASSWORD, Level(t, SYSTEMLEVEL).iID));
 
-            Ok(SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
+            Ok(TestProject.SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
             Assert.True(IsUserManaged(t));
             DSSECURITYLEVEL.D_SecuritylevelRow rowLevel = Level(t, "Managers");
             Assert.Equal(100, rowLevel.iRank);
@@ -191,14 +161,14 @@ namespace NorviLia.Tests
             Ok(cMgr.CreateLabel("L1", "c", ref iLabel));
             Assert.Equal(iAdminData, One<DSHISTORY.D_HistoryRow>(t, "history.xml", new DSHISTORY(), "iEditor = " + rowUser.iID).iProjectdataID);
 
-            Assert.Equal((int)INTERFACE_RESULT_CODE.ELECPRJMGR_ALREADYUSERMANAGED, SetSecurityMode(cMgr, "Other", 50, "other", "x"));
+            Assert.Equal((int)INTERFACE_RESULT_CODE.ELECPRJMGR_ALREADYUSERMANAGED, TestProject.SetSecurityMode(cMgr, "Other", 50, "other", "x"));
             Ok(cMgr.Logout());
             Ok(cMgr.SystemLogin(szSystem, szSystem));
             Ok(cMgr.SystemLogout());
             Assert.Equal(ErrorCode.PROJECTDATABASE2_RESETSECURITYMODE_USERPASSWORD_ERROR, cMgr.ResetSecurityModeProject("admin", "bad"));
             Assert.True(IsUserManaged(t));
 
-            Assert.True(LabelHasStoredSecurity(t, iLabel, "before"));
+            Assert.Equal(iLabel + "_securitylevel.xml," + iLabel + "_dataprotection.xml", StoredSecurity(t, iLabel));
             Ok(cMgr.ResetSecurityModeProject("admin", "pw"));
             Assert.False(IsUserManaged(t));
             Assert.Equal(0, CurrentUser(cMgr));
@@ -217,12 +187,12 @@ namespace NorviLia.Tests
             // the references to the removed admin are cleared
             Assert.Equal(0, One<DSPROJECTDATA.D_ProjectdataRow>(t, "projectdatalist.xml", new DSPROJECTDATA(), "iID = " + iAdminData).iCreaterID);
             Assert.Equal(0, One<DSHISTORY.D_HistoryRow>(t, "history.xml", new DSHISTORY(), "iProjectdataID = " + iAdminData).iEditor);
-            Assert.False(LabelHasStoredSecurity(t, iLabel, "after"));
+            Assert.Empty(StoredSecurity(t, iLabel));
             Assert.Equal(ECErrorDefine.ESDB2_NOTOPENUSERMANEGEDPROJECT_ERR, cMgr.Login("admin", "pw"));
             Ok(cMgr.SystemLogin(szSystem, szSystem));
             Ok(cMgr.SystemLogout());
             // and it can be put into security mode again
-            Ok(SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
+            Ok(TestProject.SetSecurityMode(cMgr, "Managers", 100, "admin", "pw"));
             AssertNoLocks(t);
         }
 

@@ -259,8 +259,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cMgr = OpenHome(t, "WS1");
-                Assert.Equal(0, cMgr.OpenWorkspace("WS1"));
+                ECProjectDatabaseManager cMgr = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cMgr.CreateProject("P1", 1));
                 Assert.Equal(0, cMgr.CloseWorkspace());
 
@@ -310,8 +309,7 @@ namespace NorviLia.Tests
         {
             using (TempFolder t = new TempFolder())
             {
-                ECProjectDatabaseManager cSrc = OpenHome(t, "WS1");
-                Assert.Equal(0, cSrc.OpenWorkspace("WS1"));
+                ECProjectDatabaseManager cSrc = TestProject.CreateWorkspace(t.Sub("home"));
                 Assert.Equal(0, cSrc.CreateProject("P1", 1));
                 Assert.Equal(0, cSrc.CloseWorkspacehome());
 
