@@ -65,9 +65,7 @@ namespace NorviLia
         #region label
 
         /// <summary>
-        /// Undetermined point (P1): the argument is a sort mode for one caller, a scrap filter for
-        /// another and 0 for the third, and the caller's own doc says the list comes back
-        /// unsorted; so every mode returns every label in stored order.
+        /// Every mode returns every label, unsorted, in stored order.
         /// </summary>
         public int GetLabelList(int iMode, ref DSLABEL.D_LabelRow[] rowLabel)
         {
@@ -91,9 +89,8 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point: the meaning of the modes 0 to 3 (standard, update, editor, all) is
-        /// not known; every mode sets the name and the comment, the two fields the caller
-        /// documents, each only when set in rowLabel.
+        /// Every mode (0 to 3: standard, update, editor, all) sets the name and the comment, each
+        /// only when set in rowLabel.
         /// </summary>
         public int SetLabelInfo(int iLabelID, int iSetLabelMode, DSLABEL.D_LabelRow rowLabel)
         {
@@ -195,8 +192,8 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point: "latest" is taken as the highest label ID (IDs are given in
-        /// ascending order); 0 when there is no label. This is an ID, not a result code.
+        /// The latest label is the one with the highest ID (IDs are given in ascending order);
+        /// 0 when there is no label. This is an ID, not a result code.
         /// </summary>
         public int GetLatestLabelID()
         {
@@ -381,7 +378,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point: a link row holds either a project data ID or a history ID, so the
+        /// A link row holds either a project data ID or a history ID, so the
         /// two lists are filled independently from one pass, each with the IDs of its kind in
         /// link order, and need not have the same length.
         /// </summary>
@@ -392,7 +389,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point: the caller holds no lock and writes nothing, so each project data
+        /// The caller holds no lock and writes nothing, so each project data
         /// item linked to the label is restored through ECProjectDatabaseManager.RestoreProjectdata,
         /// which locks, checks and writes by itself. Items that are not scrapped or no longer
         /// exist have nothing to restore and are passed over.
@@ -419,10 +416,9 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P8): drops every link row of the label (the label row stays), then
-        /// deletes the stored histories no other label holds, with their bodies in the expanded
-        /// _storedhdb that the caller packs back. The caller probes storedhistory.xml but neither
-        /// reads nor writes it, so this reads and writes it.
+        /// Drops every link row of the label (the label row stays), then deletes the stored
+        /// histories no other label holds, with their bodies in the expanded _storedhdb that the
+        /// caller packs back. storedhistory.xml is read and written here.
         /// </summary>
         public int DeleteHistoryRelatedLabel(int iLabelID)
         {

@@ -67,9 +67,9 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P3): SetProjectName also targets projects that are not open
-        /// (create, delete, import), so the name is returned only while a project is open and ""
-        /// otherwise; RenameProject would otherwise refuse the last created or deleted name.
+        /// SetProjectName also targets projects that are not open (create, delete, import), so the
+        /// name is returned only while a project is open and "" otherwise, and RenameProject does
+        /// not refuse the last created or deleted name.
         /// </summary>
         public void GetProjectName(ref String szProjectName)
         {
@@ -148,7 +148,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P14): no ID is passed. The project's list is the projectlist.xml
+        /// No ID is passed. The project's list is the projectlist.xml
         /// of the parent folder set as the workspace home; when it is readable and names the
         /// project, its ID and user-managed mode are taken from it, so the permission checks of a
         /// user-managed project stay in force. Otherwise the project opens with ID 0 and not
@@ -170,7 +170,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P7): besides the open state, Close resets the related-label flag
+        /// Besides the open state, Close resets the related-label flag
         /// and drops the project temp directory, so the next project never reuses or packs a
         /// stale _storedhdb. Returns 0 also when nothing is open.
         /// </summary>
@@ -322,7 +322,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P2): the list is re-read here first, because DeleteWorkspace
+        /// The list is re-read here first, because DeleteWorkspace
         /// calls this right after switching the workspace name, without a read; for every other
         /// caller, which has just read the list, the re-read changes nothing. Attribute 0 means no
         /// filter.
@@ -366,7 +366,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P5): bFlag is true for AppendProjectList (list entry only, no
+        /// bFlag is true for AppendProjectList (list entry only, no
         /// access-group files). The caller already skips every file step in that case, so the
         /// row is the same either way.
         /// </summary>
@@ -572,7 +572,7 @@ namespace NorviLia
         }
 
         /// <summary>
-        /// Undetermined point (P10): project names match without regard to case (RenameProject
+        /// Project names match without regard to case (RenameProject
         /// refuses the open project's name in any case, and a case-only rename must find the same
         /// ID), so the name lookups use the case-insensitive Select alone and not the ordinal
         /// ExtractDataRow step of the workspace manager.

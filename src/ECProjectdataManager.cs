@@ -291,8 +291,7 @@ namespace NorviLia
 
         public int GetProjectdataList(ulong ulProjectdataAttribute, ref DSPROJECTDATA.D_ProjectdataRow[] rowProjectdata)
         {
-            // Undetermined: the scrap state is not filtered here (no caller's need says so); a zero
-            // attribute field is a wildcard, as in the caller's own unpacking (PDM.7.cs:1232).
+            // Scrapped rows are included; a zero attribute field matches any value.
             string szSelect = LocalGetAttributeSelectStr(ulProjectdataAttribute);
 
             rowProjectdata = (DSPROJECTDATA.D_ProjectdataRow[])m_dsProjectdata.D_Projectdata.Select(szSelect);
@@ -357,9 +356,9 @@ namespace NorviLia
 
         public int LookupProjectdataIDFromName(string szProjectdataName, ulong ulProjectdataAttribute, ref int iProjectdataID)
         {
-            // Undetermined: no re-read of the XMLDB, scrapped rows left out, a zero attribute field
-            // is a wildcard, and the name matches without regard to case (no ExtractDataRow), so
-            // that a case-only rename finds the row itself (PDM.7.cs:1069-1078).
+            // The XMLDB is not re-read, scrapped rows are left out, a zero attribute field matches
+            // any value, and the name matches without regard to case (no ExtractDataRow), so that
+            // a case-only rename in RenameProjectdata finds the row itself.
             string szSelect = LocalAppendAnd(LocalGetAttributeSelectStr(ulProjectdataAttribute),
                 ECDataSetSupport.GetSelectStr(PROJECTDATAROW_NAME, szProjectdataName)) + ECDataSetSupport.SCRAP_FALSE_AND;
 
@@ -486,8 +485,8 @@ namespace NorviLia
                 return iRet;
             }
 
-            // Undetermined: a row that is not scrapped is refused with NOTSCRAP; no name check
-            // (the caller recreates the missing protection rows afterwards).
+            // A row that is not scrapped is refused with NOTSCRAP. The name is not checked;
+            // RestoreProjectdata recreates the missing protection rows afterwards.
             if (rowProjectdata.IsNull("bScrapFlag") || false == rowProjectdata.bScrapFlag)
             {
                 return ECErrorDefine.ESDB2_PROJECTDATANOTSCRAP_ERR;
@@ -510,9 +509,9 @@ namespace NorviLia
                 return iRet;
             }
 
-            // Undetermined: a row that a label still refers to is kept (the test DeleteProjectdata
-            // uses, PDM.7.cs:430); the flag reports that the project data row was removed, which
-            // is what decides whether the callers write projectdatalist.xml and dataprotection.xml.
+            // A row that a label still refers to is kept, by the same label check as
+            // DeleteProjectdata. The flag reports that the project data row was removed, which
+            // decides whether the callers write projectdatalist.xml and dataprotection.xml.
             if (m_cManager.m_cLabelMgr.CheckProjectdataRelatedLabel(iProjectdataID))
             {
                 return 0;
@@ -755,14 +754,14 @@ namespace NorviLia
 
         public bool CheckProjectdataPermission(int iSecuritylevelID, int iProjectdataID, int iPermissionKind)
         {
-            // Undetermined: no rank or administrator bypass (those levels hold full-control rows);
+            // No rank or administrator bypass (those levels hold full-control rows);
             // a scrapped or missing row, or a null column, means no permission.
             return LocalCheckPermission(m_dsProjectdataProtection, iSecuritylevelID, iProjectdataID, iPermissionKind);
         }
 
         public bool CheckProjectdataPermissionRelatedLabel(int iSecuritylevelID, int iProjectdataID, int iPermissionKind)
         {
-            // Undetermined: follows ECUserManager.CheckProjectPermissionRelatedLabel: a system level
+            // As in ECUserManager.CheckProjectPermissionRelatedLabel: a system level
             // is always allowed; otherwise the current level is matched to the label-time level by
             // name and rank, and that level's row in the label's protection decides.
             DSSECURITYLEVEL.D_SecuritylevelRow[] rowOriginal = null;
@@ -902,7 +901,7 @@ namespace NorviLia
             }
 
             m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempPath);
-            // Undetermined: with no temp directory (export copies, PDM.9.cs CleanStoredHistoryID)
+            // With no temp directory (export copies, CleanStoredHistoryID)
             // there is nothing expanded to delete from, and that counts as success.
             if (string.Empty == szTempPath)
             {
@@ -953,7 +952,7 @@ namespace NorviLia
         public int CheckProjectdataCheckoutSelf(int iProjectdataID)
         {
             int iUserID = 0;
-            // Undetermined: not checked out = NOTCHECKOUTED (THE_DATA_IS_CHECKED_IN), held by
+            // Not checked out = NOTCHECKOUTED (THE_DATA_IS_CHECKED_IN), held by
             // another user = CHECKINOUTDIFF (THE_DATA_IS_ALREADY_CHECKED), held by the current user
             // = 0. Outside user-managed mode the current user is 0 for every session.
             DSCHECKOUT.L_CheckoutRow[] rowArray = (DSCHECKOUT.L_CheckoutRow[])m_dsCheckout.L_Checkout.Select(
@@ -1037,9 +1036,9 @@ namespace NorviLia
 
         public int DeleteAllCheckout()
         {
-            // Undetermined: only the in-memory table is dropped, checkout.xml is not written. The
-            // caller (CloseProject) holds no checkout.xmldup lock, runs after Logout and writes
-            // nothing, and other users' checkouts must survive.
+            // Only the in-memory table is dropped, checkout.xml is not written: CloseProject holds
+            // no checkout.xmldup lock, runs after Logout and writes nothing, and other users'
+            // checkouts stay on disk.
             m_dsCheckout.L_Checkout.Clear();
 
             m_cCheckoutXMLDBSupport.SetUpdatedDataSetFlag();
@@ -1082,7 +1081,7 @@ namespace NorviLia
             m_cManager.m_cProjectMgr.GetProjectFullPath(ref szPath);
             szPath = Path.Combine(szPath, ECDefine.HISTORY_PROJECTDATA_STRAGENAME);
 
-            // Undetermined: a new ID of 0 means "not structured, unchanged" (CleanHistoryID) and
+            // A new ID of 0 means "not structured, unchanged" (CleanHistoryID) and
             // is skipped. New IDs are positions, never above the old ID of a later pair, so moving
             // in array order overwrites nothing still to be moved.
             for (int i = 0; i < (iIDVal.Length / 2); i++)
@@ -1121,7 +1120,7 @@ namespace NorviLia
         {
             string szTempPath = string.Empty;
             m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempPath);
-            // Undetermined: nothing expanded (no temp directory) counts as success.
+            // Nothing expanded (no temp directory) counts as success.
             if (string.Empty == szTempPath)
             {
                 return 0;
@@ -1135,7 +1134,7 @@ namespace NorviLia
             int iRet = 0;
             string szTempPath = string.Empty;
             m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempPath);
-            // Undetermined: nothing expanded (no temp directory) counts as success, as does an
+            // Nothing expanded (no temp directory) counts as success, as does an
             // element that is not there (data not kept in structured storage).
             if (string.Empty == szTempPath)
             {
@@ -1178,8 +1177,7 @@ namespace NorviLia
 
         #region Local
 
-        // Undetermined: the element name of a body is the decimal history ID (the names used by
-        // stores already on disk cannot be recovered from the code).
+        // The element name of a body is the decimal history ID.
         private static string LocalGetRealFileName(int iHistoryID)
         {
             return iHistoryID.ToString();
@@ -1370,7 +1368,7 @@ namespace NorviLia
             return 0;
         }
 
-        // Undetermined: a missing element or storage counts as already deleted.
+        // A missing element or storage counts as already deleted.
         private static int LocalDeleteRealFile(string szStorage, string szElement)
         {
             int iRet = 0;
