@@ -221,8 +221,10 @@ namespace NorviLia
 			int		iRetCode = IRET.NORMAL;
 			// Clears user IDs across the user, projectdata, history, stored history and label
 			// files. It stops while any projectdata is checked out. All five files are locked and
-			// read before anything changes, so a failure leaves them untouched.
+			// read before anything changes, so a failure before the writes leaves them untouched.
+			// Every file is written; the first failed write's code is returned.
 			int		iCurrentUserID = 0;
+			int		iWriteRetCode = IRET.NORMAL;
 			string	szProjectPath = string.Empty;
 
 			//Check Assumptions
@@ -506,25 +508,29 @@ namespace NorviLia
 			}
 
 			//Write User XMLDB
-			m_cUserMgr.WriteUserXMLDB();
+			iRetCode = m_cUserMgr.WriteUserXMLDB();
 
 			//write projectdata
-			m_cProjectdataMgr.WriteProjectdataXMLDB();
+			iWriteRetCode = m_cProjectdataMgr.WriteProjectdataXMLDB();
+			if(IRET.NORMAL == iRetCode)	iRetCode = iWriteRetCode;
 
 			//write history
-			m_cHistoryMgr.WriteXMLDB();
+			iWriteRetCode = m_cHistoryMgr.WriteXMLDB();
+			if(IRET.NORMAL == iRetCode)	iRetCode = iWriteRetCode;
 			//write stored history
-			m_cHistoryMgr.WriteStoredXMLDB();
+			iWriteRetCode = m_cHistoryMgr.WriteStoredXMLDB();
+			if(IRET.NORMAL == iRetCode)	iRetCode = iWriteRetCode;
 
 			//write label
-			m_cLabelMgr.WriteXMLDB();
+			iWriteRetCode = m_cLabelMgr.WriteXMLDB();
+			if(IRET.NORMAL == iRetCode)	iRetCode = iWriteRetCode;
 
 			//Close DupFile
 			m_cDupSupport.CloseAllDupFile(szProjectPath);
 
 
 			//Return
-			return(IRET.NORMAL);
+			return(iRetCode);		//include error, normal
 		}
 
 		//Get Securitylevel-list. only for AccessRight-mode, management-mode-project
@@ -662,12 +668,14 @@ namespace NorviLia
 
 				//Read Securitylevel XMLDB
 				iRetCode = m_cUserMgr.ReadSecuritylevelXMLDB();
-				// On a failed read, locks are released here only in ALLCREATE mode.
+				// On a failed read, ALLCREATE releases every lock, CREATE_DATABASE_ONLY its own.
 				if(IRET.NORMAL != iRetCode)
 				{
 					//Close DupFile
 					if(((int)OperationModeFlag.ALLCREATE) == iOperationMode)
 						m_cDupSupport.CloseAllDupFile(szProjectPath);
+					else
+						m_cDupSupport.CloseDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP);
 
 					//Improve error
 					return(iRetCode);

@@ -1435,7 +1435,7 @@ namespace NorviLia
 					// For _hdb the copy is refused with FILE_ALREADY_EXIST if the destination
 					// already has that entry. Every other entry goes through the plain copy.
 					if ("_hdb" == arraylist[i].ToString() && 
-						true == cDirSupport.CheckFileAttributeOpenEnable(arraylist[i].ToString(), FileMode.Create, FileAccess.Write, ref fileAttributes) )
+						true == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szSrcPath, arraylist[i].ToString()), FileMode.Create, FileAccess.Write, ref fileAttributes) )
 					{
 						/* MDBフォルダの場合 */
 

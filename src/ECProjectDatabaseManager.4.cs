@@ -118,6 +118,10 @@ namespace NorviLia
             }
             else if (2 == iPasswordKind)
             {
+                if (rowProjectAdministrator.IsszPasswordNull())
+                {
+                    return (int)INTERFACE_RESULT_CODE.ELECPRJMGR_INVALID_PASSWORD;
+                }
                 szPlainPassword = rowProjectAdministrator.szPassword;
             }
             else

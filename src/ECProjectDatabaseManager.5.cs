@@ -564,23 +564,23 @@ namespace NorviLia
                 //=========================
                 DSLABEL.D_LabelRow[] cLabelRowArray = null;
                 iRetCode = this.m_cLabelMgr.GetLabelList(ECLabelManager.SCRAPFLAG_OFFSCRAP_SEARCH, ref cLabelRowArray);
-                if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                 // The archive is unpacked and processed only when the label list holds at least
                 // one label. Otherwise it is left as it is.
                 if (1 <= cLabelRowArray.Length)
                 {
-                    if (this.m_cDupSupport.IsOpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); iRetCode = ErrorCode.FILE_BUSY; goto ERROREND; }
-                    if (!this.m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
+                    if (this.m_cDupSupport.IsOpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_BUSY; goto ERROREND; }
+                    if (!this.m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
                     // The archive must be decompressed before the stored security level and
                     // protection entries can be deleted label by label.
                     iRetCode = LocalDecompressStoredHdb(ECStoredhdbManager.SF_FILE);
-                    if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                    if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
                     for (ii = 0; ii < cLabelRowArray.Length; ii++)
                     {
                         //セキュリティレベルリンク削除
                         iRetCode = this.m_cUserMgr.DeleteStoredSecuritylevelXMLDB(cLabelRowArray[ii].iID, ref bCompressRequire);
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                         // bCompressRequire is reported per call, while bOptimizeRequire keeps any
                         // true across all labels. The archive is optimized and recompressed only
                         // if at least one delete asked for it.
@@ -588,7 +588,7 @@ namespace NorviLia
 
                         //プロジェクトデータ保護削除
                         iRetCode = this.m_cProjectdataMgr.DeleteStoredProjectdataProtectionXMLDB(cLabelRowArray[ii].iID, ref bCompressRequire);
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                         if (bCompressRequire) { bOptimizeRequire = true; }
                     }
 
@@ -600,11 +600,11 @@ namespace NorviLia
                         string szProjectTempDirectoryFullPath = string.Empty;
                         this.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szProjectTempDirectoryFullPath);
                         iRetCode = LocalOptimizeHdb(szProjectTempDirectoryFullPath, "_storedhdb");
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
                         //保存ファイル圧縮
                         iRetCode = LocalCompressStoredHdb();
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                     }
                 }
             }

@@ -56,8 +56,14 @@ namespace NorviLia
                         fs.Close();
                         return iRet;
                     }
-                    cProjectdataSet.ReadXml(fs);
-                    fs.Close();
+                    try
+                    {
+                        cProjectdataSet.ReadXml(fs);
+                    }
+                    finally
+                    {
+                        fs.Close();
+                    }
                     DSPROJECTDATA.D_ProjectdataRow[] rowOldProjectdatas = new DSPROJECTDATA.D_ProjectdataRow[0];
                     rowOldProjectdatas = ((DSPROJECTDATA.D_ProjectdataRow[])(cProjectdataSet.D_Projectdata.Select()));
 
@@ -74,8 +80,14 @@ namespace NorviLia
                         fs.Close();
                         return iRet;
                     }
-                    cSecuritylevelSet.ReadXml(fs);
-                    fs.Close();
+                    try
+                    {
+                        cSecuritylevelSet.ReadXml(fs);
+                    }
+                    finally
+                    {
+                        fs.Close();
+                    }
                     DSSECURITYLEVEL.D_SecuritylevelRow[] rowOldSecuritylevels = new DSSECURITYLEVEL.D_SecuritylevelRow[0];
                     rowOldSecuritylevels = ((DSSECURITYLEVEL.D_SecuritylevelRow[])(cSecuritylevelSet.D_Securitylevel.Select()));
                     
@@ -537,8 +549,14 @@ namespace NorviLia
                         fs1.Close();
                         return iRet;
                     }                    
-                    cUserSet.ReadXml(fs1);                    
-                    fs1.Close();
+                    try
+                    {
+                        cUserSet.ReadXml(fs1);
+                    }
+                    finally
+                    {
+                        fs1.Close();
+                    }
                     
                     szCnvUserPath=szUserXmlPath+".xml";
                     Microsoft.Win32.RegistryKey keyIns;
@@ -619,8 +637,14 @@ namespace NorviLia
                         fs2.Close();
                         return iRet;
                     }
-                    cSecuritylevelSet.ReadXml(fs2);
-                    fs2.Close();
+                    try
+                    {
+                        cSecuritylevelSet.ReadXml(fs2);
+                    }
+                    finally
+                    {
+                        fs2.Close();
+                    }
                     
                     szCnvSecurityPath=szSecurityXmlPath+".xml";
                     File.Copy(Path.Combine(szBaseDirectory, Path.GetFileName(szSecurityXmlPath)),szCnvSecurityPath,true);
@@ -1020,6 +1044,9 @@ namespace NorviLia
             // after the home, workspace and project name have been set above.
             if (0 != iRet)
             {
+                // ワークスペースとワークスペースホームのマネージャーを閉じる
+                this.m_cWorkspaceMgr.Close();
+                this.m_cWorkspacehomeMgr.Close();
                 // Just Exception!!
                 return ((int)(RETURN_INFO.UNEXPECTED));
             }
@@ -1048,6 +1075,8 @@ namespace NorviLia
 					if(3 < cTimeSpan.TotalSeconds || 0 > cTimeSpan.TotalSeconds)
 					{
 						// ３秒たってもまだ他のプロセスで変換中かもしれないのでERRORで返す
+						this.m_cWorkspaceMgr.Close();
+						this.m_cWorkspacehomeMgr.Close();
 						return ((int)(RETURN_INFO.PROCESSING_TIMEOUT));
 					}
 					
@@ -1057,6 +1086,8 @@ namespace NorviLia
 				}else
 				{
 					// ERR
+					this.m_cWorkspaceMgr.Close();
+					this.m_cWorkspacehomeMgr.Close();
 					return ((int)(RETURN_INFO.UNEXPECTED));
 				}
 			}while(true);

@@ -498,7 +498,8 @@ namespace NorviLia
                 iRet = m_cUserMgr.ReadUserXMLDB();
                 if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
                 {
-                    if (ECInArgsSupport.USERCREATE_MODE_APPENDSAVE == iOperationMode)
+                    if ((ECInArgsSupport.USERCREATE_MODE_APPENDSAVE == iOperationMode)
+                    || (ECInArgsSupport.USERCREATE_MODE_UPDATEAPPENDSAVE == iOperationMode && (false == m_bUserXMLDBLock)))
                     {
                         //ログに残さない。
                         m_cDupSupport.CloseDupFile(szProjectFullPath, ECProjectDBDupFile.USERFILENAME);

@@ -885,18 +885,18 @@ namespace NorviLia{
                 return ECError.E_INVALID_PATH;
             }
 
-            // CheckWorkspaceXMLDBExist takes no path, so the home path is set first. This happens
-            // before the already-open check.
-            m_cWorkspacehomeMgr.SetWorkspacehomePath(szWorkspacehomePath);
-            if (!m_cWorkspaceMgr.CheckWorkspaceXMLDBExist())
-            {
-                return ECError.E_FILEFOLDER_NOT_EXIST;
-            }
-
             // 他のワークスペースホームをオープンしているか確認
             if (m_cWorkspacehomeMgr.IsOpen())
             {
                 return ECError.E_ALREADY_OPENED_WORKSPACEHOME;
+            }
+
+            // CheckWorkspaceXMLDBExist takes no path, so the home path is set first. This happens
+            // after the already-open check, so an open home keeps its path.
+            m_cWorkspacehomeMgr.SetWorkspacehomePath(szWorkspacehomePath);
+            if (!m_cWorkspaceMgr.CheckWorkspaceXMLDBExist())
+            {
+                return ECError.E_FILEFOLDER_NOT_EXIST;
             }
 
             //ワークスペースホームのオープン

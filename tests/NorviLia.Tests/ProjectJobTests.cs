@@ -285,6 +285,12 @@ namespace NorviLia.Tests
 
                 ECProjectDatabaseManager cForce = new ECProjectDatabaseManager();
                 Assert.Equal((int)RETURN_INFO.FILE_NOT_FOUND, cForce.OpenProjectForcibly(Path.Combine(t.Sub("home"), "WS1"), 1));
+                // A failed conversion leaves the home and workspace closed for the next try.
+                string szUser = Path.Combine(TestProject.ProjectPath(t), "user.xml");
+                byte[] abUser = File.ReadAllBytes(szUser);
+                File.WriteAllText(szUser, "<broken");
+                Assert.Equal((int)RETURN_INFO.UNEXPECTED, cForce.OpenProjectForcibly(TestProject.ProjectPath(t), 1));
+                File.WriteAllBytes(szUser, abUser);
                 Assert.Equal(0, cForce.OpenProjectForcibly(TestProject.ProjectPath(t), 1));
                 DSPROJECTDATA.D_ProjectdataRow[] rowData = null;
                 bool[] bCheckout = null;

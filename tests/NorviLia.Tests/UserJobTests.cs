@@ -255,6 +255,28 @@ namespace NorviLia.Tests
         }
 
         [Fact]
+        public void ABatchWhoseFirstReadFailsReleasesItsLock()
+        {
+            using TempFolder t = new TempFolder();
+            ECProjectDatabaseManager cMgr = OpenSecureProject(t);
+            int iManagers = Level(t, "Managers").iID;
+            string szAside = t.Sub("aside.xml");
+
+            File.Move(ProjectFile(t, "user.xml"), szAside);
+            Assert.NotEqual(0, cMgr.CreateUser(1, ECInArgsSupport.USERCREATE_MODE_UPDATEAPPENDSAVE, "u1", "p1", iManagers));
+            AssertNoLocks(t);
+            File.Move(szAside, ProjectFile(t, "user.xml"));
+            Ok(CreateUser(cMgr, "u1", "p1", iManagers));
+
+            byte[] abLevels = File.ReadAllBytes(ProjectFile(t, "securitylevel.xml"));
+            File.WriteAllText(ProjectFile(t, "securitylevel.xml"), "<broken");
+            Assert.NotEqual(0, cMgr.CreateSecuritylevel((int)OperationModeFlag.CREATE_DATABASE_ONLY, ECDefine.DATAACCESSRIGHTMODE_FULLCONTROL, LevelRow("Crew", 30, false)));
+            AssertNoLocks(t);
+            File.WriteAllBytes(ProjectFile(t, "securitylevel.xml"), abLevels);
+            Ok(CreateLevel(cMgr, "Crew", 30));
+        }
+
+        [Fact]
         public void DeleteAndRestoreUsersByNameAndID()
         {
             using TempFolder t = new TempFolder();

@@ -95,6 +95,12 @@ namespace NorviLia.Tests
                 Assert.Equal(ECError.E_FILEFOLDER_NOT_EXIST, new ECProjectDatabaseManager().OpenWorkspacehome(t.Sub("plain")));
                 Assert.Equal(ECError.E_ALREADY_OPENED_WORKSPACEHOME, cMgr.OpenWorkspacehome(t.Sub("home")));
                 Assert.Equal(new string[0], ListedNames(cMgr));
+
+                // A refused open of another home leaves the open home's path in place.
+                Assert.Equal(0, new ECProjectDatabaseManager().CreateWorkspacehome(t.Sub("other")));
+                Assert.Equal(ECError.E_ALREADY_OPENED_WORKSPACEHOME, cMgr.OpenWorkspacehome(t.Sub("other")));
+                Assert.Equal(0, cMgr.CreateWorkspace("WS1"));
+                Assert.True(Directory.Exists(Path.Combine(t.Sub("home"), "WS1")));
             }
         }
 
