@@ -1632,7 +1632,7 @@ namespace NorviLia
                 }
             }
 
-            this.m_cHistoryXMLDBSupport.SetUpdatedDataSetFlag();
+            this.m_cStoredHistoryXMLDBSupport.SetUpdatedDataSetFlag();
 
             return 0;
         }

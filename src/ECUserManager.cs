@@ -716,6 +716,7 @@ namespace NorviLia
                 // データセットを初期化する
                 m_dsUser.Clear();
                 m_dsUser = new DSUSER();
+                m_dsUser.CaseSensitive = true;
 
                 // ユーザクリーン化フラグを落とす
                 m_bCleanUserFlag = false;
@@ -1583,6 +1584,7 @@ namespace NorviLia
                 // データセットを初期化する
                 m_dsSecuritylevel.Clear();
                 m_dsSecuritylevel = new DSSECURITYLEVEL();
+                m_dsSecuritylevel.CaseSensitive = true;
 
                 // セキュリティレベルクリーン化フラグを落とす
                 m_bCleanSecuritylevelFlag = false;
@@ -1664,8 +1666,8 @@ namespace NorviLia
             iRet = GetProjectAdministratorsLevelInfo(ref prowSecuritylevel_Admin);
              if (iRet != ECCommon.SUCCESS)
              {
-                 // Administratorを含まないリストを作成相当
-                return (ECCommon.SUCCESS);
+                 // 管理者権限セキュリティレベルが1つに定まらない場合はエラーを返す
+                return (iRet);
              }
             if (prowSecuritylevel_Admin.iRank == iRank)
             {
@@ -1708,8 +1710,8 @@ namespace NorviLia
             iRet = GetProjectAdministratorsLevelInfo(ref prowSecuritylevel_Admin);
             if (iRet != ECCommon.SUCCESS)
             {
-                // Administratorを含まないリストを作成相当
-                return (ECCommon.SUCCESS);
+                // 管理者権限セキュリティレベルが1つに定まらない場合はエラーを返す
+                return (iRet);
             }
             if (prowSecuritylevel_Admin.iRank == iRank)
             {
@@ -1952,7 +1954,7 @@ namespace NorviLia
             }
 
             // 読み込み処理をXML-DBサポートクラスに任せる
-            iRet = m_cXMLDBSupportSecuritylevel.ReadXMLDB(Path.Combine(szProjectFullPath, szStoredSecurityLabelID), m_dsStoredSecuritylevel);
+            iRet = m_cXMLDBSupportStoredSecuritylevel.ReadXMLDB(Path.Combine(szProjectFullPath, szStoredSecurityLabelID), m_dsStoredSecuritylevel);
 
             return (iRet);
         }
@@ -2201,11 +2203,11 @@ namespace NorviLia
             {
                 case ECCommon.GXD2P_CRSERVER:
                     {
-                        return (dr_Target[0].bCreateProjectdataPermission);
+                        return (!dr_Target[0].IsbCreateProjectdataPermissionNull() && dr_Target[0].bCreateProjectdataPermission);
                     }
                 case ECCommon.GXD2P_ADMINPERMISSION:
                     {
-                        return (dr_Target[0].bAdminPermission);
+                        return (!dr_Target[0].IsbAdminPermissionNull() && dr_Target[0].bAdminPermission);
                     }
                 default:
                     {

@@ -455,6 +455,50 @@ namespace NorviLia.Tests
         }
 
         [Fact]
+        public void FailedResetKeepsStoredHistoryEditors()
+        {
+            using TempFolder t = new TempFolder();
+            ECProjectDatabaseManager cMgr = OpenSecureProject(t);
+            int iData = 0;
+            Ok(cMgr.CreateProjectdata(0, "D1", 0, ref iData));
+            TestProject.CheckIn(cMgr, iData, "c1", new byte[] { 1 }, ECProjectDatabaseManager.WRITEMODE_STORED);
+            int iAdmin = User(t, "admin").iID;
+            // the project list lock is held elsewhere: the reset fails after renumbering in memory
+            string szLock = Path.Combine(t.Sub("home"), "WS1", "projectlist.xmldup");
+            using (new FileStream(szLock, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Equal(ErrorCode.FILE_BUSY, cMgr.ResetSecurityModeProject("admin", "pw"));
+            }
+            File.Delete(szLock);
+            TestProject.CheckIn(cMgr, iData, "c2", new byte[] { 2 }, ECProjectDatabaseManager.WRITEMODE_STORED);
+            Assert.Equal(2, Rows(ProjectFile(t, "storedhistory.xml"), new DSHISTORY(), "iEditor = " + iAdmin).Length);
+            AssertNoLocks(t);
+        }
+
+        // A label's stored level without permission flags has neither permission.
+        [Fact]
+        public void StoredSecuritylevelWithoutPermissionFlags()
+        {
+            using TempFolder t = new TempFolder();
+            ECProjectDatabaseManager cMgr = OpenSecureProject(t);
+            Ok(cMgr.m_cUserMgr.ReadSecuritylevelXMLDB());
+            DSSECURITYLEVEL.D_SecuritylevelRow rowLevel = Level(t, "Managers");
+            DSSECURITYLEVEL dsStored = new DSSECURITYLEVEL();
+            DSSECURITYLEVEL.D_SecuritylevelRow rowStored = dsStored.D_Securitylevel.NewD_SecuritylevelRow();
+            rowStored.iID = rowLevel.iID;
+            rowStored.szName = rowLevel.szName;
+            rowStored.iRank = rowLevel.iRank;
+            rowStored.bScrapFlag = false;
+            dsStored.D_Securitylevel.AddD_SecuritylevelRow(rowStored);
+            string szTemp = string.Empty;
+            cMgr.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTemp);
+            dsStored.WriteXml(Path.Combine(szTemp, "1_securitylevel.xml"));
+            Ok(cMgr.m_cUserMgr.ReadStoredSecuritylevelXMLDB(1));
+            Assert.False(cMgr.m_cUserMgr.CheckProjectPermissionRelatedLabel(rowLevel.iID, ECCommon.GXD2P_CRSERVER));
+            Assert.False(cMgr.m_cUserMgr.CheckProjectPermissionRelatedLabel(rowLevel.iID, ECCommon.GXD2P_ADMINPERMISSION));
+        }
+
+        [Fact]
         public void SystemSecuritylevelUserLoginAndLogout()
         {
             using TempFolder t = new TempFolder();
