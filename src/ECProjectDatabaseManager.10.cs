@@ -407,12 +407,9 @@ namespace NorviLia
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
-                    // Only mode 0 closes the dup file on failure; in mode 1 it stays open for the
-                    // batch.
-                    if (0 == iOperationMode)
-                    {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
-                    }
+                    // In both modes this call opened the dup file and no batch is open yet, so it
+                    // is closed here.
+                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
                     return iRetCode;
                 }
 
@@ -510,10 +507,7 @@ namespace NorviLia
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
-                    if (0 == iOperationMode)
-                    {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
-                    }
+                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
                     return iRetCode;
                 }
 
@@ -609,10 +603,7 @@ namespace NorviLia
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
-                    if (0 == iOperationMode)
-                    {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
-                    }
+                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
                     return iRetCode;
                 }
 
@@ -1194,7 +1185,9 @@ namespace NorviLia
             if (1047527424u < uiSplitSize)
             {
                 // A split size above this limit is refused. The test runs before the first temp
-                // directory is created, so there is nothing to delete.
+                // directory is created, so there is nothing to delete; only the second instance
+                // is closed.
+                cProjectDatabaseManagerTemp.CloseWorkspacehome();
                 return 50531592;
             }
             
@@ -1203,6 +1196,7 @@ namespace NorviLia
             // From here on, every failure deletes the temp directory.
             if ((iRetCode != 0) || (string.Empty == szTempDirectoryPath))
             {
+                     cProjectDatabaseManagerTemp.CloseWorkspacehome();
                      return 50531343;
             };
 
@@ -1215,6 +1209,7 @@ namespace NorviLia
             iRetCode = cProjectDatabaseManagerTemp.CopyProjectWithUserHistory(szTempDirectoryPath, szWorkspaceNameTemp2, szProjectNameTemp2);
             if (iRetCode != 0)
             {
+                cProjectDatabaseManagerTemp.CloseWorkspacehome();
                 cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                 return iRetCode;
             }

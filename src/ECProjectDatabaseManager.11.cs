@@ -195,16 +195,19 @@ namespace NorviLia
 						// プロジェクトリストからも削除
 						if(cDestProjDBMgr.m_cDupSupport.IsOpenDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), 
 																"projectlist.xmldup")) {
+							cDirSupport.DeleteTempDirectory(szTempDirectoryPath);
 							return ((int)ECEnumDefine.Error.eIF_DuplicateUserManagedProjectExist);
 						}
 						if(!cDestProjDBMgr.m_cDupSupport.OpenDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), 
 																	"projectlist.xmldup")) {
+							cDirSupport.DeleteTempDirectory(szTempDirectoryPath);
 							return ((int)ECEnumDefine.Error.eIF_DuplicateFileOpenError);
 						}
 						iRet2 = cDestProjDBMgr.m_cProjectMgr.ReadProjectXMLDB();
 						if(iRet2 != (int)ECEnumDefine.Error.eIF_Success) {
 							cDestProjDBMgr.m_cDupSupport.CloseDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), 
 																	"projectlist.xmldup");
+							cDirSupport.DeleteTempDirectory(szTempDirectoryPath);
 							return iRet;
 						}
 						cDestProjDBMgr.m_cProjectMgr.DeleteProject(szImportProjectName);

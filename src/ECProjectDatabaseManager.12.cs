@@ -317,6 +317,7 @@ namespace NorviLia
 					string szTempConcatenate = string.Empty;
 					nRetCode = cDirSupport.CreateTempDirectory(ref szTempConcatenate);
 					if(nRetCode != 0 || string.Empty == szTempConcatenate){
+						cDirSupport.DeleteTempDirectory(szImportTempDir);
 						return nRetCode;
 					}
 					nRetCode = cDirSupport.CopyFile(tempImport, szTempConcatenate, "_hdb", false);

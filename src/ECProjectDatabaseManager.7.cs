@@ -525,11 +525,10 @@ namespace NorviLia
                     // 指定プロジェクトデータの保存済履歴情報の取得する。
                     DSHISTORY.D_HistoryRow[] arrayStoredHistory = null;
                     ret = m_cHistoryMgr.GetStoredHistoryList(iProjectdataID, ref arrayStoredHistory);
-                    // Stored history is purged only when the lookup succeeds, finds at least one
-                    // entry, and the archive is not already expanded (m_bStoredHdbLock false). A
-                    // failed lookup is not treated as an error. If an earlier call already
-                    // expanded the archive, this whole block is skipped, including the deletion
-                    // loop.
+                    // Stored history is purged only when the lookup succeeds and finds at least
+                    // one entry. A failed lookup is not treated as an error. The archive is locked
+                    // and expanded only when an earlier call has not already done so
+                    // (m_bStoredHdbLock false); the deletion loop runs in either case.
                     if ((ret == 0) && (1 <= arrayStoredHistory.Length) && (this.m_bStoredHdbLock == false))
                     {
                         // ロックファイルのオープンチェックを行う(_storedhdb.hdb)。
@@ -572,7 +571,10 @@ namespace NorviLia
                         }
 
                         this.m_bStoredHdbLock = true;
+                    }
 
+                    if ((ret == 0) && (1 <= arrayStoredHistory.Length))
+                    {
                         for (int i = 0; i < arrayStoredHistory.Length; i++)
                         {
                             // 指定プロジェクトデータの保存済履歴情報を削除する。
@@ -678,6 +680,8 @@ namespace NorviLia
                 this.m_bDataprotectionXMLDBLock = false;
                 if (ret != 0)
                 {
+                    // CLOSE前にロックフォルダの削除を行う。
+                    m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     this.m_bStoredHdbLock = false;
                     this.m_bStoredHistoryXMLDBLock = false;
 
@@ -912,8 +916,8 @@ namespace NorviLia
             // 常設値ユーザ以外の使用者の欠損レコードのプロジェクトデータ保護情報を作成する。
             ret = LocalCreateLackProjectdataProtection(iProjectdataID, ref bCreatedLackPrtclt);
             // bCreatedLackPrtclt reports whether missing protection rows were added.
-            // dataprotection.xml is rewritten only then, while projectdatalist.xml is always
-            // rewritten.
+            // dataprotection.xml is rewritten only then, and projectdatalist.xml after it unless
+            // that write fails.
             if (ret != 0)
             {
                 // CLOSE前にロックフォルダの削除を行う。
@@ -927,6 +931,13 @@ namespace NorviLia
             {
                 // dataprotection.xmlのXMLDB情報を書き込む。
                 ret = m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
+                if (ret != 0)
+                {
+                    // CLOSE前にロックフォルダの削除を行う。
+                    m_cDupSupport.CloseAllDupFile(szProjFullPath);
+
+                    return ret;
+                }
             }
 
             // projectdatalist.xmlのXMLDB情報を書き込む。

@@ -880,7 +880,10 @@ namespace NorviLia
                     {
                         //■■失敗（戻り値破棄する：破棄の要求大事）■■
 
-                        CheckoutCancel(iOperationMode, iProjectdataID);
+                        if (bCheckout)
+                        {
+                            CheckoutCancel(iOperationMode, iProjectdataID);
+                        }
 
                         return icrc;
                     }
@@ -897,7 +900,10 @@ namespace NorviLia
                         {
                             //■■失敗（戻り値破棄する：破棄の要求大事）■■
 
-                            CheckoutCancel(iOperationMode, iProjectdataID);
+                            if (bCheckout)
+                            {
+                                CheckoutCancel(iOperationMode, iProjectdataID);
+                            }
 
                             return ECMessageCodeDatabase.THIS_PROCESSING_CANNOT_BE_PERFORMED_BECAUSE_THE_CURRENT_USER_SECURITY_LEVEL_IS_THE_LOWER_RIGHT;
                         }
@@ -908,7 +914,10 @@ namespace NorviLia
                         {
                             //■■失敗（戻り値破棄する：破棄の要求大事）■■
 
-                            CheckoutCancel(iOperationMode, iProjectdataID);
+                            if (bCheckout)
+                            {
+                                CheckoutCancel(iOperationMode, iProjectdataID);
+                            }
 
                             return icrc;
                         }
@@ -919,7 +928,10 @@ namespace NorviLia
                         {//--------------->>
                             //■■失敗（戻り値破棄する：破棄の要求大事）■■
 
-                            CheckoutCancel(iOperationMode, iProjectdataID);
+                            if (bCheckout)
+                            {
+                                CheckoutCancel(iOperationMode, iProjectdataID);
+                            }
 
                             return 50530312;
                         }
@@ -1257,6 +1269,7 @@ namespace NorviLia
                     }
                     this.m_bHistoryXMLDBLock = false;
                     this.m_bStoredHistoryXMLDBLock = false;
+                    this.m_bStoredHdbLock = false;
                     this.m_bCheckoutXMLDBLock = false;
                 }
 

@@ -259,15 +259,33 @@ namespace NorviLia
 
             // Stored history and label link are written on every run that gets this far. The
             // project data list and protection are written only when the scrap purge reported
-            // removed protection data.
-            m_cHistoryMgr.WriteStoredXMLDB();
+            // removed protection data. A failed write releases the locks and returns its code.
+            iRetval = m_cHistoryMgr.WriteStoredXMLDB();
+            if (iRetval != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return iRetval;
+            }
 
-            m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
+            iRetval = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
+            if (iRetval != 0)
+            {
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return iRetval;
+            }
 
             if (bDeleteProjectdataFlag)
             {
-                m_cProjectdataMgr.WriteProjectdataXMLDB();
-                m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
+                iRetval = m_cProjectdataMgr.WriteProjectdataXMLDB();
+                if (iRetval == 0)
+                {
+                    iRetval = m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
+                }
+                if (iRetval != 0)
+                {
+                    m_cDupSupport.CloseAllDupFile(szProjectPath);
+                    return iRetval;
+                }
             }
 
             // Releases the checkout lock together with the four file locks.
@@ -1400,8 +1418,7 @@ namespace NorviLia
 
             //프로젝트 데이터를 체크아웃 한다.
             iRetval = LocalDecompressStoredHdb(1);
-            // A missing stored hdb aborts here, unlike in DeleteHistoryRelatedLabel and
-            // DeleteAllHistory.
+            // Mode 1 accepts a missing stored hdb and leaves the temp directory empty.
             if (iRetval != 0)
             {
                 m_cDupSupport.CloseAllDupFile(szProjectPath);

@@ -360,5 +360,30 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CloseProject());
             }
         }
+
+        [Fact]
+        public void AFailedReadOrWriteIsReportedAndReleasesTheLocks()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
+                int iDataID = WriteData(cMgr, "a.dat", 2);
+                int iLabelID = Label(cMgr, "L1", 2);
+
+                // A first batch call that cannot read labellink.xml leaves no batch open.
+                string szLink = Path.Combine(TestProject.ProjectPath(t), "labellink.xml");
+                string szText = File.ReadAllText(szLink);
+                File.WriteAllText(szLink, "<broken");
+                Assert.NotEqual(0, cMgr.AppendProjectdataToLabel(1, iDataID, iLabelID));
+                File.WriteAllText(szLink, szText);
+                Assert.Equal(0, cMgr.AppendProjectdataToLabel(0, iDataID, iLabelID));
+
+                // History 1 is held by no label; a folder where storedhistory.xml is first written
+                // makes the cleanup's write fail.
+                Directory.CreateDirectory(Path.Combine(TestProject.ProjectPath(t), "storedhistory.xml" + ECDefine.EXTENSION_TEMPXMLDB));
+                Assert.NotEqual(0, cMgr.CleanStoredHistoryID());
+                Assert.Equal(0, cMgr.CloseProject());
+            }
+        }
     }
 }

@@ -359,5 +359,53 @@ namespace NorviLia.Tests
                 Assert.Equal(0, cMgr.CloseProject());
             }
         }
+
+        [Fact]
+        public void DeletesStagedInOneBatchRemoveTheStoredHistoryOfEach()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
+                int iD1 = CreateD1(cMgr, new byte[] { 1 });
+                int iD2 = 0;
+                Assert.Equal(0, cMgr.CreateProjectdata(0, "D2", ATTR, ref iD2));
+                TestProject.CheckIn(cMgr, iD2, "c1", new byte[] { 2 }, STORED);
+
+                Assert.Equal(0, cMgr.DeleteProjectdata(1, iD1, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
+                Assert.Equal(0, cMgr.DeleteProjectdata(1, iD2, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
+                Assert.Equal(0, cMgr.DeleteProjectdata(2, 0, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
+                Assert.Empty(Histories(t, "storedhistory.xml", iD1));
+                Assert.Empty(Histories(t, "storedhistory.xml", iD2));
+                Assert.Equal("", TestProject.Stored(t, "1", "2"));
+                Assert.Equal(0, cMgr.CloseProject());
+            }
+        }
+
+        [Fact]
+        public void AFailedDataprotectionWriteIsReportedAndReleasesTheLocks()
+        {
+            using (TempFolder t = new TempFolder())
+            {
+                ECProjectDatabaseManager cMgr = TestProject.CreateProject(t);
+                Assert.Equal(0, TestProject.SetSecurityMode(cMgr, "Admins", 1000, "admin", "Admin123"));
+                int iD1 = CreateD1(cMgr, new byte[] { 1 });
+                int iD2 = 0, iD3 = 0;
+                Assert.Equal(0, cMgr.CreateProjectdata(0, "D2", ATTR, ref iD2));
+                TestProject.CheckIn(cMgr, iD2, "c1", new byte[] { 2 }, STORED);
+                Assert.Equal(0, cMgr.CreateProjectdata(0, "D3", ATTR, ref iD3));
+                Assert.Equal(0, cMgr.DeleteProjectdata(0, iD3, ECDefine.ESPRJ2_TEMPORARYDELETE));
+
+                // A folder where dataprotection.xml is first written makes every write of it fail.
+                string szBlock = Path.Combine(TestProject.ProjectPath(t), "dataprotection.xml" + ECDefine.EXTENSION_TEMPXMLDB);
+                Directory.CreateDirectory(szBlock);
+                // The restore adds the protection rows that the delete removed and cannot save them.
+                Assert.NotEqual(0, cMgr.RestoreProjectdata(iD3));
+                Assert.NotEqual(0, cMgr.DeleteProjectdata(0, iD1, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
+                Directory.Delete(szBlock);
+                // The failed delete released its stored history locks, so the next one takes them.
+                Assert.Equal(0, cMgr.DeleteProjectdata(0, iD2, ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL));
+                Assert.Equal(0, cMgr.CloseProject());
+            }
+        }
     }
 }
