@@ -24,6 +24,7 @@ namespace NorviLia
             // failing branch from here on releases all locks taken so far with CloseAllDupFile.
             // Returns 0 when the history manager reports no change.
             int iRetval = 0;
+            int iWriteRetval = 0;
             string szProjectPath = string.Empty;
             bool bDeleteProjectdataFlag = false;
             ECDirectorySupport cDirectorySupport;
@@ -259,39 +260,25 @@ namespace NorviLia
 
             // Stored history and label link are written on every run that gets this far. The
             // project data list and protection are written only when the scrap purge reported
-            // removed protection data. A failed write releases the locks and returns its code.
+            // removed protection data. Every write is made; the first failed write's code is
+            // returned.
             iRetval = m_cHistoryMgr.WriteStoredXMLDB();
-            if (iRetval != 0)
-            {
-                m_cDupSupport.CloseAllDupFile(szProjectPath);
-                return iRetval;
-            }
 
-            iRetval = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
-            if (iRetval != 0)
-            {
-                m_cDupSupport.CloseAllDupFile(szProjectPath);
-                return iRetval;
-            }
+            iWriteRetval = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
+            if (iRetval == 0) iRetval = iWriteRetval;
 
             if (bDeleteProjectdataFlag)
             {
-                iRetval = m_cProjectdataMgr.WriteProjectdataXMLDB();
-                if (iRetval == 0)
-                {
-                    iRetval = m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
-                }
-                if (iRetval != 0)
-                {
-                    m_cDupSupport.CloseAllDupFile(szProjectPath);
-                    return iRetval;
-                }
+                iWriteRetval = m_cProjectdataMgr.WriteProjectdataXMLDB();
+                if (iRetval == 0) iRetval = iWriteRetval;
+                iWriteRetval = m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
+                if (iRetval == 0) iRetval = iWriteRetval;
             }
 
             // Releases the checkout lock together with the four file locks.
             m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-            return 0;
+            return iRetval;
         }
 
 
