@@ -2,7 +2,7 @@ namespace NorviLia
 {
     /// <summary>
     /// Result codes and modes of the import and one-file export calls
-    /// (ECProjectDatabaseManager.11.cs), used as (int)ECEnumDefine.X.Y. eIF_Success is 0; each
+    /// (ECProjectDatabaseManager.ImportExport.cs), used as (int)ECEnumDefine.X.Y. eIF_Success is 0; each
     /// error is the ECErrorDefine code for the same condition.
     /// </summary>
     public class ECEnumDefine

@@ -2,7 +2,7 @@ namespace NorviLia
 {
     /// <summary>
     /// Result codes of the system-user, workspace-home and workspace calls
-    /// (ECProjectDatabaseManager.cs.cs); each is the ECErrorDefine code for the same condition.
+    /// (ECProjectDatabaseManager.SystemUserWorkspace.cs); each is the ECErrorDefine code for the same condition.
     /// </summary>
     public class ECError
     {

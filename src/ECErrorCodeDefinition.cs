@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of the history and label delete calls (ECProjectDatabaseManager.9.cs); each
+    /// Result codes of the history and label delete calls (ECProjectDatabaseManager.HistoryLabel.cs); each
     /// is the ECErrorDefine code for the same condition.
     /// </summary>
     public class ECErrorCodeDefinition

@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of the workspace and project calls (ECProjectDatabaseManager.3.cs), used as
+    /// Result codes of the workspace and project calls (ECProjectDatabaseManager.Project.cs), used as
     /// (int)ECErrorDef.Code.X. Success is 0; each error is the ECErrorDefine code for the same
     /// condition.
     /// </summary>

@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of the write, check-out and check-in calls (ECProjectDatabaseManager.8.cs).
+    /// Result codes of the write, check-out and check-in calls (ECProjectDatabaseManager.WriteCheckout.cs).
     /// NO_ERROR is 0; each error is the ECErrorDefine code for the same condition.
     /// </summary>
     public class ECMessageCodeDatabase

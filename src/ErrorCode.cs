@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of ResetSecurityModeProject (ECProjectDatabaseManager.5.cs). OK is 0; each
+    /// Result codes of ResetSecurityModeProject (ECProjectDatabaseManager.ResetSecurityMode.cs). OK is 0; each
     /// error is the ECErrorDefine code for the same condition.
     /// </summary>
     public class ErrorCode

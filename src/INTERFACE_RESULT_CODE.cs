@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of SetSecurityModeProject (ECProjectDatabaseManager.4.cs), used as
+    /// Result codes of SetSecurityModeProject (ECProjectDatabaseManager.SetSecurityMode.cs), used as
     /// (int)INTERFACE_RESULT_CODE.X. NORMAL is 0; each error is the ECErrorDefine code for the
     /// same condition.
     /// </summary>

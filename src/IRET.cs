@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Result codes of the security-level calls (ECProjectDatabaseManager.2.cs). NORMAL is 0 (it
+    /// Result codes of the security-level calls (ECProjectDatabaseManager.Securitylevel.cs). NORMAL is 0 (it
     /// is also compared with a user ID, 0 = nobody logged in); each error is the ECErrorDefine
     /// code for the same condition.
     /// </summary>

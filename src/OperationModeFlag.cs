@@ -1,7 +1,7 @@
 namespace NorviLia
 {
     /// <summary>
-    /// Operation modes of the security-level calls (ECProjectDatabaseManager.2.cs), used as
+    /// Operation modes of the security-level calls (ECProjectDatabaseManager.Securitylevel.cs), used as
     /// (int)OperationModeFlag.X: all in one call, batch in memory, write the batch.
     /// </summary>
     public enum OperationModeFlag

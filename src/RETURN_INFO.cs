@@ -2,7 +2,7 @@ namespace NorviLia
 {
     /// <summary>
     /// Result codes of the conversion, exclusion-flag, forced-open and create-data calls
-    /// (ECProjectDatabaseManager.6.cs), used as (int)RETURN_INFO.X. Each error is the
+    /// (ECProjectDatabaseManager.ProjectMaintenance.cs), used as (int)RETURN_INFO.X. Each error is the
     /// ECErrorDefine code for the same condition.
     /// </summary>
     public enum RETURN_INFO
