@@ -6,6 +6,6 @@ namespace NorviLia
     /// </summary>
     public class IP_Securitylevel
     {
-        public const int EQAL_TYPE = 1;
+        public const int EQAL_TYPE = ECUserManager.GETRECORDMODE_NOMAL;
     }
 }

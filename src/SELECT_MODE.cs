@@ -6,6 +6,6 @@ namespace NorviLia
     /// </summary>
     public enum SELECT_MODE
     {
-        SELECT_LITERAL = 2,
+        SELECT_LITERAL = ECUserManager.GETRECORDMODE_ALLDB2RECORD,
     }
 }
