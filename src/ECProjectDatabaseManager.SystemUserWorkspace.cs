@@ -327,7 +327,7 @@ namespace NorviLia{
             // returns its own numeric code rather than a not-found error.
             if (2 <= rowsArraySecuritylevel.Length)
             {//DBに異常がある可能性がある
-                return 50528772;
+                return ECErrorDefine.ESDB2_SECURITYLEVELMULTIEXIST_ERR;
             }
             // Only a level still at SYSTEMSECURITYLEVEL_RANK qualifies. A level with any other
             // rank is reported as not found.
@@ -978,7 +978,7 @@ namespace NorviLia{
         {
             int iErrorCode = 0;
             string szWorkspacehomePath = string.Empty;
-            string szDialogPath = string.Empty;
+            string szWorkspaceFolderPath = string.Empty;
 
             ECDirectorySupport cECDirSupt;
 
@@ -1062,10 +1062,10 @@ namespace NorviLia{
                 }
 
                 //フォルダが空でない場合は作成に失敗したとみなす
-                szDialogPath = Path.Combine(szWorkspacehomePath, szWorkspaceName);
+                szWorkspaceFolderPath = Path.Combine(szWorkspacehomePath, szWorkspaceName);
                 // A projectlist.xml already in the folder means the folder holds a workspace's
                 // data, so it is not reused.
-                if ((new ECDirectorySupport()).CheckFileFolderExist(szDialogPath, "projectlist.xml"))
+                if ((new ECDirectorySupport()).CheckFileFolderExist(szWorkspaceFolderPath, "projectlist.xml"))
                 {
                     m_cDupSupport.CloseDupFile(szWorkspacehomePath, "workspacelist.xmldup");
                     return ECError.E_WORKSPACE_ALREADY_EXIST;
@@ -1126,12 +1126,12 @@ namespace NorviLia{
             {
                 // Invalid names return this numeric code, not E_INVALID_WORKSPACE_NAME. Unlike
                 // creation, there is no length check here.
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
 
             if (!ECStringSupport.CheckStringEndNGChars(szWorkspaceName, " \u3000."))
             {
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
 
 
@@ -1259,7 +1259,7 @@ namespace NorviLia{
         {
             int iErrorCode = 0;
             string szWorkspacehomePath = string.Empty;
-            string szDialogpath = string.Empty;
+            string szWorkspaceParentPath = string.Empty;
             string szWorkspaceName = string.Empty;
 
             try
@@ -1289,11 +1289,11 @@ namespace NorviLia{
             {
                 // The old name gets only the character checks, while the new name must also be 1
                 // to 250 characters long.
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
             if (!ECStringSupport.CheckStringEndNGChars(szOldWorkspaceName, " \u3000."))
             {
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
             if (!ECStringSupport.CheckStringLengthNGChars(szNewWorkspaceName, 1, 250, "/*?<>|:\\%'\""))
             {
@@ -1367,7 +1367,7 @@ namespace NorviLia{
                 return 0;
             }
 
-            m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szDialogpath);
+            m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szWorkspaceParentPath);
 
             //フォルダ名変更
             if (String.Compare(rowWorkspaceOld.szName, szNewWorkspaceName, true) == 0)
@@ -1376,7 +1376,7 @@ namespace NorviLia{
                 // a direct rename to a name that differs only in case may be refused by the file
                 // system. The apostrophe is in the forbidden character list for workspace names,
                 // so the temporary name never belongs to another listed workspace.
-                iErrorCode = (new ECDirectorySupport()).RenameFolder(szDialogpath, szOldWorkspaceName, szNewWorkspaceName + "'");
+                iErrorCode = (new ECDirectorySupport()).RenameFolder(szWorkspaceParentPath, szOldWorkspaceName, szNewWorkspaceName + "'");
                 if (iErrorCode != 0)
                 {
                     m_cDupSupport.CloseDupFile(szWorkspacehomePath, "workspacelist.xmldup");
@@ -1385,7 +1385,7 @@ namespace NorviLia{
 
                 // If this second rename fails, the folder keeps the temporary name ending in an
                 // apostrophe, and the list is not updated.
-                iErrorCode = (new ECDirectorySupport()).RenameFolder(szDialogpath, szNewWorkspaceName + "'", szNewWorkspaceName);
+                iErrorCode = (new ECDirectorySupport()).RenameFolder(szWorkspaceParentPath, szNewWorkspaceName + "'", szNewWorkspaceName);
                 if (iErrorCode != 0)
                 {
                     m_cDupSupport.CloseDupFile(szWorkspacehomePath, "workspacelist.xmldup");
@@ -1394,7 +1394,7 @@ namespace NorviLia{
             }
             else
             {
-                iErrorCode = (new ECDirectorySupport()).RenameFolder(szDialogpath, szOldWorkspaceName, szNewWorkspaceName);
+                iErrorCode = (new ECDirectorySupport()).RenameFolder(szWorkspaceParentPath, szOldWorkspaceName, szNewWorkspaceName);
                 if (iErrorCode != 0)
                 {
                     m_cDupSupport.CloseDupFile(szWorkspacehomePath, "workspacelist.xmldup");
@@ -1470,11 +1470,11 @@ namespace NorviLia{
             if (!ECStringSupport.CheckStringNGChars(szWorkspaceName, "/*?<>|:\\%'\""))
             {
                 // A bad name gives the same numeric code as in DeleteWorkspace.
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
             if (!ECStringSupport.CheckStringEndNGChars(szWorkspaceName, " \u3000."))
             {
-                return 50529284;
+                return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
 
             //ワークスペースリスト情報を読み込む

@@ -156,7 +156,7 @@ namespace NorviLia
             //---------------------------------------
             //セキュリティレベル情報XMLDBのデータリストの取得の取得
             //---------------------------------------
-            iRet = m_cUserMgr.GetSecuritylevelList(1,
+            iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                 ECDataSetSupport.GetSelectStr("iID", iSecuritylevelID), ref rowSecuritylevelList);
             if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
             {
@@ -183,7 +183,7 @@ namespace NorviLia
             if (iSecuritylevelID != 0 && ECUserManager.SYSTEMSECURITYLEVEL_RANK == rowSecuritylevelList[0].iRank)
             {
                 // An empty filter places no condition on the rows returned.
-                iRet = m_cUserMgr.GetUserListCoverSystemUser(1,
+                iRet = m_cUserMgr.GetUserListCoverSystemUser(ECUserManager.GETRECORDMODE_NOMAL,
                     string.Empty, ref rowUserList);
                 if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
                 {
@@ -248,7 +248,7 @@ namespace NorviLia
             //----------------------------------------
             //セキュリティレベル情報XMLDBのデータリストの取得
             //----------------------------------------
-            iRet = m_cUserMgr.GetSecuritylevelList(1,
+            iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                     ECDataSetSupport.GetSelectStr("iID", iSecuritylevelID), ref rowSecuritylevel);
             if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
             {
@@ -298,7 +298,7 @@ namespace NorviLia
                 //---------------------------------------
                 //セキュリティレベル情報XMLDBのデータリストの取得の取得
                 //---------------------------------------
-                iRet = m_cUserMgr.GetSecuritylevelList(1,
+                iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                     ECDataSetSupport.GetSelectStr("iID", iCurSecuritylevelID), ref rowCurSecuritylevelList);
                 if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
                 {
@@ -316,7 +316,7 @@ namespace NorviLia
                 if (0 < rowCurSecuritylevelList.Length
                     && ECUserManager.SYSTEMSECURITYLEVEL_RANK == rowCurSecuritylevelList[0].iRank)
                 {
-                    iRet = m_cUserMgr.GetUserListCoverSystemUser(1
+                    iRet = m_cUserMgr.GetUserListCoverSystemUser(ECUserManager.GETRECORDMODE_NOMAL
                         , ECDataSetSupport.GetSelectStr("iID", iSecuritylevelID)
                         , ref rowUserList);
                     if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
@@ -429,7 +429,7 @@ namespace NorviLia
                     return iRet;
                 }
                 //ユーザの登録時はシステムセキュリティユーザを指定させない。
-                iRet = m_cUserMgr.GetSecuritylevelList(1,
+                iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                     ECDataSetSupport.GetSelectStr("iID", iSecuritylevelID) + " And Not "
                     + ECDataSetSupport.GetSelectStr("iRank", ECUserManager.SYSTEMSECURITYLEVEL_RANK),
                     ref rowSecuritylevelList);
@@ -823,7 +823,7 @@ namespace NorviLia
             {
                 m_cDupSupport.CloseDupFile(szProjectFullPath,
                     ECProjectDBDupFile.USERFILENAME);
-                return 50528528;
+                return ECErrorDefine.ESDB2_CANNOTDELETECURRENTUSER_ERR;
             }
 
             //---------------------------------------
@@ -999,7 +999,7 @@ namespace NorviLia
             //---------------------------------------
             //セキュリティレベルのチェック
             //---------------------------------------
-            iRet = m_cUserMgr.GetSecuritylevelList(1,
+            iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                 ECDataSetSupport.GetSelectStr("iID", rowUser.iSecuritylevelID), ref rowSecuritylevelList);
             if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
             {
@@ -1645,7 +1645,7 @@ namespace NorviLia
             //システムセキュリティレベルアカウントにアクセスしようとした場合排除する。
             //---------------------------------------
             //対象のセキュリティレベルを取得
-            iRet = m_cUserMgr.GetSecuritylevelList(1,
+            iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                 ECDataSetSupport.GetSelectStr("iID", rowUserData.iSecuritylevelID), ref rowSecuritylevelList);
             if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
             {
@@ -1670,7 +1670,7 @@ namespace NorviLia
                 //---------------------------------------
                 //ログイン中のセキュリティレベル情報の取得
                 //---------------------------------------
-                iRet = m_cUserMgr.GetSecuritylevelList(1,
+                iRet = m_cUserMgr.GetSecuritylevelList(ECUserManager.GETRECORDMODE_NOMAL,
                     ECDataSetSupport.GetSelectStr("iID", iCurUserSecuritylevel), ref rowCurSecuritylevelList);
                 if (iRet != ECBuildDBError.ERROR_ECSS2_SUCCESS)
                 {
