@@ -250,7 +250,7 @@ namespace NorviLia
 			}
 
 			/* 文字数のチェック */
-			if (false == ECStringSupport.CheckStringLengthNGChars(szProjectName, 1, 250, "/*?<>|:\\%'\""))
+			if (false == ECStringSupport.CheckStringLengthNGChars(szProjectName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH, "/*?<>|:\\%'\""))
 			{
 				return (int)ECErrorDef.Code.INVALID_PROJECT_NAME;
 			}
@@ -702,7 +702,7 @@ namespace NorviLia
 				return (int)ECErrorDef.Code.NOT_EXIST_PROJECT;
 			}
 
-			if (false == ECStringSupport.CheckStringLengthNGChars(szNewProjectName, 1, 250, "/*?<>|:\\%'\"") || false == ECStringSupport.CheckStringEndNGChars(szNewProjectName, " 　."))
+			if (false == ECStringSupport.CheckStringLengthNGChars(szNewProjectName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH, "/*?<>|:\\%'\"") || false == ECStringSupport.CheckStringEndNGChars(szNewProjectName, " 　."))
 			{
 				return (int)ECErrorDef.Code.INVALID_PROJECT_NAME;
 			}
@@ -1054,12 +1054,12 @@ namespace NorviLia
 				ts = DateTime.Now - dtStart;
 
 				/* 時間をチェック */
-				if (ts.TotalSeconds > 3 || ts.TotalSeconds < 0)
+				if (ts.TotalSeconds > ECDefine.FILEMUTEXWAITSEC || ts.TotalSeconds < 0)
 				{
 					return (int)ECErrorDef.Code.TIMEOUT_DUPLICATE_FILE;
 				} else {
 					/* スリープにより、10msの待ち時間を生成 */
-					System.Threading.Thread.Sleep(10);
+					System.Threading.Thread.Sleep(ECDefine.FILEMUTEXSLEEPMSEC);
 				}
 			}
 

@@ -57,11 +57,11 @@ namespace NorviLia
 
 			//Check if open DupFile
 			if(m_cDupSupport.IsOpenDupFile(szProjectPath, ECUserManager.USER_XMLDUP))
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 
 			//Open DupFile
 			if(!m_cDupSupport.OpenDupFile(szProjectPath, ECUserManager.USER_XMLDUP))
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 
 			//Read User XMLDB
 			iRetCode = m_cUserMgr.ReadUserXMLDB();
@@ -133,7 +133,7 @@ namespace NorviLia
 				//Colse DupFile
 				m_cDupSupport.CloseDupFile(szProjectPath, ECUserManager.USER_XMLDUP);
 
-				return(50528517);
+				return(ECErrorDefine.ESDB2_USERNOTLOGIN_ERR);
 			}
 			//check current user management permission
 			if(!m_cUserMgr.CheckUserManagementPermission(iCurrentSecuritylevelID, rowTargetUser.iSecuritylevelID))
@@ -259,11 +259,11 @@ namespace NorviLia
 
 			//Check if open DupFile
 			if(m_cDupSupport.IsOpenDupFile(szProjectPath, ECProjectdataManager.PROJECTDATA_CHECKOUT_XML_DUP))
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 
 			//Open DupFile
 			if(!m_cDupSupport.OpenDupFile(szProjectPath, ECProjectdataManager.PROJECTDATA_CHECKOUT_XML_DUP))
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 
 			//Read ProjectdataCheckoutXMLDB
 			iRetCode = m_cProjectdataMgr.ReadProjectdataCheckoutXMLDB();
@@ -310,7 +310,7 @@ namespace NorviLia
 
 				// A lock still open at this point is treated like one held elsewhere, and all
 				// locks are released.
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 			}
 
 			//Open DupFile
@@ -319,7 +319,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 			}
 
 			//Check if open "projectdatalist.xml"
@@ -341,7 +341,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 			}
 
 			//Open DupFile
@@ -350,7 +350,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 			}
 
 			//Check if open "history.xml"
@@ -370,7 +370,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 			}
 
 			//Open DupFile
@@ -379,7 +379,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 			}
 
 			//Check if open "storedhistory.xml"
@@ -399,7 +399,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 			}
 
 			//Open DupFile
@@ -408,7 +408,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 			}
 
 			//Check if open "label.xml"
@@ -428,7 +428,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 			}
 
 			//Open DupFile
@@ -437,7 +437,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseAllDupFile(szProjectPath);
 
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 			}
 
 			//Read User XMLDB
@@ -501,7 +501,7 @@ namespace NorviLia
 
 				// SYS_XML_DB_NOT_CHANGED means there was nothing to clear. It is reported as
 				// success, and no file is written.
-				if((int)IRET.SYS_XML_DB_NOT_CHANGED == iRetCode)
+				if(IRET.SYS_XML_DB_NOT_CHANGED == iRetCode)
 					return(IRET.NORMAL);
 				else
 					return(iRetCode);
@@ -544,7 +544,7 @@ namespace NorviLia
 
 			// Holds the current operator's security level ID, not a user ID. 0 means nobody is
 			// logged in.
-			int		iCurrentUser = 0;
+			int		iCurrentSecuritylevelID = 0;
 
 			DSSECURITYLEVEL.D_SecuritylevelRow[]	rowCurrentSecuritylevel=null;
 
@@ -561,10 +561,10 @@ namespace NorviLia
 
 
 			//get current securitylevel
-			m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentUser);
+			m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentSecuritylevelID);
 
 			//get current securitylevel rank
-			iRetCode = m_cUserMgr.GetSecuritylevelList(IP_Securitylevel.EQAL_TYPE, ECDataSetSupport.GetSelectStr("iID",iCurrentUser), ref rowCurrentSecuritylevel);
+			iRetCode = m_cUserMgr.GetSecuritylevelList(IP_Securitylevel.EQAL_TYPE, ECDataSetSupport.GetSelectStr("iID",iCurrentSecuritylevelID), ref rowCurrentSecuritylevel);
 			// The filter matches the operator's own level by ID. That row's rank decides what the
 			// list may include.
 			if(IRET.NORMAL != iRetCode)
@@ -573,11 +573,11 @@ namespace NorviLia
 			// row is never read, so an empty result is allowed. An operator at the system rank
 			// gets every level; anyone else, including nobody logged in, gets every level except
 			// the system rank.
-			if((0 != iCurrentUser) && (1 != rowCurrentSecuritylevel.Length))
+			if((0 != iCurrentSecuritylevelID) && (1 != rowCurrentSecuritylevel.Length))
 				return(IRET.MNG_SECURITYLEVEL_COUNT_ILLEGAL);
 
 			//get securitylist only less than current securitylevel
-			if((0 != iCurrentUser) && (ECUserManager.SYSTEMSECURITYLEVEL_RANK == rowCurrentSecuritylevel[0].iRank))
+			if((0 != iCurrentSecuritylevelID) && (ECUserManager.SYSTEMSECURITYLEVEL_RANK == rowCurrentSecuritylevel[0].iRank))
 				iRetCode = m_cUserMgr.GetSecuritylevelList(IP_Securitylevel.EQAL_TYPE, string.Empty, ref rowSecuritylevel);
 			else
 				iRetCode = m_cUserMgr.GetSecuritylevelList(IP_Securitylevel.EQAL_TYPE, "Not " + ECDataSetSupport.GetSelectStr("iRank",ECUserManager.SYSTEMSECURITYLEVEL_RANK), ref rowSecuritylevel);
@@ -603,9 +603,9 @@ namespace NorviLia
 			string	szProjectPath = string.Empty;		//project Path
 
 
-			int		iCurrentUserlID = 0;
+			int		iCurrentSecuritylevelID = 0;
 			DSSECURITYLEVEL.D_SecuritylevelRow		rowReservedSecuritylevel	= null;	//with same name
-			DSSECURITYLEVEL.D_SecuritylevelRow		rowReservedSecuritylevel1	= null;	//with same rank
+			DSSECURITYLEVEL.D_SecuritylevelRow		rowSameRankSecuritylevel	= null;	//with same rank
 			DSSECURITYLEVEL.D_SecuritylevelRow		rowUpperSecuritylevel = null;	//upper securitylevel, include project admins
 			DSSECURITYLEVEL.D_SecuritylevelRow		rowLowerSecuritylevel = null;	//lower securitylevel
 			DSSECURITYLEVEL.D_SecuritylevelRow[]	rowAllSecuritylevel = null;	//all securitylevel
@@ -661,10 +661,10 @@ namespace NorviLia
 
 				//Check if open DupFile
 				if(m_cDupSupport.IsOpenDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP))
-					return(50531073);
+					return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 				//open securitylevel dupfile
 				if(!m_cDupSupport.OpenDupFile(szProjectPath , ECUserManager.SECURITYLEVEL_XMLDUP))
-					return(50531074);
+					return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 
 				//Read Securitylevel XMLDB
 				iRetCode = m_cUserMgr.ReadSecuritylevelXMLDB();
@@ -720,10 +720,10 @@ namespace NorviLia
 				}
 
 				//Get Current User Securitylevel
-				m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentUserlID);
+				m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentSecuritylevelID);
 				// 0 means nobody is logged in. From here on, error paths close lock files only in
 				// ALLCREATE mode.
-				if(0 == iCurrentUserlID)		//when nobody logined
+				if(0 == iCurrentSecuritylevelID)		//when nobody logined
 				{
 					//DupFile Close
 					if (((int)OperationModeFlag.ALLCREATE) == iOperationMode)
@@ -732,11 +732,11 @@ namespace NorviLia
 					}
 
 					//current user not exist
-					return (50528517);
+					return (ECErrorDefine.ESDB2_USERNOTLOGIN_ERR);
 				}
 
 				//Check Securitylevel Control Management Permission
-				if(!m_cUserMgr.CheckProjectPermission(iCurrentUserlID, ECUserManager.OPERATIONFLAG_PERMISSION))
+				if(!m_cUserMgr.CheckProjectPermission(iCurrentSecuritylevelID, ECUserManager.OPERATIONFLAG_PERMISSION))
 				{
 					//DupFile Close
 					if (((int)OperationModeFlag.ALLCREATE) == iOperationMode)
@@ -784,13 +784,13 @@ namespace NorviLia
 				}
 
 				//Decide Securitylevel With Same Rank Is Not Reserved
-				iRetCode = m_cUserMgr.GetSecuritylevelInfo(ECDataSetSupport.GetSelectStr("iRank", rowSecuritylevel.iRank), ref rowReservedSecuritylevel1);
+				iRetCode = m_cUserMgr.GetSecuritylevelInfo(ECDataSetSupport.GetSelectStr("iRank", rowSecuritylevel.iRank), ref rowSameRankSecuritylevel);
 				// A scrapped row may hold the same rank only if it also has the requested name,
 				// i.e. it is the row being restored. Otherwise the rank counts as in use.
 				if(IRET.NORMAL == iRetCode)		//rowIR is got
 				{
 					//Check Scrap Flag
-					if(!rowReservedSecuritylevel1.bScrapFlag)
+					if(!rowSameRankSecuritylevel.bScrapFlag)
 					{
 						//DupFile Close
 						if (((int)OperationModeFlag.ALLCREATE) == iOperationMode)
@@ -803,7 +803,7 @@ namespace NorviLia
 					}
 
 					//Check securitylevelname same
-					if(rowSecuritylevel.szName != rowReservedSecuritylevel1.szName)
+					if(rowSecuritylevel.szName != rowSameRankSecuritylevel.szName)
 					{
 						//DupFile Close
 						if (((int)OperationModeFlag.ALLCREATE) == iOperationMode)
@@ -1021,7 +1021,7 @@ namespace NorviLia
 			//Declaration
 			int		iRetCode = IRET.NORMAL;
 			// Holds the current operator's security level ID. 0 means nobody is logged in.
-			int		iCurrentUser = 0;
+			int		iCurrentSecuritylevelID = 0;
 			string	szProjectPath = string.Empty;
 			DSSECURITYLEVEL.D_SecuritylevelRow	rowSecuritylevelInfo = null;	//Securitylevel info
 			DSUSER.D_UserRow[]		rowUser = null;			//if find user with level maked by securitylevel
@@ -1046,11 +1046,11 @@ namespace NorviLia
 
 			//Check if open DupFile
 			if(m_cDupSupport.IsOpenDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP))
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 
 			//Open DupFile
 			if(!m_cDupSupport.OpenDupFile(szProjectPath , ECUserManager.SECURITYLEVEL_XMLDUP))
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 
 			//Read Securitylevel XMLDB
 			iRetCode = m_cUserMgr.ReadSecuritylevelXMLDB();
@@ -1063,17 +1063,17 @@ namespace NorviLia
 			}
 
 			//Get Current User Securitylevel
-			m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentUser);
-			if(iCurrentUser == 0)		//when nobody logined
+			m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentSecuritylevelID);
+			if(iCurrentSecuritylevelID == 0)		//when nobody logined
 			{
 				//Close DupFile
 				m_cDupSupport.CloseDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP);
 
-				return (50528517);
+				return (ECErrorDefine.ESDB2_USERNOTLOGIN_ERR);
 			}
 
 			//Check Project Management Permission
-			if(!m_cUserMgr.CheckProjectPermission(iCurrentUser, ECUserManager.OPERATIONFLAG_PERMISSION))
+			if(!m_cUserMgr.CheckProjectPermission(iCurrentSecuritylevelID, ECUserManager.OPERATIONFLAG_PERMISSION))
 			{
 				//Close DupFile
 				m_cDupSupport.CloseDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP);
@@ -1248,11 +1248,11 @@ namespace NorviLia
 
 			//Check if open DupFile
 			if(m_cDupSupport.IsOpenDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP))
-				return(50531073);
+				return(ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR);
 
 			//Open DupFile
 			if(!m_cDupSupport.OpenDupFile(szProjectPath , ECUserManager.SECURITYLEVEL_XMLDUP))
-				return(50531074);
+				return(ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR);
 
 			//Read Securitylevel XMLDB
 			iRetCode = this.m_cUserMgr.ReadSecuritylevelXMLDB();
@@ -1272,7 +1272,7 @@ namespace NorviLia
 				//Close DupFile
 				m_cDupSupport.CloseDupFile(szProjectPath, ECUserManager.SECURITYLEVEL_XMLDUP);
 
-				return (50528517);
+				return (ECErrorDefine.ESDB2_USERNOTLOGIN_ERR);
 			}
 
 			//Check Project Management Permission
@@ -1417,7 +1417,7 @@ namespace NorviLia
 
 			// Operation mode 0 and RESTORE_MODE tell the protection step this is a restore, not a
 			// create.
-			return LocalCreateLackProjectdataProtection(0, ECDataprotectionManager.RESTORE_MODE, rowDeletedSecuritylevelInfo.iID, rowDeletedSecuritylevelInfo.iRank);	//include normal, error
+			return LocalCreateLackProjectdataProtection((int)OperationModeFlag.ALLCREATE, ECDataprotectionManager.RESTORE_MODE, rowDeletedSecuritylevelInfo.iID, rowDeletedSecuritylevelInfo.iRank);	//include normal, error
 
 		}
 
