@@ -35,13 +35,13 @@ namespace NorviLia
                 this.m_cProjectMgr.GetProjectFullPath(ref szPath);
                 
                 // リクエスト情報テーブル(storedhistory.xml)のディレクトリ存在チェック
-                string hisPath = Path.Combine(szPath, "storedhistory.xml");
+                string szStoredHistoryPath = Path.Combine(szPath, "storedhistory.xml");
                 NorviLia.ECDirectorySupport cDirSupport = new NorviLia.ECDirectorySupport();
                 // A missing storedhistory.xml is the sign that this step has not run. It is
                 // created last, so a failure partway leaves it absent and the whole step runs
                 // again on the next call. Any exception in this step, such as a missing
                 // projectdatalist.xml, ends in the catch with UNEXPECTED.
-                if (!File.Exists(hisPath))
+                if (!File.Exists(szStoredHistoryPath))
                 {
                     DSPROJECTDATA cProjectdataSet = new DSPROJECTDATA();
                     cProjectdataSet.Clear();
@@ -692,7 +692,7 @@ namespace NorviLia
                 return ((int)(RETURN_INFO.UNEXPECTED));
             }
 
-            return ((int)(0));
+            return 0;
             
         }// end private int LocalConvertProjectXMLtoMDB()
         
@@ -890,10 +890,10 @@ namespace NorviLia
         public int OpenProjectForcibly(string szProjectPath, int iProjectAttribute)
         {
             int iRet = 0;
-            int iWorkspaceOpenMode = 0;
+            int iWorkspaceID = 0;
             DateTime cNow;
             TimeSpan cTimeSpan;
-            string szDatawayPath = string.Empty;
+            string szWorkspacehomePath = string.Empty;
             string szWorkspaceName = string.Empty;
             string szProjectName = string.Empty;
             NorviLia.ECDirectorySupport cDirSupport;
@@ -915,13 +915,13 @@ namespace NorviLia
                 // NGだったらエラー
                 return ((int)(RETURN_INFO.INVALID_FULLPATH));
             }
-            // For D:\Home\Proj, szDatawayPath is D:\Home, which is opened as the workspace home,
+            // For D:\Home\Proj, szWorkspacehomePath is D:\Home, which is opened as the workspace home,
             // and szProjectName is Proj. The workspace is opened with an empty name and mode 0.
-            szDatawayPath = System.IO.Path.GetDirectoryName(szProjectPath);
+            szWorkspacehomePath = System.IO.Path.GetDirectoryName(szProjectPath);
             szProjectName = System.IO.Path.GetFileName(szProjectPath);
 
             // ワークスペースのあるフォルダ名規則チェック
-            if (false == cDirSupport.CheckPathString(szDatawayPath))
+            if (false == cDirSupport.CheckPathString(szWorkspacehomePath))
             {
                 // NGだったらエラー
                 return ((int)(RETURN_INFO.INVALID_FULLPATH));
@@ -1016,9 +1016,9 @@ namespace NorviLia
             }
 
             // ワークスペースホーム情報をセットし
-            this.m_cWorkspacehomeMgr.SetWorkspacehomePath(szDatawayPath);
+            this.m_cWorkspacehomeMgr.SetWorkspacehomePath(szWorkspacehomePath);
             // ワークスペースホームマネージャーを開く
-            iRet = this.m_cWorkspacehomeMgr.Open(szDatawayPath);
+            iRet = this.m_cWorkspacehomeMgr.Open(szWorkspacehomePath);
             if (0 != iRet)
             {
                 return iRet;
@@ -1027,7 +1027,7 @@ namespace NorviLia
             // ワークスペース情報をセットし
             this.m_cWorkspaceMgr.SetWorkspaceName(szWorkspaceName);
             // ワークスペースマネージャーを開く
-            iRet = this.m_cWorkspaceMgr.Open(iWorkspaceOpenMode);
+            iRet = this.m_cWorkspaceMgr.Open(iWorkspaceID);
             if (0 != iRet)
             {
                 return iRet;
@@ -1312,7 +1312,7 @@ namespace NorviLia
 
             // プロジェクトファイル情報を作る時はファイルを作る
             iRet = LocalCreateProjectdata(
-                0, szProjectdataName, ulProjectdataAttribute,
+                OPERATIONMODE_FULLATUOMATIC, szProjectdataName, ulProjectdataAttribute,
                 false, // ファイル作成先にファイルを作るか(false作らない)
                 ref iProjectdataID);
             if (0 != iRet)
@@ -1336,7 +1336,7 @@ namespace NorviLia
             // The new data file gets its first history entry, and a nonzero code from
             // CreateHistory is returned as is.
             iRet = CreateHistory(
-                0, iProjectdataID, "",
+                OPERATIONMODE_FULLATUOMATIC, iProjectdataID, "",
                 "",
                 ref iHistoryID);
             if (0 != iRet)

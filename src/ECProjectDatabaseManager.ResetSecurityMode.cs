@@ -21,7 +21,7 @@ namespace NorviLia
 
             string szWorkspacehomePath = string.Empty;
             string szWorkspaceName = string.Empty;
-            string szProjectHomePath = string.Empty;
+            string szWorkspacePath = string.Empty;
             string szProjectPath = string.Empty;
             string szUserProjectdataPath = string.Empty;
             string szPasswordSHA256Value = string.Empty;
@@ -123,9 +123,9 @@ namespace NorviLia
             this.m_cWorkspaceMgr.GetWorkspaceName(ref szWorkspaceName);
             // projectlist.xml lives under the workspace home joined with the workspace name. Its
             // lock is taken on this path, not on the project path.
-            szProjectHomePath = Path.Combine(szWorkspacehomePath, szWorkspaceName);
+            szWorkspacePath = Path.Combine(szWorkspacehomePath, szWorkspaceName);
             FileAttributes cWorkspacehomeProjectListXMLFileAttributes = 0;
-            if (!cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szProjectHomePath, "projectlist.xml"), FileMode.Create, FileAccess.Write, ref cWorkspacehomeProjectListXMLFileAttributes))
+            if (!cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szWorkspacePath, "projectlist.xml"), FileMode.Create, FileAccess.Write, ref cWorkspacehomeProjectListXMLFileAttributes))
             {
                 iRetCode = ErrorCode.PROJECTDATABASE2_SYSTEM_FILE_OVERWRITE_ERROR; goto ERROREND;
             }
@@ -526,21 +526,21 @@ namespace NorviLia
             //ワークスペースリストフォルダ配下に格納されているワークスペースフォルダ内のプロジェクトリストXMLファイルの更新
             //ワークスペースホームフォルダ配下のプロジェクトリストXMLファイルの更新
             //========================================================================
-            if (this.m_cDupSupport.IsOpenDupFile(szProjectHomePath, "projectlist.xmldup"))
+            if (this.m_cDupSupport.IsOpenDupFile(szWorkspacePath, "projectlist.xmldup"))
             {
                 this.m_cDupSupport.CloseAllDupFile(szProjectPath);
                 if (bLogin) { this.m_cUserMgr.Logout(); }
                 iRetCode = ErrorCode.FILE_BUSY; goto ERROREND;
             }
-            if (!this.m_cDupSupport.OpenDupFile(szProjectHomePath, "projectlist.xmldup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
+            if (!this.m_cDupSupport.OpenDupFile(szWorkspacePath, "projectlist.xmldup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
 
             iRetCode = this.m_cProjectMgr.ReadProjectXMLDB();
-            if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+            if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
             // The project list is updated to leave user-managed mode. It is written with the other
             // files at the end.
             iRetCode = this.m_cProjectMgr.ResetUserManagedMode();
-            if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+            if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
 
             //========================================================================
@@ -564,23 +564,23 @@ namespace NorviLia
                 //=========================
                 DSLABEL.D_LabelRow[] cLabelRowArray = null;
                 iRetCode = this.m_cLabelMgr.GetLabelList(ECLabelManager.SCRAPFLAG_OFFSCRAP_SEARCH, ref cLabelRowArray);
-                if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                 // The archive is unpacked and processed only when the label list holds at least
                 // one label. Otherwise it is left as it is.
                 if (1 <= cLabelRowArray.Length)
                 {
-                    if (this.m_cDupSupport.IsOpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_BUSY; goto ERROREND; }
-                    if (!this.m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
+                    if (this.m_cDupSupport.IsOpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_BUSY; goto ERROREND; }
+                    if (!this.m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } iRetCode = ErrorCode.FILE_OPEN_ERROR; goto ERROREND; }
                     // The archive must be decompressed before the stored security level and
                     // protection entries can be deleted label by label.
                     iRetCode = LocalDecompressStoredHdb(ECStoredhdbManager.SF_FILE);
-                    if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                    if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
                     for (ii = 0; ii < cLabelRowArray.Length; ii++)
                     {
                         //セキュリティレベルリンク削除
                         iRetCode = this.m_cUserMgr.DeleteStoredSecuritylevelXMLDB(cLabelRowArray[ii].iID, ref bCompressRequire);
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                         // bCompressRequire is reported per call, while bOptimizeRequire keeps any
                         // true across all labels. The archive is optimized and recompressed only
                         // if at least one delete asked for it.
@@ -588,7 +588,7 @@ namespace NorviLia
 
                         //プロジェクトデータ保護削除
                         iRetCode = this.m_cProjectdataMgr.DeleteStoredProjectdataProtectionXMLDB(cLabelRowArray[ii].iID, ref bCompressRequire);
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                         if (bCompressRequire) { bOptimizeRequire = true; }
                     }
 
@@ -600,11 +600,11 @@ namespace NorviLia
                         string szProjectTempDirectoryFullPath = string.Empty;
                         this.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szProjectTempDirectoryFullPath);
                         iRetCode = LocalOptimizeHdb(szProjectTempDirectoryFullPath, "_storedhdb");
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
 
                         //保存ファイル圧縮
                         iRetCode = LocalCompressStoredHdb();
-                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szProjectHomePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
+                        if (iRetCode != ErrorCode.OK) { this.m_cDupSupport.CloseAllDupFile(szProjectPath); this.m_cDupSupport.CloseAllDupFile(szWorkspacePath); if (bLogin) { this.m_cUserMgr.Logout(); } goto ERROREND; }
                     }
                 }
             }
@@ -627,7 +627,7 @@ namespace NorviLia
             //作業用ユーザーXML・作業用ユーザー排他制御開放
             //=================================================================
             this.m_cDupSupport.CloseAllDupFile(szProjectPath);
-            this.m_cDupSupport.CloseAllDupFile(szProjectHomePath);
+            this.m_cDupSupport.CloseAllDupFile(szWorkspacePath);
 
             // On success the session is always logged out, whether the caller or this method
             // logged the user in.

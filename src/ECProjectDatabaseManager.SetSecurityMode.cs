@@ -15,7 +15,7 @@ namespace NorviLia
             int iRet = 0;
             string szProjectFolderPath = string.Empty;
             string szPlainPassword = string.Empty;
-            string szWorkspaceFolderPath = string.Empty;
+            string szWorkspacehomePath = string.Empty;
             string szWorkspaceName = string.Empty;
             string szEncryptedPasswordContractorsAdministrator = string.Empty;
             string szEncryptedPasswordSystem = string.Empty;
@@ -63,12 +63,12 @@ namespace NorviLia
             {
                 return (int)INTERFACE_RESULT_CODE.EDIRSUP_OPEN_ERROR;
             }
-            m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szWorkspaceFolderPath);
+            m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szWorkspacehomePath);
             m_cWorkspaceMgr.GetWorkspaceName(ref szWorkspaceName);
             FileAttributes cAttrProject = 0;
             // projectlist.xml lives in the workspace folder (workspace home plus workspace name),
             // not in the project folder.
-            if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xml"), FileMode.Create, FileAccess.Write, ref cAttrProject))
+            if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xml"), FileMode.Create, FileAccess.Write, ref cAttrProject))
             {
                 return (int)INTERFACE_RESULT_CODE.EDIRSUP_OPEN_ERROR;
             }
@@ -403,12 +403,12 @@ namespace NorviLia
             // This dup file is in the workspace folder, so CloseAllDupFile on the project folder
             // does not release it. From here on, failure paths also close it explicitly with
             // CloseDupFile.
-            if (m_cDupSupport.IsOpenDupFile(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xmldup"))
+            if (m_cDupSupport.IsOpenDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xmldup"))
             {
                 m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
                 return (int)INTERFACE_RESULT_CODE.EDUPSUP_ALREADY_OPEN;
             }
-            if (false == m_cDupSupport.OpenDupFile(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xmldup"))
+            if (false == m_cDupSupport.OpenDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xmldup"))
             {
                 m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
                 return (int)INTERFACE_RESULT_CODE.EDUPSUP_NOT_OPEN;
@@ -417,7 +417,7 @@ namespace NorviLia
             if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL)
             {
                 m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
-                m_cDupSupport.CloseDupFile(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xmldup");
+                m_cDupSupport.CloseDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xmldup");
                 return iRet;
             }
             // The user-managed flag is set last, after levels, users and protections are all in
@@ -426,7 +426,7 @@ namespace NorviLia
             if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL)
             {
                 m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
-                m_cDupSupport.CloseDupFile(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xmldup");
+                m_cDupSupport.CloseDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xmldup");
                 return iRet;
             }
             // The files are written in this order, after every step above has returned NORMAL. Dup
@@ -436,7 +436,7 @@ namespace NorviLia
             m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
             m_cProjectMgr.WriteProjectXMLDB();
             m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
-            m_cDupSupport.CloseDupFile(Path.Combine(szWorkspaceFolderPath, szWorkspaceName), "projectlist.xmldup");
+            m_cDupSupport.CloseDupFile(Path.Combine(szWorkspacehomePath, szWorkspaceName), "projectlist.xmldup");
 
             // The IDs are looked up by name after saving, because the new level or user may have
             // been given its ID during this call. Sign-in uses these looked-up IDs.
