@@ -28,13 +28,13 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // プロジェクトの実在パスを取得する。
@@ -51,28 +51,28 @@ namespace NorviLia
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "dataprotection.xml"),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
                 {
-                    return 50531342;
+                    return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                 }
 
                 // projectdatalist.xmlのClose状態をチェックする。
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "projectdatalist.xml"),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
                 {
-                    return 50531342;
+                    return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                 }
 
                 // history.xmlのClose状態をチェックする。
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "history.xml"),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
                 {
-                    return 50531342;
+                    return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                 }
 
                 // storedhistory.xmlのClose状態をチェックする。
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "storedhistory.xml"),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
                 {
-                    return 50531342;
+                    return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                 }
 
                 // _storedhdb.hdbのClose状態をチェックする。
@@ -81,7 +81,7 @@ namespace NorviLia
                     if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "_storedhdb"),
                         System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
                     {
-                        return 50531342;
+                        return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                     }
                 }
             }
@@ -109,13 +109,13 @@ namespace NorviLia
                 // opened.
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
                 {
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
                 else
                 {
                     if (m_cDupSupport.OpenDupFile(szProjFullPath, "projectdatalist.xmldup") == false)
                     {
-                        return 50531074;
+                        return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                     }
                 }
             }
@@ -181,7 +181,7 @@ namespace NorviLia
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
 
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
                 else
                 {
@@ -194,7 +194,7 @@ namespace NorviLia
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
                         }
 
-                        return 50531074;
+                        return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                     }
                 }
             }
@@ -250,7 +250,7 @@ namespace NorviLia
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
 
-                    return 50530049;
+                    return ECErrorDefine.ESDB2_PROJECTDATACHECKOUTED_ERR;
                 }
             }
 
@@ -290,7 +290,7 @@ namespace NorviLia
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
                         }
 
-                        return 50531073;
+                        return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                     }
                     else
                     {
@@ -303,7 +303,7 @@ namespace NorviLia
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
                             }
 
-                            return 50531074;
+                            return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                         }
                     }
                 }
@@ -336,8 +336,7 @@ namespace NorviLia
                 // 処理モードが"検証"(=2)の場合プロジェクトデータ情報の取得を行わない。
                 if (2 != iOperationMode)
                 {
-                    DSPROJECTDATA cDSPROJECTDATA = new DSPROJECTDATA();
-                    DSPROJECTDATA.D_ProjectdataRow rowCandidateProjectdata = cDSPROJECTDATA.D_Projectdata.NewD_ProjectdataRow();
+                    DSPROJECTDATA.D_ProjectdataRow rowCandidateProjectdata = new DSPROJECTDATA().D_Projectdata.NewD_ProjectdataRow();
 
                     ret = m_cProjectdataMgr.GetProjectdataInfo(iProjectdataID, ECDataSetSupport.SCRAP_FALSE, ref rowCandidateProjectdata);
                     if (ret != 0)
@@ -421,7 +420,7 @@ namespace NorviLia
                 // CLOSE前にロックフォルダの削除を行う。
                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                return 50528258;
+                return ECErrorDefine.ESDB2_MODEWRONG_ERR;
             }
 
             // 検索されたプロジェクトデータに関連するラベル情報がない場合とプロジェクトデータに関連するラベル情報を候補に変更する場合の条件に一致したら...
@@ -480,7 +479,7 @@ namespace NorviLia
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
                             }
 
-                            return 50531073;
+                            return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                         }
                         else
                         {
@@ -493,7 +492,7 @@ namespace NorviLia
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
                                 }
 
-                                return 50531074;
+                                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                             }
                         }
                     }
@@ -540,7 +539,7 @@ namespace NorviLia
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
                             }
 
-                            return 50531073;
+                            return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                         }
                         else
                         {
@@ -553,12 +552,12 @@ namespace NorviLia
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
                                 }
 
-                                return 50531074;
+                                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                             }
                         }
 
                         // HDBファイルの展開
-                        ret = this.LocalDecompressStoredHdb(1);
+                        ret = this.LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
                         if (ret != 0)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
@@ -757,7 +756,7 @@ namespace NorviLia
             String szFileData = string.Empty;
             string szProjFullPath = string.Empty;
             int iSecuritylevelID = 0;
-            bool bCreatedLackPrtclt = false;
+            bool bCreatedLackProtection = false;
             ECDirectorySupport cDirSupport;
 
             // ディレクトリ処理用クラスをインスタンス化する。
@@ -767,13 +766,13 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // プロジェクトの実在パスを取得する。
@@ -784,12 +783,12 @@ namespace NorviLia
             if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "projectdatalist.xml"),
                 System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
             {
-                return 50531342;
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
 
             if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
             {
-                return 50531073;
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
             else
             {
@@ -798,7 +797,7 @@ namespace NorviLia
                     // CLOSE前にロックフォルダの削除を行う。
                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
@@ -809,7 +808,7 @@ namespace NorviLia
                 // CLOSE前にロックフォルダの削除を行う。
                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                return 50531342;
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
 
             // ロックファイルのオープンチェックを行う(dataprotection.xml)。
@@ -818,7 +817,7 @@ namespace NorviLia
                 // CLOSE前にロックフォルダの削除を行う。
                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                return 50531073;
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
             else
             {
@@ -827,7 +826,7 @@ namespace NorviLia
                     // CLOSE前にロックフォルダの削除を行う。
                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
@@ -851,7 +850,7 @@ namespace NorviLia
                     // CLOSE前にロックフォルダの削除を行う。
                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                    return 50531848;
+                    return ECErrorDefine.ESDB2_SECURITYKEYNOTAUTHENTICATION_ERR;
                 }
             }
 
@@ -868,7 +867,7 @@ namespace NorviLia
                     // CLOSE前にロックフォルダの削除を行う。
                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
-                    return 50528517;
+                    return ECErrorDefine.ESDB2_USERNOTLOGIN_ERR;
                 }
 
                 // ユーザデータベースのXMLDBの読み込み処理を行う。
@@ -882,14 +881,14 @@ namespace NorviLia
                 }
 
                 // 使用権限チェックでNGの場合
-                if (false == m_cUserMgr.CheckProjectPermission(iSecuritylevelID, 1))
+                if (false == m_cUserMgr.CheckProjectPermission(iSecuritylevelID, ECDefine.PERMISSIONKIND_DATACREATION))
                 {
                     // ロックファイルを削除する。
                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
 
                     // Restore checks project permission with argument 1 through the user manager,
                     // whereas ReadProjectdata checks the item's own permission with argument 2.
-                    return 50530314;
+                    return ECErrorDefine.ESDB2_DATACREATENOTPERMIT_ERR;
                 }
             }
 
@@ -914,8 +913,8 @@ namespace NorviLia
             }
 
             // 常設値ユーザ以外の使用者の欠損レコードのプロジェクトデータ保護情報を作成する。
-            ret = LocalCreateLackProjectdataProtection(iProjectdataID, ref bCreatedLackPrtclt);
-            // bCreatedLackPrtclt reports whether missing protection rows were added.
+            ret = LocalCreateLackProjectdataProtection(iProjectdataID, ref bCreatedLackProtection);
+            // bCreatedLackProtection reports whether missing protection rows were added.
             // dataprotection.xml is rewritten only then, and projectdatalist.xml after it unless
             // that write fails.
             if (ret != 0)
@@ -927,7 +926,7 @@ namespace NorviLia
             }
 
             // プロジェクトデータ保護テーブルへの更新が行われた場合はデータベースファイルへの書き込み処理を行う(dataprotection.xml)。
-            if (bCreatedLackPrtclt == true)
+            if (bCreatedLackProtection == true)
             {
                 // dataprotection.xmlのXMLDB情報を書き込む。
                 ret = m_cProjectdataMgr.WriteProjectdataProtectionXMLDB();
@@ -961,7 +960,7 @@ namespace NorviLia
             // with CloseDupFile instead of the whole lock folder.
             int ret = 0;
             int iProjectdataIDTmp = 0;
-            string szTmpProjFullPath = string.Empty;
+            string szProjFullPath = string.Empty;
             ulong ulProjectdataAttribute = 0;
             ECDirectorySupport cDirSupport;
 
@@ -972,35 +971,35 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // プロジェクトの実在パスを取得する。
-            m_cProjectMgr.GetProjectFullPath(ref szTmpProjFullPath);
+            m_cProjectMgr.GetProjectFullPath(ref szProjFullPath);
 
             // projectdatalist.xmlのClose状態をチェックする。
             System.IO.FileAttributes iFileAttr = 0;
-            if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szTmpProjFullPath, "projectdatalist.xml"),
+            if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, "projectdatalist.xml"),
                 System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
             {
-                return 50531342;
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
 
-            if (m_cDupSupport.IsOpenDupFile(szTmpProjFullPath, "projectdatalist.xmldup") == true)
+            if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
             {
-                return 50531073;
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
             else
             {
-                if (m_cDupSupport.OpenDupFile(szTmpProjFullPath, "projectdatalist.xmldup") == false)
+                if (m_cDupSupport.OpenDupFile(szProjFullPath, "projectdatalist.xmldup") == false)
                 {
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
@@ -1008,7 +1007,7 @@ namespace NorviLia
             ret = m_cProjectdataMgr.ReadProjectdataXMLDB();
             if (ret != 0)
             {
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                 return ret;
             }
 
@@ -1017,18 +1016,18 @@ namespace NorviLia
             ret = m_cProjectdataMgr.GetProjectdataInfo(iProjectdataID, ECDataSetSupport.SCRAP_FALSE, ref rowCandidateProjectdata);
             if (ret != 0)
             {
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                 return ret;
             }
 
             // 新しいプロジェクトデータ名(Column:szName)が有効な文字のチェックを行い、"/*?<>|:%'\"" と制御文字が含まれる場合はエラーで処理を戻す。
-            if (ECStringSupport.CheckStringLengthNGChars(szNewProjectdataName, 1, 250,
+            if (ECStringSupport.CheckStringLengthNGChars(szNewProjectdataName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH,
                 "/*?<>|:%'\"") == false)
             {
                 // The name is checked after the item is read but before the duplicate lookup; the
                 // bounds 1 and 250 and the forbidden characters are passed to the checker.
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
-                return 50529793;
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
+                return ECErrorDefine.ESDB2_PROJECTDATANAMEWRONG_ERR;
             }
 
             // 構造格納の場合、新しいプロジェクトデータ名(Column:szName)のチェックを行い、
@@ -1042,9 +1041,9 @@ namespace NorviLia
                 if (ECStringSupport.CheckStringEndNGChars(szNewProjectdataName, " \u3000") == false)
                 {
                     // プロジェクトデータを取得前状態に戻す。
-                    m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                    m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
-                    return 50529793;
+                    return ECErrorDefine.ESDB2_PROJECTDATANAMEWRONG_ERR;
                 }
             }
             else
@@ -1054,22 +1053,22 @@ namespace NorviLia
                 if (ECStringSupport.CheckStringEndNGChars(szNewProjectdataName, " \u3000.") == false)
                 {
                     // プロジェクトデータを取得前状態に戻す。
-                    m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                    m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
-                    return 50529793;
+                    return ECErrorDefine.ESDB2_PROJECTDATANAMEWRONG_ERR;
                 }
             }
 
             // プロジェクトデータテーブルから重複チェックせず指定プロジェクトデータ情報の取得を行う。
             // DBエンジンSchemaRowsOpen()との整合をとるために以下でコード変換している。
             // ucProuctTypeを 63 〜 56ビット目に
-            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucProductType) << 56;
+            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucProductType) << ECDefine.ATTRIBUTE_PRODUCTTYPE_SHIFT;
             // ucFolderTypeを 55 〜 48ビット目に
-            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucFolderType) << 48;
+            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucFolderType) << ECDefine.ATTRIBUTE_FOLDERTYPE_SHIFT;
             // uiFolderNoを   47 〜  16ビット目に
-            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.uiFolderNo) << 16;
+            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.uiFolderNo) << ECDefine.ATTRIBUTE_FOLDERNO_SHIFT;
             // ucReserveを     15 〜  8ビット目に
-            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucReserve) << 8;
+            ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucReserve) << ECDefine.ATTRIBUTE_RESERVE_SHIFT;
             // ucFileTypeを     7 〜  0ビット目に
             ulProjectdataAttribute += ((ulong)rowCandidateProjectdata.ucFileType);
             // The attribute built above packs ucProductType into bits 63-56, ucFolderType into
@@ -1079,13 +1078,13 @@ namespace NorviLia
             // This is the same layout that GetProjectdataInfo by name unpacks.
             ret = m_cProjectdataMgr.LookupProjectdataIDFromName(szNewProjectdataName, ulProjectdataAttribute, ref iProjectdataIDTmp);
             // 戻り値が"50529795"以外場合かつ(リネームを要求されたIDと重複しているプロジェクトデータのIDが同一でない場合)はエラーで処理を戻す。
-            if ((50529795 != ret) &&
+            if ((ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR != ret) &&
                (rowCandidateProjectdata.iID != iProjectdataIDTmp))
             {
                 // プロジェクトデータを取得前状態に戻す。
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
-                return 50529794;
+                return ECErrorDefine.ESDB2_PROJECTDATAEXIST_ERR;
             }
 
             // 取得したプロジェクトデータの実在名と新しいプロジェクトデータ名が同一の場合は戻り値"0"で処理を戻す。
@@ -1094,7 +1093,7 @@ namespace NorviLia
             if (string.Compare(rowCandidateProjectdata.szName, szNewProjectdataName, false) == 0)
             {
                 // プロジェクトデータを取得前状態に戻す。
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                 // An exact, case-sensitive match means nothing to do. It returns 0 before the
                 // checkout check, so renaming a checked-out item to its current name succeeds.
@@ -1105,7 +1104,7 @@ namespace NorviLia
             ret = m_cProjectdataMgr.ReadProjectdataCheckoutXMLDB();
             if (ret != 0)
             {
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                 return ret;
             }
@@ -1113,10 +1112,10 @@ namespace NorviLia
             // プロジェクトデータがチェックアウトされていたらエラーで処理を戻す。
             if (m_cProjectdataMgr.CheckProjectdataCheckout(iProjectdataID))
             {
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                 // Only items whose name actually changes are refused while checked out.
-                return 50530049;
+                return ECErrorDefine.ESDB2_PROJECTDATACHECKOUTED_ERR;
             }
 
             // 取得したプロジェクトデータが構造非格納の場合の条件に一致したら...
@@ -1130,22 +1129,22 @@ namespace NorviLia
                     // and target as the same file. The temporary name ends in an apostrophe, which
                     // the name check above forbids in data names, so it cannot collide with
                     // another item's file that passed the same check.
-                    ret = cDirSupport.RenameFile(szTmpProjFullPath,
+                    ret = cDirSupport.RenameFile(szProjFullPath,
                                                       rowCandidateProjectdata.szName,
                                                       szNewProjectdataName + "'");
                     if (ret != 0)
                     {
-                        m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                         return ret;
                     }
 
-                    ret = cDirSupport.RenameFile(szTmpProjFullPath,
+                    ret = cDirSupport.RenameFile(szProjFullPath,
                                                       szNewProjectdataName + "'",
                                                       szNewProjectdataName);
                     if (ret != 0)
                     {
-                        m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                         return ret;
                     }
@@ -1153,12 +1152,12 @@ namespace NorviLia
                 else
                 {
                     // その他の条件に一致したら...
-                    ret = cDirSupport.RenameFile(szTmpProjFullPath,
+                    ret = cDirSupport.RenameFile(szProjFullPath,
                                                       rowCandidateProjectdata.szName,
                                                       szNewProjectdataName);
                     if (ret != 0)
                     {
-                        m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                         return ret;
                     }
@@ -1171,7 +1170,7 @@ namespace NorviLia
             // rename; for other items the file was already renamed above.
             if (ret != 0)
             {
-                m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+                m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
 
                 return ret;
             }
@@ -1179,7 +1178,7 @@ namespace NorviLia
             // projectdatalist.xmlのXMLDB情報を書き込む。
             ret = m_cProjectdataMgr.WriteProjectdataXMLDB();
             // ロックファイルを削除する。
-            m_cDupSupport.CloseDupFile(szTmpProjFullPath, "projectdatalist.xmldup");
+            m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
             if (ret != 0)
             {
                 return ret;
@@ -1207,7 +1206,7 @@ namespace NorviLia
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // 新しいプロジェクトデータ名(Column:szName)のチェックを行い、"/*?<>|:%'\"" と制御文字が含まれる
@@ -1217,12 +1216,12 @@ namespace NorviLia
                 // A name that fails the character checks returns 50529795, the same code the
                 // rename path reads as no item having that name, rather than a separate
                 // invalid-name code.
-                return 50529795;
+                return ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR;
             }
 
             if (ECStringSupport.CheckStringEndNGChars(szProjectdataName, " \u3000") == false)
             {
-                return 50529795;
+                return ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR;
             }
 
             // projectdatalist.xmlのXMLDB情報をメモリ上に読み出す。
@@ -1234,11 +1233,11 @@ namespace NorviLia
 
             // Reverses the packing used by RenameProjectdata: 0x0102000000030004 gives product
             // type 1, folder type 2, folder number 3, reserve 0 and file type 4.
-            cProductTypeTmp = (byte)((ulProjectdataAttribute & 0xff00000000000000) >> 56);
-            cFolderTypeTmp = (byte)((ulProjectdataAttribute & 0x00ff000000000000) >> 48);
-            uiFolderNoTmp = (uint)((ulProjectdataAttribute & 0x0000ffffffff0000) >> 16);
-            cReserveTmp = (byte)((ulProjectdataAttribute & 0x000000000000ff00) >> 8);
-            cFileTypeTmp = (byte)(ulProjectdataAttribute & 0x00000000000000ff);
+            cProductTypeTmp = (byte)((ulProjectdataAttribute & ECDefine.ATTRIBUTE_PRODUCTTYPE_MASK) >> ECDefine.ATTRIBUTE_PRODUCTTYPE_SHIFT);
+            cFolderTypeTmp = (byte)((ulProjectdataAttribute & ECDefine.ATTRIBUTE_FOLDERTYPE_MASK) >> ECDefine.ATTRIBUTE_FOLDERTYPE_SHIFT);
+            uiFolderNoTmp = (uint)((ulProjectdataAttribute & ECDefine.ATTRIBUTE_FOLDERNO_MASK) >> ECDefine.ATTRIBUTE_FOLDERNO_SHIFT);
+            cReserveTmp = (byte)((ulProjectdataAttribute & ECDefine.ATTRIBUTE_RESERVE_MASK) >> ECDefine.ATTRIBUTE_RESERVE_SHIFT);
+            cFileTypeTmp = (byte)(ulProjectdataAttribute & ECDefine.ATTRIBUTE_FILETYPE_MASK);
 
             // A zero field is a wildcard and adds no condition, and nonzero fields are joined with
             // AND. For 0x0102000000030004 this yields conditions on ucProductType, ucFolderType,
@@ -1331,7 +1330,7 @@ namespace NorviLia
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // projectdatalist.xmlのXMLDB情報をメモリ上に読み出す。
@@ -1378,7 +1377,7 @@ namespace NorviLia
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータベースがオープンしていない場合処理を抜ける。
@@ -1400,13 +1399,13 @@ namespace NorviLia
             {
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
                 {
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
                 else
                 {
                     if (m_cDupSupport.OpenDupFile(szProjFullPath, "projectdatalist.xmldup") == false)
                     {
-                        return 50531074;
+                        return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                     }
                 }
             }
@@ -1487,13 +1486,13 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // プロジェクトデータベースがオープンしていない場合処理を抜ける。
             if (m_cProjectMgr.IsOpen() == false)
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             // プロジェクトデータ保護データベースのXMLDBの読み込み処理を行う。
@@ -1523,7 +1522,7 @@ namespace NorviLia
             {
                 if (m_cProjectMgr.IsSecurityKeyAuthentication() == false)
                 {
-                    return 50531848;
+                    return ECErrorDefine.ESDB2_SECURITYKEYNOTAUTHENTICATION_ERR;
                 }
             }
 
@@ -1534,16 +1533,16 @@ namespace NorviLia
                 m_cUserMgr.GetCurrentUserSecuritylevel(ref iSecuritylevelID);
                 if (0 == iSecuritylevelID)
                 {
-                    return 50528517;
+                    return ECErrorDefine.ESDB2_USERNOTLOGIN_ERR;
                 }
 
                 // 使用権限チェックでNGの場合
                 if (m_cProjectdataMgr.CheckProjectdataPermission(iSecuritylevelID, iProjectdataID,
-                    2) == false)
+                    ECDefine.PERMISSIONKIND_DATAREAD) == false)
                 {
                     // The security key is checked before permission. Refusal here returns
                     // 50530312, distinct from the 50530314 returned by RestoreProjectdata.
-                    return 50530312;
+                    return ECErrorDefine.ESDB2_DATAREADNOTPERMIT_ERR;
                 }
             }
 
@@ -1566,7 +1565,7 @@ namespace NorviLia
                 if (ret != 0)
                 {
                     // 取得したレコードが0データの場合...
-                    if (50530562 == ret)
+                    if (ECErrorDefine.ESDB2_HISTORYNOTEXIST_ERR == ret)
                     {
                         // DataSetは0データまでの取得を許すので戻り値"0"を返却する。
                         return 0;

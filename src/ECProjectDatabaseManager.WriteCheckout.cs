@@ -133,7 +133,7 @@ namespace NorviLia
 
                     //プロジェクトデータのチェックインは、書換え可能かどうかをチェックします
                     if (false == this.m_cProjectdataMgr.CheckProjectdataPermission(
-                        iusersecuritylevel, iProjectdataID, 3))
+                        iusersecuritylevel, iProjectdataID, ECDefine.PERMISSIONKIND_DATAWRITE))
                     {
                         return ECMessageCodeDatabase.THIS_PROCESSING_CANNOT_BE_PERFORMED_BECAUSE_YOU_DO_NOT_HAVE_PERMISSION;
                     }
@@ -272,8 +272,7 @@ namespace NorviLia
                         {
                             // A detached row from a fresh DataSet only carries values to
                             // SetStoredHistoryInfo. iFileSize is the only field set on it.
-                            DSHISTORY cStoredHistoryDB = new DSHISTORY();
-                            cStoredPrevHisRow = cStoredHistoryDB.D_History.NewD_HistoryRow();
+                            cStoredPrevHisRow = new DSHISTORY().D_History.NewD_HistoryRow();
                         }
                         catch
                         {
@@ -924,7 +923,7 @@ namespace NorviLia
 
                         //プロジェクトデータファイルプロテクションチェック
                         if (false == this.m_cProjectdataMgr.CheckProjectdataPermission(
-                            iusersecuritylevel, iProjectdataID, 2))
+                            iusersecuritylevel, iProjectdataID, ECDefine.PERMISSIONKIND_DATAREAD))
                         {//--------------->>
                             //■■失敗（戻り値破棄する：破棄の要求大事）■■
 
@@ -933,7 +932,7 @@ namespace NorviLia
                                 CheckoutCancel(iOperationMode, iProjectdataID);
                             }
 
-                            return 50530312;
+                            return ECErrorDefine.ESDB2_DATAREADNOTPERMIT_ERR;
                         }
                     }
                 }
