@@ -221,7 +221,7 @@ namespace NorviLia
                 m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return ECErrorCodeDefinition.ERR_CODE_FILE_DUP_ERROR;
             }
-            iRetval = LocalDecompressStoredHdb(1);
+            iRetval = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
             if (iRetval != 0)
             {
                 m_cDupSupport.CloseAllDupFile(szProjectPath);
@@ -517,7 +517,7 @@ namespace NorviLia
             if (CModelDefine.HISTORY_DELETE_CURRENT == iDeleteMode)
             {
                 //프로젝트 데이터를 체크아웃 한다.
-                iRetval = LocalDecompressStoredHdb(1);
+                iRetval = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
 
                 // ERR_CODE_MGR_PROJECTDATA_HISTORY_CORE_FILE_IS_NOT_EXIST is not treated as a
                 // failure, so a project without a stored hdb can still have its history cleared.
@@ -816,7 +816,7 @@ namespace NorviLia
             }
 
             //프로젝트 데이터를 체크아웃 한다.
-            iRetval = LocalDecompressStoredHdb(1);
+            iRetval = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
             // As in DeleteAllHistory, a missing stored hdb is not an error here. Any other nonzero
             // result aborts.
             if ((iRetval != 0) && (ECErrorCodeDefinition.ERR_CODE_MGR_PROJECTDATA_HISTORY_CORE_FILE_IS_NOT_EXIST != iRetval))
@@ -1068,7 +1068,7 @@ namespace NorviLia
 
             // iSetLabelMode must be 0 to 3 inclusive. For example, -1 or 4 returns
             // ERR_CODE_ARG_INVALID before any file is touched.
-            if (0 > iSetLabelMode || 3 < iSetLabelMode)
+            if (ECDefine.ESPRJ2_SETLABELMODE_STANDARD > iSetLabelMode || ECDefine.ESPRJ2_SETLABELMODE_All < iSetLabelMode)
             {
                 return ECErrorCodeDefinition.ERR_CODE_ARG_INVALID;
             }
@@ -1232,7 +1232,7 @@ namespace NorviLia
 
                 // Unlike the delete paths, any nonzero result here aborts label creation,
                 // including a missing stored hdb.
-                iRetval = LocalDecompressStoredHdb(1);
+                iRetval = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
                 if (iRetval != 0)
                 {
                     m_cDupSupport.CloseAllDupFile(szProjectPath);
@@ -1404,7 +1404,7 @@ namespace NorviLia
             }
 
             //프로젝트 데이터를 체크아웃 한다.
-            iRetval = LocalDecompressStoredHdb(1);
+            iRetval = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
             // Mode 1 accepts a missing stored hdb and leaves the temp directory empty.
             if (iRetval != 0)
             {

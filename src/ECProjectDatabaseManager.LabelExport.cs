@@ -10,7 +10,6 @@ namespace NorviLia
     public partial class ECProjectDatabaseManager
     {
         //********************************************************************************
-        // h-header00-fromhere
         //********************************************************************************
         // clean label id
         public int CleanLabelID()                                                      // clean label id
@@ -19,12 +18,12 @@ namespace NorviLia
             // labellink.xmldup, then _storedhdb.hdbdup. Every failure after the first lock calls
             // CloseAllDupFile, so no lock outlives the call.
             int iRetCode = 0;
-            string szDataFullPath = string.Empty;
+            string szProjectPath = string.Empty;
     
             // check project open state
             if (!(m_cProjectMgr.IsOpen()))
             {
-                return 50529542;
+                return ECErrorDefine.ESDB2_PROJECTNOTOPEN_ERR;
             }
 
             ECDirectorySupport cDirectorySupport;
@@ -34,7 +33,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
     
             // read projectdata xmldb
@@ -45,21 +44,21 @@ namespace NorviLia
             }
     
             // open dup file (checkout.xmldup)
-            m_cProjectMgr.GetProjectFullPath(ref szDataFullPath);
-            if (m_cDupSupport.IsOpenDupFile(szDataFullPath, "checkout.xmldup"))                       
+            m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
+            if (m_cDupSupport.IsOpenDupFile(szProjectPath, "checkout.xmldup"))                       
             {
-                return 50531073;
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
-            if (!(m_cDupSupport.OpenDupFile(szDataFullPath, "checkout.xmldup")))
+            if (!(m_cDupSupport.OpenDupFile(szProjectPath, "checkout.xmldup")))
             {
-                return 50531074;
+                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
             }
 
             // read projectdata checkout xmldb
             iRetCode = m_cProjectdataMgr.ReadProjectdataCheckoutXMLDB();
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
     
@@ -68,8 +67,8 @@ namespace NorviLia
             {
                 // When CheckCheckoutProjectdata reports true, the labels are left unchanged and
                 // 50530052 is returned.
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50530052;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_CHECKOUTPROJECTDATAEXIST_ERR;
             }
     
             // confirm write enable file
@@ -77,68 +76,68 @@ namespace NorviLia
             // label.xml and labellink.xml are both checked for write access before the label DBs
             // are read or cleaned. A file that cannot be written stops the call with 50531342
             // before anything changes.
-            if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szDataFullPath, "label.xml"), FileMode.Create, FileAccess.Write, ref emFileAttributes)))
+            if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szProjectPath, "label.xml"), FileMode.Create, FileAccess.Write, ref emFileAttributes)))
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531342;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
             FileAttributes emFileAttributes2 = (FileAttributes)0;
-            if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szDataFullPath, "labellink.xml"), FileMode.Create, FileAccess.Write, ref emFileAttributes2)))
+            if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szProjectPath, "labellink.xml"), FileMode.Create, FileAccess.Write, ref emFileAttributes2)))
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531342;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
                 
             // open dup file (label.xmldup)
-            if (m_cDupSupport.IsOpenDupFile(szDataFullPath, "label.xmldup"))                             
+            if (m_cDupSupport.IsOpenDupFile(szProjectPath, "label.xmldup"))                             
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531073;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
-            if (!(m_cDupSupport.OpenDupFile(szDataFullPath, "label.xmldup")))
+            if (!(m_cDupSupport.OpenDupFile(szProjectPath, "label.xmldup")))
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531074;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
             }
                                                                 
             // read xmldb
             iRetCode = m_cLabelMgr.ReadXMLDB();                                     
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
 
             // open dup file (labellink.xmldup)
-            if (m_cDupSupport.IsOpenDupFile(szDataFullPath, "labellink.xmldup"))                    
+            if (m_cDupSupport.IsOpenDupFile(szProjectPath, "labellink.xmldup"))                    
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531073;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
             }
-            if (!(m_cDupSupport.OpenDupFile(szDataFullPath, "labellink.xmldup")))
+            if (!(m_cDupSupport.OpenDupFile(szProjectPath, "labellink.xmldup")))
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531074;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
             }
 
             // read linklabelhistory xmldb
             iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
 
             // decompress _storedhdb (the label snapshots in it are keyed by label ID)
-            if (!(m_cDupSupport.OpenDupFile(szDataFullPath, "_storedhdb.hdbdup")))
+            if (!(m_cDupSupport.OpenDupFile(szProjectPath, "_storedhdb.hdbdup")))
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
-                return 50531074;
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
+                return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
             }
-            iRetCode = LocalDecompressStoredHdb(1);
+            iRetCode = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_WRITE);
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
 
@@ -146,10 +145,10 @@ namespace NorviLia
             iRetCode = m_cLabelMgr.CleanLabelID();
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 // 50528409 from the label manager's clean counts as success. The locks are
                 // released and nothing is written.
-                if (50528409 == iRetCode)
+                if (ECErrorDefine.ESDB2_NOTNEEDCLEAN_MESSEAGE == iRetCode)
                 {
                     return 0;
                 }
@@ -160,7 +159,7 @@ namespace NorviLia
             iRetCode = LocalCompressStoredHdb();
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
 
@@ -168,16 +167,16 @@ namespace NorviLia
             iRetCode = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
             // labellink.xmldup is released right after its write, and label.xml is written last. A
             // failed link write returns without writing label.xml.
-            m_cDupSupport.CloseDupFile(szDataFullPath, "labellink.xmldup");
+            m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
             if (iRetCode != 0)
             {
-                m_cDupSupport.CloseAllDupFile(szDataFullPath);
+                m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return iRetCode;
             }
 
             // write xmldb
             iRetCode = m_cLabelMgr.WriteXMLDB();
-            m_cDupSupport.CloseAllDupFile(szDataFullPath);
+            m_cDupSupport.CloseAllDupFile(szProjectPath);
             if (iRetCode != 0)
             {
                 return (iRetCode);
@@ -187,7 +186,6 @@ namespace NorviLia
         }
 
         //********************************************************************************
-        // h-header01-fromhere
         //********************************************************************************
         // read projectdata at history
         public int ReadProjectdataAtHistory(int iOperationMode, int iLabelID, int iHistoryID, ref UInt32 uiDataSize, ref byte[] ucDatabody)                                                   // read projectdata at history          
@@ -206,7 +204,7 @@ namespace NorviLia
             }
 
             // reset storedhdb lock
-            if (4 == iOperationMode)
+            if (ECDefine.OPEMODE_PROGRESSIONEND == iOperationMode)
             {
                 m_bStoredHdbLock = false;
                 m_bStoredDataprotectionXMLDBLock = false;
@@ -215,7 +213,7 @@ namespace NorviLia
             }
 
             // decompress _storedhdb
-            if ((0 == iOperationMode) || ((3 == iOperationMode) && (!m_bStoredHdbLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_PROGRESSION == iOperationMode) && (!m_bStoredHdbLock)))
             {
                 // read xmldb
                 iRetCode = m_cLabelMgr.ReadXMLDB();                                     
@@ -235,14 +233,14 @@ namespace NorviLia
                 }
 
                 // decompress stored hdb
-                iRetCode = LocalDecompressStoredHdb(0);
+                iRetCode = LocalDecompressStoredHdb(ECDefine.DECOMPRESSHDBMODE_READONLY);
                 if (iRetCode != 0)
                 {
                     return (iRetCode);
                 }
 
                 // set storedhdb lock
-                if (3 == iOperationMode)
+                if (ECDefine.OPEMODE_PROGRESSION == iOperationMode)
                 {
                     m_bStoredHdbLock = true;
                 }
@@ -280,14 +278,14 @@ namespace NorviLia
                 m_cUserMgr.GetCurrentUserSecuritylevel(ref iCurrentUserSecuritylevel);
 
                 // read stored dataprotection xmlDB
-                if ((0 == iOperationMode) || ((3 == iOperationMode) && (!m_bStoredDataprotectionXMLDBLock)))
+                if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_PROGRESSION == iOperationMode) && (!m_bStoredDataprotectionXMLDBLock)))
                 {
                     // read stored xmlDB
                     iRetCode = m_cProjectdataMgr.ReadStoredProjectdataProtectionXMLDB(iLabelID);
                     // From the stored protection read, 50529548 is tolerated. The security levels
                     // are then not read and this call does not set the related-label flag, so the
                     // read check below runs only if the flag was set earlier.
-                    if ((iRetCode != 0) && (50529548 != iRetCode))
+                    if ((iRetCode != 0) && (ECErrorDefine.ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR != iRetCode))
                     {
                         return iRetCode;
                     }
@@ -296,9 +294,9 @@ namespace NorviLia
                         iRetCode = m_cUserMgr.ReadStoredSecuritylevelXMLDB(iLabelID);
                         // Once protection data has been read, the same 50529548 from the
                         // security-level read is not tolerated and is returned as 50531077.
-                        if (50529548 == iRetCode)
+                        if (ECErrorDefine.ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR == iRetCode)
                         {
-                            return 50531077;
+                            return ECErrorDefine.ESDB2_XMLDBBROKEN_ERR;
                         }
                         if (iRetCode != 0)
                         {
@@ -310,7 +308,7 @@ namespace NorviLia
                     }
 
                     // set _storedhdb lock
-                    if (3 == iOperationMode)
+                    if (ECDefine.OPEMODE_PROGRESSION == iOperationMode)
                     {
                         m_bStoredDataprotectionXMLDBLock = true;
                     }
@@ -319,15 +317,15 @@ namespace NorviLia
                 if (m_cProjectMgr.IsUserManagedModeRelatedLabel())
                 {
                     // reset user managed mode related label
-                    if (iOperationMode == 0)
+                    if (iOperationMode == ECDefine.OPEMODE_NORMAL)
                     {
                         m_cProjectMgr.ResetUserManagedModeRelatedLabel();
                     }
 
                     // confirm read permission
-                    if (!(m_cProjectdataMgr.CheckProjectdataPermissionRelatedLabel(iCurrentUserSecuritylevel, pstStoredHistory.iProjectdataID, 2)))
+                    if (!(m_cProjectdataMgr.CheckProjectdataPermissionRelatedLabel(iCurrentUserSecuritylevel, pstStoredHistory.iProjectdataID, ECDefine.PERMISSIONKIND_DATAREAD)))
                     {
-                        return 50530312;
+                        return ECErrorDefine.ESDB2_DATAREADNOTPERMIT_ERR;
                     }
                 }
             }                                                                              
@@ -343,7 +341,6 @@ namespace NorviLia
         }
 
         //********************************************************************************
-        // h-header02-fromhere
         //********************************************************************************
         // append projectdata to label
         public int AppendProjectdataToLabel(int iOperationMode, int iProjectdataID, int iLabelID)               // append projectdata to label
@@ -357,8 +354,8 @@ namespace NorviLia
             int iRetCode = 0;
 
             // get full path
-            string szFilePath = string.Empty;
-            m_cProjectMgr.GetProjectFullPath(ref szFilePath);
+            string szProjectPath = string.Empty;
+            m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
 
             // check initial history
             iRetCode = m_cHistoryMgr.CheckInitialHistory();
@@ -375,7 +372,7 @@ namespace NorviLia
             }
 
             // release
-            if (2 == iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE == iOperationMode)
             {
                 // The batch flag is shared with AppendHistoryToLabel and RemoveHistoryFromLabel,
                 // so one batch can mix appends and removals and any of the three can end it with
@@ -387,60 +384,60 @@ namespace NorviLia
             }
 
             // open dup file (labellink.xmldup)
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
                 // An already open labellink.xmldup makes the call fail with 50531073 rather than
                 // share the file. A mode 0 call during an open mode 1 batch therefore fails here.
-                if (m_cDupSupport.IsOpenDupFile(szFilePath, "labellink.xmldup"))
+                if (m_cDupSupport.IsOpenDupFile(szProjectPath, "labellink.xmldup"))
                 {
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
-                if (!(m_cDupSupport.OpenDupFile(szFilePath, "labellink.xmldup")))
+                if (!(m_cDupSupport.OpenDupFile(szProjectPath, "labellink.xmldup")))
                 {
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
             // read linklabelhistory xmldb
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
                     // In both modes this call opened the dup file and no batch is open yet, so it
                     // is closed here.
-                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                    m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     return iRetCode;
                 }
 
-                if (1 == iOperationMode)
+                if (ECDefine.OPEMODE_ONMEMORY == iOperationMode)
                 {
                     m_bLinkLabelHistoryXMLDBLock = true;
                 }
             }
 
             // append projectdata to label
-            if (2 != iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE != iOperationMode)
             {
                 iRetCode = m_cLabelMgr.AppendProjectdataToLabel(iProjectdataID, iLabelID);
                 if (iRetCode != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (ECDefine.OPEMODE_NORMAL == iOperationMode)
                     {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     }
                     return iRetCode;
                 }
             }
 
             // write linklabelhistory xmldb
-            if (1 != iOperationMode)
+            if (ECDefine.OPEMODE_ONMEMORY != iOperationMode)
             {
                 // write linklabelhistory xmldb
                 iRetCode = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
                 // The dup file is closed and the batch flag cleared whether or not the write
                 // succeeded, so a failed write still ends the batch.
-                m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                 m_bLinkLabelHistoryXMLDBLock = false;
                 if (iRetCode != 0)
                 {
@@ -452,7 +449,6 @@ namespace NorviLia
         }
         
         //********************************************************************************
-        // h-header03-fromhere
         //********************************************************************************
         // append history to label
         public int AppendHistoryToLabel(int iOperationMode, int iHistoryID, int iLabelID)                    // append history to label
@@ -462,8 +458,8 @@ namespace NorviLia
             int iRetCode = 0;
 
             // get full path
-            string szFilePath = string.Empty;
-            m_cProjectMgr.GetProjectFullPath(ref szFilePath);
+            string szProjectPath = string.Empty;
+            m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
 
             // check initial history
             iRetCode = m_cHistoryMgr.CheckInitialHistory();
@@ -480,7 +476,7 @@ namespace NorviLia
             }
 
             // release
-            if (2 == iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE == iOperationMode)
             {
                 if (!m_bLinkLabelHistoryXMLDBLock)
                 {
@@ -489,54 +485,54 @@ namespace NorviLia
             }
 
             // open dup file (labellink.xmldup)
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
-                if (m_cDupSupport.IsOpenDupFile(szFilePath, "labellink.xmldup"))
+                if (m_cDupSupport.IsOpenDupFile(szProjectPath, "labellink.xmldup"))
                 {
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
-                if (!(m_cDupSupport.OpenDupFile(szFilePath, "labellink.xmldup")))
+                if (!(m_cDupSupport.OpenDupFile(szProjectPath, "labellink.xmldup")))
                 {
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
             // read linklabelhistory xmldb
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
-                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                    m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     return iRetCode;
                 }
 
-                if (1 == iOperationMode)
+                if (ECDefine.OPEMODE_ONMEMORY == iOperationMode)
                 {
                     m_bLinkLabelHistoryXMLDBLock = true;
                 }
             }
 
             // append history to label
-            if (2 != iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE != iOperationMode)
             {
                 iRetCode = m_cLabelMgr.AppendHistoryToLabel(iHistoryID, iLabelID);
                 if (iRetCode != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (ECDefine.OPEMODE_NORMAL == iOperationMode)
                     {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     }
                     return iRetCode;
                 }
             }
 
             // write linklabelhistory xmldb
-            if (1 != iOperationMode)
+            if (ECDefine.OPEMODE_ONMEMORY != iOperationMode)
             {
                 // write linklabelhistory xmldb
                 iRetCode = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
-                m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                 m_bLinkLabelHistoryXMLDBLock = false;
                 if (iRetCode != 0)
                 {
@@ -548,7 +544,6 @@ namespace NorviLia
         }
             
         //********************************************************************************
-        // h-header04-fromhere
         //********************************************************************************
         // remove history from label
         public int RemoveHistoryFromLabel(int iOperationMode, int iHistoryID, int iLabelID)                    // remove history from label
@@ -572,7 +567,7 @@ namespace NorviLia
             }
 
             // release
-            if (2 == iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE == iOperationMode)
             {
                 if (!m_bLinkLabelHistoryXMLDBLock)
                 {
@@ -581,58 +576,58 @@ namespace NorviLia
             }
 
             // get full path
-            string szFilePath = string.Empty;
-            m_cProjectMgr.GetProjectFullPath(ref szFilePath);
+            string szProjectPath = string.Empty;
+            m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
 
             // open dup file (labellink.xmldup)
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
-                if (m_cDupSupport.IsOpenDupFile(szFilePath, "labellink.xmldup"))
+                if (m_cDupSupport.IsOpenDupFile(szProjectPath, "labellink.xmldup"))
                 {
-                    return 50531073;
+                    return ECErrorDefine.ESDB2_XMLDBEXCLUSIVEOPEN_ERR;
                 }
-                if (!(m_cDupSupport.OpenDupFile(szFilePath, "labellink.xmldup")))
+                if (!(m_cDupSupport.OpenDupFile(szProjectPath, "labellink.xmldup")))
                 {
-                    return 50531074;
+                    return ECErrorDefine.ESDB2_XMLDBOPENFAIL_ERR;
                 }
             }
 
             // read linklabelhistory xmldb
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
+            if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
                 iRetCode = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (iRetCode != 0)
                 {
-                    m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                    m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     return iRetCode;
                 }
 
-                if (1 == iOperationMode)
+                if (ECDefine.OPEMODE_ONMEMORY == iOperationMode)
                 {
                     m_bLinkLabelHistoryXMLDBLock = true;
                 }
             }
 
             // remove history from label
-            if (2 != iOperationMode)
+            if (ECDefine.OPEMODE_WRITEXMLFILE != iOperationMode)
             {
                 iRetCode = m_cLabelMgr.RemoveHistoryFromLabel(iHistoryID, iLabelID);
                 if (iRetCode != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (ECDefine.OPEMODE_NORMAL == iOperationMode)
                     {
-                        m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                        m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                     }
                     return (iRetCode);
                 }
             }
 
             // write linklabelhistory xmldb
-            if (1 != iOperationMode)
+            if (ECDefine.OPEMODE_ONMEMORY != iOperationMode)
             {
                 // write linklabelhistory xmldb
                 iRetCode = m_cLabelMgr.WriteLinkLabelHistoryXMLDB();
-                m_cDupSupport.CloseDupFile(szFilePath, "labellink.xmldup");
+                m_cDupSupport.CloseDupFile(szProjectPath, "labellink.xmldup");
                 m_bLinkLabelHistoryXMLDBLock = false;
                 if (iRetCode != 0)
                 {
@@ -644,7 +639,6 @@ namespace NorviLia
         }
             
         //********************************************************************************
-        // h-header05-fromhere
         //********************************************************************************
         // get historyid list related label
         public int GetHistoryIDListRelatedLabel(int iLabelID, ref int[] iHistoryID)         // get historyid list related label
@@ -677,7 +671,6 @@ namespace NorviLia
         }
 
         //********************************************************************************
-        // h-header06-fromhere
         //********************************************************************************
         // get projectdataid list related label
         public int GetProjectdataIDListRelatedLabel(int iLabelID, ref int[] iProjectdataID)         // get projectdataid list related label
@@ -740,7 +733,6 @@ namespace NorviLia
         }
 
         //********************************************************************************
-        // h-header07-fromhere
         //********************************************************************************
         // restore projectdata related label
         public int RestoreProjectdataRelatedLabel(int iLabelID)                                 // restore projectdata related label
@@ -780,9 +772,9 @@ namespace NorviLia
                 }
 
                 // confirm write permission
-                if (!(m_cUserMgr.CheckProjectPermission(iCurrentUserSecuritylevel, 1)))
+                if (!(m_cUserMgr.CheckProjectPermission(iCurrentUserSecuritylevel, ECDefine.PERMISSIONKIND_DATACREATION)))
                 {
-                    return 50530314;
+                    return ECErrorDefine.ESDB2_DATACREATENOTPERMIT_ERR;
                 }
             }
 
@@ -804,7 +796,6 @@ namespace NorviLia
         }
     
         //********************************************************************************
-        // h-header08-fromhere
         //********************************************************************************
         // local decompress stored hdb archive
         private int LocalDecompressStoredHdb(int iDecompressMode)                       // local decompress stored hdb archive
@@ -827,7 +818,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
             if(string.Empty == szTempDirectoryPath)
             {
@@ -857,7 +848,7 @@ namespace NorviLia
                 }
                 catch
                 {
-                    return 50531349;
+                    return ECErrorDefine.ESDB2_DECOMPRESSFILE_ERR;
                 }
                 // A file that cannot be deleted stops the call with its code, before extraction.
                 for (int iCurrentIndex = 0; iCurrentIndex < szFileNameList.Length; iCurrentIndex++)
@@ -877,14 +868,14 @@ namespace NorviLia
             {               
                 if (!(cDirectorySupport.Decompress(Path.Combine(szProjectFullPath, "_storedhdb"), szTempDirectoryPath)))
                 {
-                    return 50531349;
+                    return ECErrorDefine.ESDB2_DECOMPRESSFILE_ERR;
                 }
             }
             else
             {
-                if (0 == iDecompressMode)
+                if (ECDefine.DECOMPRESSHDBMODE_READONLY == iDecompressMode)
                 {
-                    return 50531331;
+                    return ECErrorDefine.ESDB2_FILENOTEXIST_ERR;
                 }
             }
 
@@ -892,7 +883,6 @@ namespace NorviLia
         }
     
         //********************************************************************************
-        // h-header09-fromhere
         //********************************************************************************
         // local compress stored hdb archive
         private int LocalCompressStoredHdb()                                    // local compress stored hdb archive
@@ -902,13 +892,13 @@ namespace NorviLia
             // delete's result is returned. An empty temp path returns 50531331.
             int iRetCode = 0;
             string szTempDirectoryPath = string.Empty;
-            string szFilePath = string.Empty;
+            string szProjectPath = string.Empty;
 
             // get temp directory
             m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempDirectoryPath);
             if (string.Empty == szTempDirectoryPath)
             {
-                return 50531331;
+                return ECErrorDefine.ESDB2_FILENOTEXIST_ERR;
             }
 
             ECDirectorySupport cDirectorySupport;
@@ -918,23 +908,23 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // confirm _storedhdb
             if (!(cDirectorySupport.CheckFileExist(szTempDirectoryPath, "_storedhdb")))
             {
                 // not search temp hdb
-                m_cProjectMgr.GetProjectFullPath(ref szFilePath);
-                iRetCode = cDirectorySupport.DeleteFile(szFilePath, "_storedhdb");
+                m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
+                iRetCode = cDirectorySupport.DeleteFile(szProjectPath, "_storedhdb");
                 return iRetCode;
             }
 
             // get project full path
-            m_cProjectMgr.GetProjectFullPath(ref szFilePath);
+            m_cProjectMgr.GetProjectFullPath(ref szProjectPath);
 
             // delete _storedhdb.bak
-            iRetCode = cDirectorySupport.DeleteFile(szFilePath, "_storedhdb.bak");
+            iRetCode = cDirectorySupport.DeleteFile(szProjectPath, "_storedhdb.bak");
             // A stale _storedhdb.bak is removed first so the rename below never collides with it.
             if (iRetCode != 0)
             {
@@ -942,11 +932,11 @@ namespace NorviLia
             }
 
             // backup _storedhdb file
-            if (cDirectorySupport.CheckFileExist(szFilePath, "_storedhdb"))
+            if (cDirectorySupport.CheckFileExist(szProjectPath, "_storedhdb"))
             {
                 // The current archive is kept as _storedhdb.bak until the new one is written. A
                 // failed compress renames it back, and a successful one leads to its deletion.
-                iRetCode = cDirectorySupport.RenameFile(szFilePath, "_storedhdb", "_storedhdb.bak");
+                iRetCode = cDirectorySupport.RenameFile(szProjectPath, "_storedhdb", "_storedhdb.bak");
                 if (iRetCode != 0)
                 {
 
@@ -955,23 +945,22 @@ namespace NorviLia
             }
 
             // compress hdb archive
-            if (!(cDirectorySupport.Compress("_storedhdb", szFilePath, Path.Combine(szTempDirectoryPath, "_storedhdb"), true)))
+            if (!(cDirectorySupport.Compress("_storedhdb", szProjectPath, Path.Combine(szTempDirectoryPath, "_storedhdb"), true)))
             {
                 // retore _storedhdb file
-                cDirectorySupport.RenameFile(szFilePath, "_storedhdb.bak", "_storedhdb");
-                return 50531348;
+                cDirectorySupport.RenameFile(szProjectPath, "_storedhdb.bak", "_storedhdb");
+                return ECErrorDefine.ESDB2_COMPRESSFILE_ERR;
             }
 
             // delete _storedhdb.bak
-            if (cDirectorySupport.CheckFileExist(szFilePath, "_storedhdb.bak"))
+            if (cDirectorySupport.CheckFileExist(szProjectPath, "_storedhdb.bak"))
             {
-                iRetCode = cDirectorySupport.DeleteFile(szFilePath, "_storedhdb.bak");
+                iRetCode = cDirectorySupport.DeleteFile(szProjectPath, "_storedhdb.bak");
             }
             return iRetCode;
         }
 
         //********************************************************************************
-        // h-header10-fromhere
         //********************************************************************************
         // local optimize hdb file
         private int LocalOptimizeHdb(string szFilePath, string szFileName)                // local optimize hdb file
@@ -989,7 +978,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
             if (!(cDirectorySupport.CheckFileExist(szFilePath, szFileName)))
             {
@@ -1000,7 +989,7 @@ namespace NorviLia
             FileAttributes emFileAttributes = (FileAttributes)0;
             if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szFilePath, szFileName), FileMode.Create, FileAccess.Write, ref emFileAttributes)))
             {
-                return 50531342;
+                return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
             }
     
             // delete hdb backup file
@@ -1019,7 +1008,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             iRetCode = cStructuredUtil.CopyTo(Path.Combine(szFilePath, szFileName), Path.Combine(szFilePath, szFileName + ".bak"));
@@ -1029,7 +1018,7 @@ namespace NorviLia
                 // delete hdb backup file
                 cDirectorySupport.DeleteFile(szFilePath, szFileName + ".bak");
 
-                return 50529800;
+                return ECErrorDefine.ESDB2_HDBFILEWRITEFAIL_ERR;
             }
 
             // move hdb backup file to hdb file
@@ -1045,7 +1034,6 @@ namespace NorviLia
         }
     
         //********************************************************************************
-        // h-header11-fromhere
         //********************************************************************************
         // export project
         public int ExportProject(String szExportFileName, String szExportProjectName, int iHistoryMode, bool bOverWriteFlag, UInt32 uiSplitSize)                  // export project
@@ -1087,12 +1075,12 @@ namespace NorviLia
             String szProjectNameTemp2 = string.Empty;
 
             // labeled history exist flag
-            bool bLabeledHistoryExistFlag = false;
+            bool bDeleteProjectdataFlag = false;
 
             // check open state
             if (!(m_cWorkspaceMgr.IsOpen()))
             {
-                return 50529286;
+                return ECErrorDefine.ESDB2_WORKSPACENOTOPEN_ERR;
             }
 
             // check export file name
@@ -1103,11 +1091,11 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
             if (!(cDirectorySupport.CheckExportFileName(szExportFileName)))
             {
-                return 50531587;
+                return ECErrorDefine.ESDB2_EXPORTFILENAMEWRONG_ERR;
             }
 
             szExportFileNameTemp = Path.GetFileName(szExportFileName);
@@ -1118,7 +1106,7 @@ namespace NorviLia
             {
                 // A folder with the export file's name blocks the export even when bOverWriteFlag
                 // is set. An existing file blocks it only when bOverWriteFlag is false.
-                return 50531330;
+                return ECErrorDefine.ESDB2_FOLDEREXIST_ERR;
             }
     
             // confirm export file exist
@@ -1126,7 +1114,7 @@ namespace NorviLia
             {
                 if (!bOverWriteFlag)
                 {
-                    return 50531329;
+                    return ECErrorDefine.ESDB2_FILEEXIST_ERR;
                 }
             }
 
@@ -1152,7 +1140,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             // get workspacehome path
@@ -1182,13 +1170,13 @@ namespace NorviLia
             };
 
             // check split size
-            if (1047527424u < uiSplitSize)
+            if (ECDefine.MAX_SPLIT_SIZE < uiSplitSize)
             {
                 // A split size above this limit is refused. The test runs before the first temp
                 // directory is created, so there is nothing to delete; only the second instance
                 // is closed.
                 cProjectDatabaseManagerTemp.CloseWorkspacehome();
-                return 50531592;
+                return ECErrorDefine.ESDB2_TOOLARGESPLITSIZE_ERR;
             }
             
         	    // create temp directory
@@ -1197,7 +1185,7 @@ namespace NorviLia
             if ((iRetCode != 0) || (string.Empty == szTempDirectoryPath))
             {
                      cProjectDatabaseManagerTemp.CloseWorkspacehome();
-                     return 50531343;
+                     return ECErrorDefine.ESDB2_CREATETEMPDIRECTORY_ERR;
             };
 
             // copy empty workspace with user and history
@@ -1281,7 +1269,7 @@ namespace NorviLia
             if ((0 == iHistoryMode) || (1 == iHistoryMode))
             {
                 // set not export
-                bLabeledHistoryExistFlag = false;
+                bDeleteProjectdataFlag = false;
 
                 // read xmldb
                 iRetCode = cProjectDatabaseManagerTemp.m_cLabelMgr.ReadXMLDB();                                 
@@ -1335,7 +1323,7 @@ namespace NorviLia
                 }
     
                 // delete projectdata unnecessary
-                iRetCode = cProjectDatabaseManagerTemp.LocalDeleteProjectdataUnnecessary(ref bLabeledHistoryExistFlag);            
+                iRetCode = cProjectDatabaseManagerTemp.LocalDeleteProjectdataUnnecessary(ref bDeleteProjectdataFlag);            
                 if (iRetCode != 0)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
@@ -1365,7 +1353,7 @@ namespace NorviLia
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     return iRetCode;
                 }
-                if (bLabeledHistoryExistFlag)
+                if (bDeleteProjectdataFlag)
                 {
                     // write project xmldb
                     iRetCode = cProjectDatabaseManagerTemp.m_cProjectdataMgr.WriteProjectdataXMLDB();                    
@@ -1389,7 +1377,7 @@ namespace NorviLia
             else if (3 != iHistoryMode)
             {
                 // Modes other than 0, 1 and 3 end here.
-                iRetCode = 50528258;
+                iRetCode = ECErrorDefine.ESDB2_MODEWRONG_ERR;
                 cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                 return iRetCode;
             }
@@ -1471,7 +1459,7 @@ namespace NorviLia
                 // directory. A failed compress removes both temp directories and returns 50531585.
                 cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                 cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                return 50531585;
+                return ECErrorDefine.ESDB2_EXPORTPROJECTFAIL_ERR;
             }
 
             // simple export or split export
@@ -1485,7 +1473,7 @@ namespace NorviLia
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                    return 50531591;
+                    return ECErrorDefine.ESDB2_EXPROTFILEOVERMAXSIZE_ERR;
                 }
 
                 // copy compress file
@@ -1494,15 +1482,15 @@ namespace NorviLia
             else
             {
                 // create temp directory
-                String szSplitFileNameTemp = string.Empty;
-                iRetCode = cDirectorySupport.CreateTempDirectory(ref szSplitFileNameTemp);
+                String szSplitDirectoryPathTemp = string.Empty;
+                iRetCode = cDirectorySupport.CreateTempDirectory(ref szSplitDirectoryPathTemp);
                 if(iRetCode != 0)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
                     return iRetCode;
                 }
-                if(string.Empty == szSplitFileNameTemp)
+                if(string.Empty == szSplitDirectoryPathTemp)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
@@ -1510,19 +1498,19 @@ namespace NorviLia
                 }
                 
             	    // split project
-                iRetCode = cDirectorySupport.SplitFile(szCompressDirectoryPathTemp, szSplitFileNameTemp, szExportFileNameTemp, uiSplitSize);
+                iRetCode = cDirectorySupport.SplitFile(szCompressDirectoryPathTemp, szSplitDirectoryPathTemp, szExportFileNameTemp, uiSplitSize);
                 // SplitFile writes the parts into their own temp directory, and the part names
                 // below are taken from that directory.
                 if (iRetCode != 0)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                    cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
+                    cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
                     return iRetCode;
                 }
 
                 // confirm export split file name coufilic
-                szSplitFileNameList = System.IO.Directory.GetFiles(szSplitFileNameTemp);
+                szSplitFileNameList = System.IO.Directory.GetFiles(szSplitDirectoryPathTemp);
                 // Every part name is checked before any part is copied, so a name conflict leaves
                 // the export directory untouched. A folder with a part's name is always refused;
                 // an existing file is refused only when bOverWriteFlag is false.
@@ -1536,8 +1524,8 @@ namespace NorviLia
                         {
                             cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                             cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                            cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
-                            return 50531329;
+                            cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
+                            return ECErrorDefine.ESDB2_FILEEXIST_ERR;
                         }
                     }
 
@@ -1545,8 +1533,8 @@ namespace NorviLia
                     {
                         cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                         cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                        cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
-                        return 50531330;
+                        cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
+                        return ECErrorDefine.ESDB2_FOLDEREXIST_ERR;
                     }
                 }
                 
@@ -1556,14 +1544,14 @@ namespace NorviLia
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                    cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
+                    cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
                     return iRetCode;
                 }
                 if (string.Empty == szBackupTempDirectoryPathTemp)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                     cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                    cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
+                    cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
                     return iRetCode;
                 }
 
@@ -1581,7 +1569,7 @@ namespace NorviLia
                     // copy split file
                     if (iRetCode == 0)
                     {
-                        iRetCode = cDirectorySupport.CopyFile(szSplitFileNameTemp, szExportFileDirectoryPath, szFileNameTemp, bOverWriteFlag);
+                        iRetCode = cDirectorySupport.CopyFile(szSplitDirectoryPathTemp, szExportFileDirectoryPath, szFileNameTemp, bOverWriteFlag);
                     }
                     if (iRetCode != 0)
                     {
@@ -1607,14 +1595,14 @@ namespace NorviLia
                         // delete temp directory
                         cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                         cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
-                        cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
+                        cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
                         cDirectorySupport.DeleteTempDirectory(szBackupTempDirectoryPathTemp);
                         return iRetCode;
                     }
                 }
 
                 // delete backup file
-                cDirectorySupport.DeleteTempDirectory(szSplitFileNameTemp);
+                cDirectorySupport.DeleteTempDirectory(szSplitDirectoryPathTemp);
                 // Once all parts are copied, the split and backup directories are removed; the
                 // other two temp directories are removed below.
                 cDirectorySupport.DeleteTempDirectory(szBackupTempDirectoryPathTemp);
