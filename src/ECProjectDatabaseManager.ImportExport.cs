@@ -38,7 +38,7 @@ namespace NorviLia
 			string szWorkspaceName = string.Empty;				// 移動先ＷＳ名
 			string szProjectNewFullPath = string.Empty;			// PJフルパス
 			string[] arrFiles = new string[] { };				// PJ配下のファイルリスト
-			string szFolderName = string.Empty;				// テンポラリＷＳ配下のファイル名
+			string szFileName = string.Empty;				// テンポラリＷＳ配下のファイル名
 
 			// 事前チェック
 			if(m_cWorkspaceMgr.IsOpen() == false){				// ＷＳ未オープン
@@ -181,13 +181,13 @@ namespace NorviLia
 			arrFiles = Directory.GetFiles(Path.Combine(szTempDirectoryPath, szTempWorkspaceName));
 			// 既にProject配下に存在するファイルをReadOnly属性解除後上書き
 			for(int i = 0;i < arrFiles.Length;++i) {
-				szFolderName = Path.GetFileName(arrFiles[i]);
+				szFileName = Path.GetFileName(arrFiles[i]);
 				// プロジェクトリストは除く
-				if("projectlist.xml" != szFolderName) {
+				if("projectlist.xml" != szFileName) {
 					// copy
 					iRet = cDirSupport.CopyFile(Path.Combine(szTempDirectoryPath, szTempWorkspaceName), 
 										szProjectNewFullPath, 
-										szFolderName, 
+										szFileName, 
 										true);
 					if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 						// PJ削除
@@ -290,10 +290,10 @@ namespace NorviLia
 			int iRet = 0;							// 戻り値
 			string szImportFileFolder = String.Empty;				// インポートパス
 			string szImportFileFile = String.Empty;					// インポートファイル
-			string szTempProjectPath = string.Empty;				// テンポラリプロジェクトパス
+			string szTempWorkspacePath = string.Empty;				// テンポラリプロジェクトパス
 			DSPROJECT.D_ProjectRow[] rowProjects = new DSPROJECT.D_ProjectRow[]{};					// プロジェクト情報
-			string szTempFullPath00 = string.Empty;					// テンポラリフォルダフルパス
-			bool bTemp = false;										// 他作業エラー発生ワークスペースホームフラグ
+			string szConcatenateTempDir = string.Empty;					// テンポラリフォルダフルパス
+			bool bWorkspacehomeCreated = false;										// 他作業エラー発生ワークスペースホームフラグ
 
 			// ファイルの存在チェック
 			try {
@@ -331,9 +331,9 @@ namespace NorviLia
 				cDBMgr.DeleteWorkspacehome(szTempDirectoryPath);
 				return iRet;
 			}
-			// bTemp is set once the workspace home exists. This lets a failed workspace creation
+			// bWorkspacehomeCreated is set once the workspace home exists. This lets a failed workspace creation
 			// remove the home as well.
-			bTemp = true;
+			bWorkspacehomeCreated = true;
 
 			// WSHOMEを開く
 			iRet = cDBMgr.OpenWorkspacehome(szTempDirectoryPath);
@@ -346,81 +346,81 @@ namespace NorviLia
 			iRet = cDBMgr.CreateWorkspace(szTempWorkspaceName);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDBMgr.DeleteWorkspace(szTempWorkspaceName);
-				if(bTemp) {
+				if(bWorkspacehomeCreated) {
 					cDBMgr.DeleteWorkspacehome(szTempDirectoryPath);
 				}
 				return iRet;
 			}
 
 			// WSフルパスを取得
-			szTempProjectPath = Path.Combine(szTempDirectoryPath, szTempWorkspaceName);
+			szTempWorkspacePath = Path.Combine(szTempDirectoryPath, szTempWorkspaceName);
 
 			// TempWSのprojectlist.xmlを削除する
-			iRet = cDirSupport.DeleteFile(szTempProjectPath, "projectlist.xml");
+			iRet = cDirSupport.DeleteFile(szTempWorkspacePath, "projectlist.xml");
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				return iRet;
 			}
 
 			// ファイル結合用にさらにテンポラリディレクトリを生成する
-			iRet = cDirSupport.CreateTempDirectory(ref szTempFullPath00);
+			iRet = cDirSupport.CreateTempDirectory(ref szConcatenateTempDir);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success ||
-				string.Empty == szTempFullPath00){
+				string.Empty == szConcatenateTempDir){
 				return iRet;
 			}
 
 			// 結合ファイル処理
 			iRet = cDirSupport.ConcatenateFiles(
 												Path.GetDirectoryName(szImportFileName)
-												,szTempFullPath00
+												,szConcatenateTempDir
 												,Path.GetFileName(szImportFileName)
 												);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return iRet;
 			}
 			
 			// 結合ファイルフルパス
-			szImportFileName = Path.Combine(szTempFullPath00, Path.GetFileName(szImportFileName));
+			szImportFileName = Path.Combine(szConcatenateTempDir, Path.GetFileName(szImportFileName));
 
 			// ファイル解凍
-			if(!cDirSupport.Decompress(szImportFileName, szTempProjectPath)){
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+			if(!cDirSupport.Decompress(szImportFileName, szTempWorkspacePath)){
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return ((int)ECEnumDefine.Error.eIF_DecompressFileError);
 			}
 			// 解凍ファイルが得られているかチェック
-			if(!cDirSupport.CheckFileExist(szTempProjectPath, @"projectlist.xml")){
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+			if(!cDirSupport.CheckFileExist(szTempWorkspacePath, @"projectlist.xml")){
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return ((int)ECEnumDefine.Error.eIF_DecompressNotFileError);
 			}
 
 			// 取得したprojectlistを読込む
 			iRet = cDBMgr.OpenWorkspace(szTempWorkspaceName);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return iRet;
 			}
 			iRet = cDBMgr.m_cProjectMgr.ReadProjectXMLDB();
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return iRet;
 			}
 			// 取得したprojectlistよりプロジェクト情報を取得する
 			iRet = cDBMgr.m_cProjectMgr.GetProjectList((int)ECEnumDefine.ProjectReferenceMode.eProjectAll, 
 																	ref rowProjects);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return ((int)ECEnumDefine.Error.eIF_ExportFileInfoError);
 			}
 			// The archive must describe exactly one project. An empty list, or one with several
 			// projects, is reported as eIF_ExportFileInfoError.
 			if(1 != rowProjects.Length) {
-				cDirSupport.DeleteTempDirectory(szTempFullPath00);
+				cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 				return ((int)ECEnumDefine.Error.eIF_ExportFileInfoError);
 			}
 			rowImportProject = rowProjects[0];
 
 			// テンポラリ解凍ファイルを削除
-			cDirSupport.DeleteTempDirectory(szTempFullPath00);
+			cDirSupport.DeleteTempDirectory(szConcatenateTempDir);
 
 			return iRet;
 		}
@@ -444,21 +444,21 @@ namespace NorviLia
 			// These are result codes of cStructUtil.Write. Any other non-zero result ends the
 			// export with eIF_ExportWriteError.
 			const int iRcdSuccess = 0;				// 書込結果：正常
-			const int iRcdSharingViolation = 2;		// 書込結果：共有違反
+			const int iRcdSharingViolation = ECDefine.COMERR_STG_E_SHAREVIOLATION;		// 書込結果：共有違反
 			int iRet = 0;							// 戻り値
-			string szFullPath = string.Empty;				// エクスポートファイル名のフォルダ部分
+			string szExportFolder = string.Empty;				// エクスポートファイル名のフォルダ部分
 			string szExportFile = string.Empty;				// エクスポートファイル名のファイル部分
 			DSPROJECT.D_ProjectRow rowExportProject = null;			// エクスポートプロジェクト情報
-			string szCropProjectPath = string.Empty;		// クロップ先WSHOMEフルパス
+			string szWorkspacehomePath = string.Empty;		// クロップ先WSHOMEフルパス
 			string szCropWorkspaceName = string.Empty;		// クロップ先WS名
 			string[] arrFiles = new string[] { };			// クロップ先deleteReadOnly付加ファイルパス
 			string szCropTempFolder = string.Empty;			// テンポラリフォルダフルパス
 			string szTempCorpWS = "Workspace";				// クロップ先WS名
 			string szTempCorpProject = "Project";			// クロップ先プロジェクト名
-			string szChangeProjectPath = string.Empty;		// クロップ先WSフルパス
-			string szCompDirectory = string.Empty;			// クロップ先PJフルパス
+			string szCropWorkspacePath = string.Empty;		// クロップ先WSフルパス
+			string szCropProjectPath = string.Empty;			// クロップ先PJフルパス
 			string szCompTempDirectory = string.Empty;		// 圧縮テンポラリフォルダ
-			string[] arrReadProject = new string[] { };			// 圧縮対象ファイルパス
+			string[] arrCompFiles = new string[] { };			// 圧縮対象ファイルパス
 			bool bHistoryFlag = false;				// 履歴情報再読み込みフラグ
 			long iSizeFile;							// 履歴ファイルサイズ
 			StructuredUtil.ECStructuredUtil cStructUtil;			// ファイル操作支援クラス
@@ -487,12 +487,12 @@ namespace NorviLia
 				return((int)ECEnumDefine.Error.eIF_ExportFileParamNGError);
 			}
 			szExportFile = Path.GetFileName(szExportFileName);
-			szFullPath = Path.GetDirectoryName(szExportFileName);
+			szExportFolder = Path.GetDirectoryName(szExportFileName);
 			// 同一名のフォルダ存在時はエラー
-			if(cDirSupport.CheckFolderExist(szFullPath, szExportFile)) {
+			if(cDirSupport.CheckFolderExist(szExportFolder, szExportFile)) {
 				return((int)ECEnumDefine.Error.eIF_ExportFolderExistError);
 			}
-			if(cDirSupport.CheckFileExist(szFullPath, szExportFile) && false == bOverWriteFlag ) {
+			if(cDirSupport.CheckFileExist(szExportFolder, szExportFile) && false == bOverWriteFlag ) {
 				return((int)ECEnumDefine.Error.eIF_ExportFileExistError);
 			}
 
@@ -515,10 +515,10 @@ namespace NorviLia
 			catch {
 				return ((int)ECEnumDefine.Error.eIF_NoMemError);
 			}
-			m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szCropProjectPath);
+			m_cWorkspacehomeMgr.GetWorkspacehomePath(ref szWorkspacehomePath);
 			m_cWorkspaceMgr.GetWorkspaceName(ref szCropWorkspaceName);
 
-			iRet = cCropProjDBMgr.OpenWorkspacehome(szCropProjectPath);
+			iRet = cCropProjDBMgr.OpenWorkspacehome(szWorkspacehomePath);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				return iRet;
 			}
@@ -718,11 +718,11 @@ namespace NorviLia
 			}
 
 			// Workspace配下のprojectlist.xmlをProject配下へコピー
-			szChangeProjectPath = Path.Combine(szCropTempFolder, szTempCorpWS);
-			szCompDirectory = Path.Combine(szChangeProjectPath, szTempCorpProject);
+			szCropWorkspacePath = Path.Combine(szCropTempFolder, szTempCorpWS);
+			szCropProjectPath = Path.Combine(szCropWorkspacePath, szTempCorpProject);
 			// The renamed project list is copied into the project folder so that it is packed as
 			// one of the entries of the structured file.
-			iRet = cDirSupport.CopyFile(szChangeProjectPath, szCompDirectory, "projectlist.xml", true);
+			iRet = cDirSupport.CopyFile(szCropWorkspacePath, szCropProjectPath, "projectlist.xml", true);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
@@ -738,7 +738,7 @@ namespace NorviLia
 
 			// ファイル分割(2度押し分割対策含む)
 			iSizeFile = 0;
-			System.IO.FileInfo fi = new System.IO.FileInfo(Path.Combine(szCompDirectory, "_hdb"));
+			System.IO.FileInfo fi = new System.IO.FileInfo(Path.Combine(szCropProjectPath, "_hdb"));
 			iSizeFile = fi.Length;			// 履歴
 			// Histories larger than 133169152 bytes (127 × 1,048,576, i.e. 127 MiB) are split
 			// before packing. Smaller files, and a file of exactly that size, go into the
@@ -755,7 +755,7 @@ namespace NorviLia
 				}
 
 				// ファイル分割(Project配下)
-				iRet = cDirSupport.SplitFile(szCompDirectory, szTempFolder, "_hdb", 67108864);
+				iRet = cDirSupport.SplitFile(szCropProjectPath, szTempFolder, "_hdb", 67108864);
 				if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 					cDirSupport.DeleteTempDirectory(szCropTempFolder);
 					cDirSupport.DeleteTempDirectory(szCompTempDirectory);
@@ -764,7 +764,7 @@ namespace NorviLia
 				}
 
 				// 分割ファイルリスト取得
-				iRet = cDirSupport.GetFileFolderList(szTempFolder, out arrReadProject);
+				iRet = cDirSupport.GetFileFolderList(szTempFolder, out arrCompFiles);
 				if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 					cDirSupport.DeleteTempDirectory(szCropTempFolder);
 					cDirSupport.DeleteTempDirectory(szCompTempDirectory);
@@ -773,9 +773,9 @@ namespace NorviLia
 				}
 
 				// Projectへ出力
-				for(int i = 0;i < arrReadProject.Length;++i) {
-					iRet = cDirSupport.CopyFile(szTempFolder, szCompDirectory, 
-									   Path.GetFileName(arrReadProject[i].ToString()), true);
+				for(int i = 0;i < arrCompFiles.Length;++i) {
+					iRet = cDirSupport.CopyFile(szTempFolder, szCropProjectPath, 
+									   Path.GetFileName(arrCompFiles[i].ToString()), true);
 					if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 						cDirSupport.DeleteTempDirectory(szCropTempFolder);
 						cDirSupport.DeleteTempDirectory(szCompTempDirectory);
@@ -795,21 +795,21 @@ namespace NorviLia
 			}
 
 			// フォルダ配下のファイル取得
-			iRet = cDirSupport.GetFileFolderList(szCompDirectory, out arrReadProject);			// PJ配下のファイル取得(履歴含む)
+			iRet = cDirSupport.GetFileFolderList(szCropProjectPath, out arrCompFiles);			// PJ配下のファイル取得(履歴含む)
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				cDirSupport.DeleteTempDirectory(szCompTempDirectory);
 				return iRet;
 			}
-			for(int i = 0;i < arrReadProject.Length;++i) {
+			for(int i = 0;i < arrCompFiles.Length;++i) {
 				// 初期化
 				arrBuf = null;
 				iWriteSize = 0;
 				// Folder entries from the listing are skipped. Only files become entries of the
 				// structured file, each stored under its file name.
-				if(cDirSupport.CheckFileExist(szCompDirectory, Path.GetFileName(arrReadProject[i].ToString()))) {	// ファイルかどうか
+				if(cDirSupport.CheckFileExist(szCropProjectPath, Path.GetFileName(arrCompFiles[i].ToString()))) {	// ファイルかどうか
 					// ファイルの読込み
-					iRet = cDirSupport.ReadFile(szCompDirectory, Path.GetFileName(arrReadProject[i].ToString()), 
+					iRet = cDirSupport.ReadFile(szCropProjectPath, Path.GetFileName(arrCompFiles[i].ToString()), 
 																							ref arrBuf); // Projectフォルダ配下
 					if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 						cDirSupport.DeleteTempDirectory(szCropTempFolder);
@@ -822,7 +822,7 @@ namespace NorviLia
 					dtStart = System.DateTime.Now;
 					while(true) {
 						iRet = cStructUtil.Write(Path.Combine(szCompTempDirectory, szExportFile), 
-										Path.GetFileName(arrReadProject[i].ToString()), arrBuf, ref iWriteSize);
+										Path.GetFileName(arrCompFiles[i].ToString()), arrBuf, ref iWriteSize);
 						// A sharing violation (result 2) is retried every 10 ms. The retry stops
 						// after more than 3 seconds measured from the first attempt of this file.
 						// The start time is reset for each file, so the 3-second limit applies per
@@ -867,28 +867,28 @@ namespace NorviLia
 			}
 
 			// 二世代目が存在する場合は削除
-			if(cDirSupport.CheckFileExist(szFullPath, szExportFile + ".bak")) {
-				iRet = cDirSupport.DeleteFile(szFullPath, szExportFile + ".bak");
+			if(cDirSupport.CheckFileExist(szExportFolder, szExportFile + ".bak")) {
+				iRet = cDirSupport.DeleteFile(szExportFolder, szExportFile + ".bak");
 				if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 					cDirSupport.DeleteTempDirectory(szCropTempFolder);
 					cDirSupport.DeleteTempDirectory(szCompTempDirectory);
 					return iRet;
 				}
 			}
-			if(cDirSupport.CheckFileExist(szFullPath, szExportFile)) {
+			if(cDirSupport.CheckFileExist(szExportFolder, szExportFile)) {
 
 				// ファイル上書き属性チェック
 				csFileAttr = 0;
 				// The existing target must also be writable before it is renamed to .bak.
 				// Otherwise the export stops with the previous file left in place.
-				if(!cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szFullPath, szExportFile), 
+				if(!cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szExportFolder, szExportFile), 
 							FileMode.Create, FileAccess.Write, ref csFileAttr)) {
 					cDirSupport.DeleteTempDirectory(szCropTempFolder);
 					cDirSupport.DeleteTempDirectory(szCompTempDirectory);
 					return ((int)ECEnumDefine.Error.eIF_ExportOpenError);
 				}
 				// 一世代退避
-				iRet = cDirSupport.RenameFile(szFullPath, szExportFile, szExportFile + ".bak");
+				iRet = cDirSupport.RenameFile(szExportFolder, szExportFile, szExportFile + ".bak");
 				if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 					cDirSupport.DeleteTempDirectory(szCropTempFolder);
 					cDirSupport.DeleteTempDirectory(szCompTempDirectory);
@@ -897,22 +897,22 @@ namespace NorviLia
 			} 
 
 			// ファイル出力
-			iRet = cDirSupport.CopyFile(szCompTempDirectory, szFullPath, szExportFile, true);
+			iRet = cDirSupport.CopyFile(szCompTempDirectory, szExportFolder, szExportFile, true);
 			// When the copy fails, any partial target is deleted and the .bak is renamed back,
 			// restoring the previous export. If there was no previous file, both calls simply have
 			// nothing to act on.
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				// ファイルが取りえていたら削除
-				cDirSupport.DeleteFile(szFullPath, szExportFile);
+				cDirSupport.DeleteFile(szExportFolder, szExportFile);
 				// 存在し得ていたら一世代目を戻す
-				cDirSupport.RenameFile(szFullPath, szExportFile + ".bak", szExportFile);
+				cDirSupport.RenameFile(szExportFolder, szExportFile + ".bak", szExportFile);
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				cDirSupport.DeleteTempDirectory(szCompTempDirectory);
 				return iRet;
 			}
 
 			// 退避ファイルを削除
-			cDirSupport.DeleteFile(szFullPath, szExportFile + ".bak");
+			cDirSupport.DeleteFile(szExportFolder, szExportFile + ".bak");
 
 			// 圧縮テンポラリディレクトリを削除
 			cDirSupport.DeleteTempDirectory(szCropTempFolder);
@@ -972,7 +972,7 @@ namespace NorviLia
 			string szWorkspaceName = string.Empty;					// 移動先ＷＳ名
 			string szProjectNewFullPath = string.Empty;				// PJフルパス
 			string[] arrFiles = new string[] { };							// PJ配下のファイルリスト
-			string szEndProjectName = string.Empty;					// テンポラリＷＳ配下のファイル名
+			string szFileName = string.Empty;					// テンポラリＷＳ配下のファイル名
 
 			// 事前チェック
 			if(m_cWorkspaceMgr.IsOpen() == false){				// ＷＳ未オープン
@@ -1111,12 +1111,12 @@ namespace NorviLia
 			arrFiles = Directory.GetFiles(Path.Combine(szTempDirectoryPath, szTempWorkspaceName));
 			// 既にProject配下に存在するファイルをReadOnly属性解除後上書き
 			for(int i = 0;i < arrFiles.Length;++i) {
-				szEndProjectName = Path.GetFileName(arrFiles[i]);
+				szFileName = Path.GetFileName(arrFiles[i]);
 				// プロジェクトリストは除く
-				if("projectlist.xml" != szEndProjectName) {
+				if("projectlist.xml" != szFileName) {
 					// copy
 					iRet = cDirSupport.CopyFile(Path.Combine(szTempDirectoryPath, szTempWorkspaceName), 
-											szProjectNewFullPath, szEndProjectName, true);
+											szProjectNewFullPath, szFileName, true);
 					// On a copy failure, the folder and its list entry are removed. The copy error
 					// in iRet is returned; iTemp only guards the list steps.
 					if(iRet != (int)ECEnumDefine.Error.eIF_Success) {

@@ -49,13 +49,13 @@ namespace NorviLia
 			string szImportDir = string.Empty;
 			string szImportFile = string.Empty;
 			string szImportTempDir = string.Empty;
-			DSPROJECT.D_ProjectRow[] row = new DSPROJECT.D_ProjectRow[0];
+			DSPROJECT.D_ProjectRow[] rowProjects = new DSPROJECT.D_ProjectRow[0];
 
-            string szChmTempDir = string.Empty;
-            bool bChmFlag = false;
-            ArrayList bychDirResources = new ArrayList();
+            string szImportCopyDir = string.Empty;
+            bool bWorkspacehomeCreated = false;
+            ArrayList arrResourceFiles = new ArrayList();
             bool bChkExist = false;
-            string tempImport = string.Empty;
+            string szTempWorkspacePath = string.Empty;
             byte[] bytBuf = new byte[0];
             uint lSize = 0;
             int nConcatenateCount = 0;
@@ -69,13 +69,13 @@ namespace NorviLia
 				szImportDir = System.IO.Path.GetDirectoryName(szImportFileName);
 				szImportFile = System.IO.Path.GetFileName(szImportFileName);
 			}catch{
-				return 50531588;
+				return ECErrorDefine.ESDB2_IMPORTFILENOTEXIST_ERR;
 			}
 
 			// A file that does not exist gives the same format error as a path that cannot be
 			// split.
 			if(!(cDirSupport.CheckFileExist(szImportDir, szImportFile))){
-				return 50531588; 
+				return ECErrorDefine.ESDB2_IMPORTFILENOTEXIST_ERR; 
 			}
 
 			//////////////////////////////////////////////////////////////////////////////////
@@ -90,7 +90,7 @@ namespace NorviLia
 			// A zero return with an empty path still counts as failure, since every later path is
 			// built on it.
 			if(nRetCode != 0 || string.Empty == szTempDirectoryPath){
-				return 50531343;
+				return ECErrorDefine.ESDB2_CREATETEMPDIRECTORY_ERR;
 			}
 			
 			// ワークスペースホームを作成
@@ -98,7 +98,7 @@ namespace NorviLia
 			try{
 				db = new ECProjectDatabaseManager();
 			}catch{
-				return 50528257;
+				return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
 			}
 
 			nRetCode = db.CreateWorkspacehome(szTempDirectoryPath);
@@ -113,7 +113,7 @@ namespace NorviLia
 			else
 			{
 				// ワークスペースホームフラグ上げ
-				bChmFlag = true;
+				bWorkspacehomeCreated = true;
 			}
 			
 			// ワークスペースホームを開く
@@ -129,7 +129,7 @@ namespace NorviLia
 			nRetCode = db.CreateWorkspace(szTempWorkspaceName);
 			if(nRetCode != 0){
 				db.DeleteWorkspace(szTempWorkspaceName);
-				if (bChmFlag )
+				if (bWorkspacehomeCreated )
 				{
 					db.DeleteWorkspacehome(szTempDirectoryPath);
 				}
@@ -137,12 +137,12 @@ namespace NorviLia
 			} 	
 
 			// ワークスペースのパス
-			tempImport = System.IO.Path.Combine(szTempDirectoryPath, szTempWorkspaceName);
+			szTempWorkspacePath = System.IO.Path.Combine(szTempDirectoryPath, szTempWorkspaceName);
 
 			///////////////////////////////////////////////////////////////////////////////////
 			// 既存のプロジェクトリストファイルを削除
 			///////////////////////////////////////////////////////////////////////////////////
-			nRetCode = cDirSupport.DeleteFile(tempImport, "projectlist.xml");
+			nRetCode = cDirSupport.DeleteFile(szTempWorkspacePath, "projectlist.xml");
 			if(nRetCode != 0){
 				return nRetCode;
 			}
@@ -176,7 +176,7 @@ namespace NorviLia
 			///////////////////////////////////////////////////////
 			// インポートファイル名初期化
 			///////////////////////////////////////////////////////
-			szChmTempDir = szImportTempDir;
+			szImportCopyDir = szImportTempDir;
             #region 構造化ストレージライブラリインスタンス生成
 
             StructuredUtil.ECStructuredUtil cStructuredOperation;
@@ -187,7 +187,7 @@ namespace NorviLia
             catch
             {
                 cDirSupport.DeleteTempDirectory(szImportTempDir);
-                return 50528257;
+                return ECErrorDefine.ESDB2_MEMORYALLOC_ERR;
             }
 
             #endregion 構造化ストレージライブラリインスタンス生成
@@ -200,32 +200,32 @@ namespace NorviLia
 
 			// The return value is not checked. A missing entry shows only as bChkExist staying
 			// false.
-			cStructuredOperation.Exists(System.IO.Path.Combine(szChmTempDir,  System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", ref bChkExist);
+			cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", ref bChkExist);
 			if (!bChkExist)
 			{
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531586;
+				return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 			}
 			
 			// 構造化ストレージファイルから読み込み
-			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
+			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
 			// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531586;
+				return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 			}
 
 			// 読み込んだサイズ分を確保する。
 			bytBuf = new byte[lSize];
-			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
+			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
 			// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531586;
+				return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 			}
 			
 			// ワークスペースへ書き込み
-			nRetCode = cDirSupport.WriteFile(tempImport, "projectlist.xml", bytBuf);
+			nRetCode = cDirSupport.WriteFile(szTempWorkspacePath, "projectlist.xml", bytBuf);
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
 				return nRetCode;
@@ -241,32 +241,32 @@ namespace NorviLia
 				bytBuf = new byte[0];
 				lSize = 0;			
 
-				cStructuredOperation.Exists(System.IO.Path.Combine(szChmTempDir,  System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", ref bChkExist);
+				cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", ref bChkExist);
 				if (!bChkExist)
 				{
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 				
 				// 構造化ストレージファイルから読み込み
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。	
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 				
 				// 読み込んだサイズ分を確保する。
 				bytBuf = new byte[lSize];
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 				
 				// ワークスペースへ書き込み
-				nRetCode = cDirSupport.WriteFile(tempImport, "projectdatalist.xml", bytBuf);
+				nRetCode = cDirSupport.WriteFile(szTempWorkspacePath, "projectdatalist.xml", bytBuf);
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
 					return nRetCode;
@@ -278,39 +278,39 @@ namespace NorviLia
 				/////////////////////////////////////////////////////////////
 				bytBuf = new byte[0];
 				lSize = 0;
-				cStructuredOperation.Exists(System.IO.Path.Combine(szChmTempDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb", ref bChkExist);
+				cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb", ref bChkExist);
 				if (!bChkExist)
 				{
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 				
 				// 構造化ストレージファイルから読み込み
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 
 				// 読み込んだサイズ分を確保する。
 				bytBuf = new byte[lSize];
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 		
 				// ワークスペースへ書き込み
-				nRetCode = cDirSupport.WriteFile(tempImport, "_hdb", bytBuf);
+				nRetCode = cDirSupport.WriteFile(szTempWorkspacePath, "_hdb", bytBuf);
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
 					return nRetCode;
 				}
 
 				// hdb * の連結数を知る
-				cDirSupport.GetConcatenateCountOneFileProjectFormat(tempImport, "_hdb", ref nConcatenateCount);
+				cDirSupport.GetConcatenateCountOneFileProjectFormat(szTempWorkspacePath, "_hdb", ref nConcatenateCount);
 				// 結合ファイルがあったか
 				if (0 < nConcatenateCount)
 				{
@@ -320,7 +320,7 @@ namespace NorviLia
 						cDirSupport.DeleteTempDirectory(szImportTempDir);
 						return nRetCode;
 					}
-					nRetCode = cDirSupport.CopyFile(tempImport, szTempConcatenate, "_hdb", false);
+					nRetCode = cDirSupport.CopyFile(szTempWorkspacePath, szTempConcatenate, "_hdb", false);
 					if (nRetCode != 0)
 					{
 						cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -336,21 +336,21 @@ namespace NorviLia
 							bytBuf = new byte[0];
 							lSize = 0;
 
-							cStructuredOperation.Exists(System.IO.Path.Combine(szChmTempDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), ref bChkExist);
+							cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), ref bChkExist);
 							if (!bChkExist)
 							{
 								cDirSupport.DeleteTempDirectory(szImportTempDir);
 								cDirSupport.DeleteTempDirectory(szTempConcatenate);
-								return 50531586;
+								return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 							}
 							
 							// 構造化ストレージファイルから読み込み
-							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
+							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
 							// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 							if(nRetCode != 0){
 								cDirSupport.DeleteTempDirectory(szImportTempDir);
 								cDirSupport.DeleteTempDirectory(szTempConcatenate);
-								return 50531586;
+								return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 							}
 
 							// 読み込んだサイズ分を確保する。
@@ -359,13 +359,13 @@ namespace NorviLia
 							// index, e.g. ii=2 gives "_hdb.002" and ii=12 gives "_hdb.012". The
 							// loop skips ii=1 because "_hdb" itself is the first part and was
 							// copied into the join folder already.
-							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
+							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
 							// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 							if(nRetCode != 0){
 								
 								cDirSupport.DeleteTempDirectory(szImportTempDir);
 								cDirSupport.DeleteTempDirectory(szTempConcatenate);
-								return 50531586;
+								return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 							}
 						
 							// 結合用フォルダへ書き込み
@@ -390,7 +390,7 @@ namespace NorviLia
 					///////////////////////////////////////////
 					// 結合したファイルを、ワークスペースにいれる
 					///////////////////////////////////////////
-					nRetCode = cDirSupport.CopyFile(szImportTempDir, tempImport, "_hdb", true);
+					nRetCode = cDirSupport.CopyFile(szImportTempDir, szTempWorkspacePath, "_hdb", true);
 					if (nRetCode != 0)
 					{
 						cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -403,22 +403,22 @@ namespace NorviLia
 				///////////////////////////////////////////////////////////////////////////////////
 				// 取り込み対象のリソースファイル
 				///////////////////////////////////////////////////////////////////////////////////
-				bychDirResources.Add("checkout.xml");
+				arrResourceFiles.Add("checkout.xml");
 				// Fixed auxiliary files. Each one is copied only if the storage file holds it.
-				bychDirResources.Add("labellink.xml");
-				bychDirResources.Add("label.xml");
-				bychDirResources.Add("dataprotection.xml");
-				bychDirResources.Add("history.xml");
-				bychDirResources.Add("storedhistory.xml");
-				bychDirResources.Add("user.xml");
-				bychDirResources.Add("securitylevel.xml");
-				bychDirResources.Add("_storedhdb");
+				arrResourceFiles.Add("labellink.xml");
+				arrResourceFiles.Add("label.xml");
+				arrResourceFiles.Add("dataprotection.xml");
+				arrResourceFiles.Add("history.xml");
+				arrResourceFiles.Add("storedhistory.xml");
+				arrResourceFiles.Add("user.xml");
+				arrResourceFiles.Add("securitylevel.xml");
+				arrResourceFiles.Add("_storedhdb");
 			}
 
 			// こんだけ読んで、無事でなかったらエラー
-			if(!(cDirSupport.CheckFileExist(tempImport, "projectlist.xml"))){
+			if(!(cDirSupport.CheckFileExist(szTempWorkspacePath, "projectlist.xml"))){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531589;
+				return ECErrorDefine.ESDB2_PROJECTXMLDBNOTEXIST_ERR;
 			}
 
 			// インポートを行うために、まずプロジェクトリストを開く。
@@ -439,17 +439,17 @@ namespace NorviLia
 			// インポート用にとったプロジェクトリストを取得
 			////////////////////////////////////////////////////////////////
 			// プロジェクトリストを取得する。
-			nRetCode = db.m_cProjectMgr.GetProjectList(0, ref row);
+			nRetCode = db.m_cProjectMgr.GetProjectList(0, ref rowProjects);
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531590;
+				return ECErrorDefine.ESDB2_PROJECTRECORDWRONGINIMPORTFILE_ERR;
 			}
 			// １件以外見つかった場合は、
-			if(1 != row.Length){
+			if(1 != rowProjects.Length){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
-				return 50531590;
+				return ECErrorDefine.ESDB2_PROJECTRECORDWRONGINIMPORTFILE_ERR;
 			}
-			rowImportProject = row[0];
+			rowImportProject = rowProjects[0];
 
 			if (!bProjectInfoOnly)
 			{
@@ -465,43 +465,43 @@ namespace NorviLia
 				}
 
 				// プロジェクトデータリストを開く。
-				DSPROJECTDATA.D_ProjectdataRow[] row3 = null;
-				db.m_cProjectdataMgr.GetProjectdataList(ref row3);
-				if (1 <= row3.Length)
+				DSPROJECTDATA.D_ProjectdataRow[] rowProjectdatas = null;
+				db.m_cProjectdataMgr.GetProjectdataList(ref rowProjectdatas);
+				if (1 <= rowProjectdatas.Length)
 				{
-					for (int ii=0; ii<row3.Length; ii++)
+					for (int ii=0; ii<rowProjectdatas.Length; ii++)
 					{
 						// 非構造化のみ
-						if (!row3[ii].bStructuredStorage)
+						if (!rowProjectdatas[ii].bStructuredStorage)
 						{
-							bychDirResources.Add(row3[ii].szName);
+							arrResourceFiles.Add(rowProjectdatas[ii].szName);
 						}
 					}
 				}
 				///////////////////////////////////////////////////////////////////////////////////
 				// 条件でインポート　ーーーーーーーーーーーーーーーーーーーＳｔａｒｔーーーーーーーーーーーーーーーーーー
 				///////////////////////////////////////////////////////////////////////////////////
-				for (int ii=0;ii<bychDirResources.Count;ii++)
+				for (int ii=0;ii<arrResourceFiles.Count;ii++)
 				{
 					bytBuf = new byte[0];
 					lSize = 0;
-					Boolean bc = false;
-					cStructuredOperation.Exists(System.IO.Path.Combine(szChmTempDir,  System.IO.Path.GetFileName(szImportFileName)), bychDirResources[ii].ToString(), ref bc);
+					Boolean bResourceExist = false;
+					cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), ref bResourceExist);
 
 					// Optional resources missing from the storage file are skipped without error.
 					// The project list, data list and "_hdb" parts are required and fail with
 					// 50531586 when absent.
-					if (bc == true)
+					if (bResourceExist == true)
 					{
 						// 書き込み先がワークスペース内に収まるか確認
-						if (!IsPathInsideDirectory(tempImport, bychDirResources[ii].ToString()))
+						if (!IsPathInsideDirectory(szTempWorkspacePath, arrResourceFiles[ii].ToString()))
 						{
-							nRetCode = 50531586;
+							nRetCode = ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 							break;
 						}
 
 						// 構造化ストレージファイルから読み込み
-						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), bychDirResources[ii].ToString(), bytBuf, ref lSize);
+						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
 						// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 						if(nRetCode != 0){
 							break;
@@ -509,14 +509,14 @@ namespace NorviLia
 
 						// 読み込んだサイズ分を確保する。
 						bytBuf = new byte[lSize];
-						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szChmTempDir, System.IO.Path.GetFileName(szImportFileName)), bychDirResources[ii].ToString(), bytBuf, ref lSize);
+						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
 						// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 						if(nRetCode != 0){
 							break;
 						}
 
 						// ワークスペースへ書き込み
-						nRetCode = cDirSupport.WriteFile(tempImport, bychDirResources[ii].ToString(), bytBuf);
+						nRetCode = cDirSupport.WriteFile(szTempWorkspacePath, arrResourceFiles[ii].ToString(), bytBuf);
 						if(nRetCode != 0){
 							break;
 						}
@@ -526,7 +526,7 @@ namespace NorviLia
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。	
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
-					return 50531586;
+					return ECErrorDefine.ESDB2_IMPROTPROJECTFAIL_ERR;
 				}
 				///////////////////////////////////////////////////////////////////////////////////
 				// 条件でインポート　ーーーーーーーーーーーーーーーーーーーＥｎｄーーーーーーーーーーーーーーーーーー

@@ -71,14 +71,14 @@ namespace NorviLia
             }
 
             // Commit with nothing staged writes nothing.
-            if ((2 == iOperationMode) && ((false == m_bProjectdataXMLDBLock) || (false == m_bDataprotectionXMLDBLock)))
+            if ((OPERATIONMODE_MANUAL == iOperationMode) && ((false == m_bProjectdataXMLDBLock) || (false == m_bDataprotectionXMLDBLock)))
             {
                 return 0;
             }
 
             m_cProjectMgr.GetProjectFullPath(ref szProjFullPath);
 
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // 名前のチェック(RenameProjectdataと同じ規則)
                 if (ECStringSupport.CheckStringLengthNGChars(szProjectdataName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH,
@@ -122,7 +122,7 @@ namespace NorviLia
 
             // 書き込み先ファイルのClose状態をチェックする。
             System.IO.FileAttributes iFileAttr = 0;
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, ECDefine.XMLDBNAME_PROJECTDATALIST),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
@@ -130,7 +130,7 @@ namespace NorviLia
                     return ECErrorDefine.ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR;
                 }
             }
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
             {
                 if (false == cDirSupport.CheckFileAttributeOpenEnable(Path.Combine(szProjFullPath, ECDefine.XMLDBNAME_PROJECTDATAPROTECTION),
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, ref iFileAttr))
@@ -140,7 +140,7 @@ namespace NorviLia
             }
 
             // ロックとデータベースファイルの読み込み(projectdatalist.xml)
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, ECDefine.XMLDBDUPNAME_PROJECTDATALIST) == true)
                 {
@@ -154,24 +154,24 @@ namespace NorviLia
                 ret = m_cProjectdataMgr.ReadProjectdataXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseDupFile(szProjFullPath, ECDefine.XMLDBDUPNAME_PROJECTDATALIST);
                     }
                     return ret;
                 }
-                if (1 == iOperationMode)
+                if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                 {
                     this.m_bProjectdataXMLDBLock = true;
                 }
             }
 
             // ロックとデータベースファイルの読み込み(dataprotection.xml)
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
             {
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, ECDefine.XMLDBDUPNAME_PROJECTDATAPROTECTION) == true)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
@@ -179,7 +179,7 @@ namespace NorviLia
                 }
                 if (m_cDupSupport.OpenDupFile(szProjFullPath, ECDefine.XMLDBDUPNAME_PROJECTDATAPROTECTION) == false)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
@@ -189,25 +189,25 @@ namespace NorviLia
                 ret = m_cProjectdataMgr.ReadProjectdataProtectionXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
                     return ret;
                 }
-                if (1 == iOperationMode)
+                if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                 {
                     this.m_bDataprotectionXMLDBLock = true;
                 }
             }
 
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // 同名・同属性のプロジェクトデータがあればエラー(50529795 = 見つからない)
                 ret = m_cProjectdataMgr.LookupProjectdataIDFromName(szProjectdataName, ulProjectdataAttribute, ref iProjectdataIDTmp);
                 if (ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR != ret)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
@@ -228,7 +228,7 @@ namespace NorviLia
                 ret = m_cProjectdataMgr.AddProjectdata(rowProjectdata, ref iProjectdataID);
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
@@ -239,7 +239,7 @@ namespace NorviLia
                 ret = LocalCreateLackProjectdataProtection(iProjectdataID, ref bCreatedLackPrtclt);
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
                     }
@@ -248,7 +248,7 @@ namespace NorviLia
             }
 
             // 処理モードが"更新"(=1)の場合書き込みを行わない。
-            if (1 != iOperationMode)
+            if (OPERATIONMODE_SEMIATUOMATIC != iOperationMode)
             {
                 // Each lock is released and its flag cleared before the write result is checked.
                 ret = m_cProjectdataMgr.WriteProjectdataXMLDB();
