@@ -256,8 +256,8 @@ namespace NorviLia
             }
 
             // ユーザ情報から管理者を除外した、検索条件を作成する
-            DSSECURITYLEVEL.D_SecuritylevelRow row_ = null;
-            iRet = GetProjectDB2AdministratorsLevelInfo(ref row_);
+            DSSECURITYLEVEL.D_SecuritylevelRow rowAdministratorsLevel = null;
+            iRet = GetProjectDB2AdministratorsLevelInfo(ref rowAdministratorsLevel);
             if (iRet != ECCommon.SUCCESS)
             {
                 return (iRet);
@@ -265,12 +265,12 @@ namespace NorviLia
             if (String.Empty == szFindCondition)
             {
                 // 検索条件が入力されていない場合
-                szFindCondition = " Not iSecuritylevelID = " + row_.iID.ToString();
+                szFindCondition = " Not iSecuritylevelID = " + rowAdministratorsLevel.iID.ToString();
             }
             else
             {
                 // 指定条件が入力されている場合
-                szFindCondition = szFindCondition + " AND Not iSecuritylevelID = " + row_.iID.ToString();
+                szFindCondition = szFindCondition + " AND Not iSecuritylevelID = " + rowAdministratorsLevel.iID.ToString();
             }
 
             // ユーザ情報から条件に合致する行を抽出する
@@ -349,7 +349,7 @@ namespace NorviLia
                         if (false == CheckProjectDB2Administrator(dr[0]) &&
                             false == CheckProjectDB2Administrator(dr[1]))
                         {
-                            return (50528527);
+                            return (ECErrorDefine.ESDB2_USERMULTIEXIST_ERR);
                         }
 
                         if (false == CheckProjectDB2Administrator(dr[0]))
@@ -365,7 +365,7 @@ namespace NorviLia
                     }
                 default:
                     {
-                        return (50528527);
+                        return (ECErrorDefine.ESDB2_USERMULTIEXIST_ERR);
                     }
             }
 
@@ -412,7 +412,7 @@ namespace NorviLia
             // 複数の行が検出された場合
             if (2 <= dr.Length)
             {
-                return (50528527);
+                return (ECErrorDefine.ESDB2_USERMULTIEXIST_ERR);
             }
 
             // 行が検出されなかった場合
@@ -457,7 +457,7 @@ namespace NorviLia
             // 複数の行が検出された場合
             if (2 <= dr.Length)
             {
-                return (50528527);
+                return (ECErrorDefine.ESDB2_USERMULTIEXIST_ERR);
             }
 
             // 行が検出されなかった場合
@@ -1411,7 +1411,7 @@ namespace NorviLia
                 iRet = ECDataSetSupport.GetID(m_dsSecuritylevel, "D_Securitylevel");
                 if ((uint)(iRet) > Int32.MaxValue)
                 {
-                    return (50528263);
+                    return (ECErrorDefine.ESDB2_RECORDIDMAXOVER_ERR);
                 }
                 row.iID = iRet;
 
@@ -1658,7 +1658,7 @@ namespace NorviLia
             if (PROJECTDB2SECURITYLEVEL_RANK == iRank ||
                 SYSTEMSECURITYLEVEL_RANK == iRank)
             {
-                return (50528770);
+                return (ECErrorDefine.ESDB2_SECURITYLEVELRANKOVER_ERR);
             }
 
             // Administrator権限セキュリティレベルと同じランクの場合
@@ -1671,7 +1671,7 @@ namespace NorviLia
              }
             if (prowSecuritylevel_Admin.iRank == iRank)
             {
-                return (50528770);
+                return (ECErrorDefine.ESDB2_SECURITYLEVELRANKOVER_ERR);
             }
 
             // ランクのフィルタ作成
@@ -1702,7 +1702,7 @@ namespace NorviLia
             if (PROJECTDB2SECURITYLEVEL_RANK == iRank ||
                 SYSTEMSECURITYLEVEL_RANK == iRank)
             {
-                return (50528770);
+                return (ECErrorDefine.ESDB2_SECURITYLEVELRANKOVER_ERR);
             }
 
             // Administrator権限セキュリティレベルと同じランクの場合
@@ -1715,7 +1715,7 @@ namespace NorviLia
             }
             if (prowSecuritylevel_Admin.iRank == iRank)
             {
-                return (50528770);
+                return (ECErrorDefine.ESDB2_SECURITYLEVELRANKOVER_ERR);
             }
 
             // ランクのフィルタ作成
@@ -1889,14 +1889,14 @@ namespace NorviLia
         public int ReadStoredSecuritylevelXMLDB(int iLabelID)
         {
             int iRet = ECCommon.SUCCESS;
-            String szProjectFullPath = String.Empty;
-            String szStoredSecurityLabelID = iLabelID.ToString() + "_" + "securitylevel.xml";
+            String szTempPath = String.Empty;
+            String szFileName = iLabelID.ToString() + "_" + "securitylevel.xml";
             Byte[] szFileContents = new Byte[0];
             UInt32 lContentSize = 0;
 
             m_cXMLDBSupportStoredSecuritylevel.SetUpdatedDataSetFlag();
 
-            m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref (szProjectFullPath));
+            m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref (szTempPath));
 
             // 一時ディレクトリのXMLDBが存在しない場合
             if (!CheckTempSecuritylevelXMLDBExist(iLabelID))
@@ -1918,7 +1918,7 @@ namespace NorviLia
                 {
                     return (ECCommon.GXD2OUTOFMEMORIES);
                 }
-                iRet = structuredUtil.Read(Path.Combine(szProjectFullPath, "_storedhdb"), szStoredSecurityLabelID, szFileContents, ref (lContentSize));
+                iRet = structuredUtil.Read(Path.Combine(szTempPath, "_storedhdb"), szFileName, szFileContents, ref (lContentSize));
                 if (iRet != ECCommon.SUCCESS)
                 {
                     return (iRet);
@@ -1928,7 +1928,7 @@ namespace NorviLia
                 szFileContents = new Byte[lContentSize];
 
                 // ストレージから指定されたファイルを読み込む
-                iRet = structuredUtil.Read(Path.Combine(szProjectFullPath, "_storedhdb"), szStoredSecurityLabelID, szFileContents, ref (lContentSize));
+                iRet = structuredUtil.Read(Path.Combine(szTempPath, "_storedhdb"), szFileName, szFileContents, ref (lContentSize));
                 if (iRet != ECCommon.SUCCESS)
                 {
                     return (iRet);
@@ -1946,7 +1946,7 @@ namespace NorviLia
                 }
 
                 // 一時ディレクトリに、XMLDBを立ち上げる
-                iRet = dirUtil.WriteFile(szProjectFullPath, szStoredSecurityLabelID, szFileContents);
+                iRet = dirUtil.WriteFile(szTempPath, szFileName, szFileContents);
                 if (iRet != ECCommon.SUCCESS)
                 {
                     return (iRet);
@@ -1954,7 +1954,7 @@ namespace NorviLia
             }
 
             // 読み込み処理をXML-DBサポートクラスに任せる
-            iRet = m_cXMLDBSupportStoredSecuritylevel.ReadXMLDB(Path.Combine(szProjectFullPath, szStoredSecurityLabelID), m_dsStoredSecuritylevel);
+            iRet = m_cXMLDBSupportStoredSecuritylevel.ReadXMLDB(Path.Combine(szTempPath, szFileName), m_dsStoredSecuritylevel);
 
             return (iRet);
         }
@@ -2077,7 +2077,7 @@ namespace NorviLia
         public Boolean CheckStoredSecuritylevelXMLDBExist(int iLabelID)
         {
             String szTempPath = String.Empty;
-            String szStoredSecurityLabelID = iLabelID.ToString() + "_" + "securitylevel.xml";
+            String szFileName = iLabelID.ToString() + "_" + "securitylevel.xml";
             Boolean bExist = false;
 
             m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempPath);
@@ -2092,7 +2092,7 @@ namespace NorviLia
                 return (false);
             }
             // 存在確認する
-           structuredUtil.Exists(Path.Combine(szTempPath, "_storedhdb"), szStoredSecurityLabelID, ref bExist);
+           structuredUtil.Exists(Path.Combine(szTempPath, "_storedhdb"), szFileName, ref bExist);
 
             return (bExist);
         }
@@ -2100,7 +2100,7 @@ namespace NorviLia
         // [4-2x]一時ディレクトリのラベルセキュリティレベル存在確認関数
         public Boolean CheckTempSecuritylevelXMLDBExist(int iLabelID)
         {
-            String szStoredSecurityLabelID = iLabelID.ToString() + "_" + "securitylevel.xml";
+            String szFileName = iLabelID.ToString() + "_" + "securitylevel.xml";
             String szTempPath = String.Empty;
 
             m_cManager.m_cProjectMgr.GetProjectTempDirectoryFullPath(ref szTempPath);
@@ -2115,7 +2115,7 @@ namespace NorviLia
             {
                 return (false);
             }
-            return (dirUtil.CheckFileExist(szTempPath, szStoredSecurityLabelID));
+            return (dirUtil.CheckFileExist(szTempPath, szFileName));
         }
 
         // [4-2x]ラベルセキュリティレベル情報取得関数

@@ -264,7 +264,7 @@ namespace NorviLia
             catch
             {
                 // Any exception while building or adding the row ends here with this fixed code.
-                return 50529287;
+                return ECErrorDefine.ESDB2_WORKSPACEADDFAIL_ERR;
             }
 
             return 0;
@@ -408,7 +408,7 @@ namespace NorviLia
         public int LookupWorkspaceIDFromName(String szWorkspaceName, ref int iWorkspaceID)
         {
             int iRet = 0;
-            DataRow[] rowWorkspaces = null;
+            DataRow[] rowDigWorkspaces = null;
 
             iRet = ReadWorkspaceXMLDB();
             if (iRet != 0)
@@ -417,29 +417,29 @@ namespace NorviLia
             }
 
             String szSelect = ECDataSetSupport.GetSelectStr(ECWorkspaceManager.WORKSPACENAME, szWorkspaceName);
-            DSWORKSPACE.D_WorkspaceRow[] rowDigWorkspaces = (DSWORKSPACE.D_WorkspaceRow[])m_dsWorkspace.D_Workspace.Select(szSelect);
-            if (rowDigWorkspaces.Length == 0)
-            {
-                return DBError.NOEXIST_WORKSPACE;
-            }
-            int iColumn = m_dsWorkspace.D_Workspace.Columns.IndexOf(ECWorkspaceManager.WORKSPACENAME);
-            if (!ECDataSetSupport.ExtractDataRow(iColumn, szWorkspaceName, rowDigWorkspaces, ref rowWorkspaces))
-            {
-                return DBError.DATASET_HEAP;
-            }
-
+            DSWORKSPACE.D_WorkspaceRow[] rowWorkspaces = (DSWORKSPACE.D_WorkspaceRow[])m_dsWorkspace.D_Workspace.Select(szSelect);
             if (rowWorkspaces.Length == 0)
             {
                 return DBError.NOEXIST_WORKSPACE;
             }
-            if (1 < rowWorkspaces.Length)
+            int iColumn = m_dsWorkspace.D_Workspace.Columns.IndexOf(ECWorkspaceManager.WORKSPACENAME);
+            if (!ECDataSetSupport.ExtractDataRow(iColumn, szWorkspaceName, rowWorkspaces, ref rowDigWorkspaces))
+            {
+                return DBError.DATASET_HEAP;
+            }
+
+            if (rowDigWorkspaces.Length == 0)
+            {
+                return DBError.NOEXIST_WORKSPACE;
+            }
+            if (1 < rowDigWorkspaces.Length)
             {
                 return DBError.DUPLEXIST_WORKSPACE;
             }
             iColumn = m_dsWorkspace.D_Workspace.Columns.IndexOf(ECWorkspaceManager.WORKSPACEID);
             // The ID is read back through its string form, so the column value must parse as an
             // Int32.
-            iWorkspaceID = Int32.Parse(rowWorkspaces[0][iColumn].ToString());
+            iWorkspaceID = Int32.Parse(rowDigWorkspaces[0][iColumn].ToString());
 
             return 0;
         }

@@ -60,8 +60,8 @@ namespace NorviLia
         public int DeleteRelatingFileFolder(String szWorkspacehomePath)
         {
             int iRet = 0;
-            String szWorkspaceName = String.Empty;
-            String szParentFolderName = String.Empty;
+            String szFolderName = String.Empty;
+            String szParentFolderPath = String.Empty;
             String[] arrFileFolderName;
             ECDirectorySupport cDirSupport;
 
@@ -93,9 +93,9 @@ namespace NorviLia
             }
             // The folder is deleted by parent plus last component, e.g. "D:\data\home" gives
             // parent "D:\data" and name "home". A path ending in a separator yields an empty name.
-            szWorkspaceName = Path.GetFileName(m_szWorkspacehomePath);
-            szParentFolderName = Path.GetDirectoryName(m_szWorkspacehomePath);
-            iRet = cDirSupport.DeleteFolder(szParentFolderName, szWorkspaceName);
+            szFolderName = Path.GetFileName(m_szWorkspacehomePath);
+            szParentFolderPath = Path.GetDirectoryName(m_szWorkspacehomePath);
+            iRet = cDirSupport.DeleteFolder(szParentFolderPath, szFolderName);
             if (iRet != 0)
             {
                 return iRet;
