@@ -164,7 +164,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の設定
@@ -572,7 +572,7 @@ namespace NorviLia
             {
                 // Labels are deleted before the stored history. DeleteAllStoredHistory does not
                 // check label links, so no label is left pointing at a cleared history.
-                case 0:
+                case ECDefine.DELETEMODE_EXCEPTLATESTHISTORY:
                     // ラベルを全て削除
                     iRet = this.m_cManager.m_cLabelMgr.DeleteAllLabel();
                     if (0 != iRet)
@@ -587,12 +587,12 @@ namespace NorviLia
                         return iRet;
                     }
                     break;
-                case 1:
+                case ECDefine.DELETEMODE_EXCEPTLATESTLABEL:
                     // iLatestLabelIDの取得
                     iLatestLabelID = this.m_cManager.m_cLabelMgr.GetLatestLabelID();
 
                     // iLatestLabelID以下のラベル情報を取得
-                    iRet = this.m_cManager.m_cLabelMgr.GetLabelList(0, ref rowLabel);
+                    iRet = this.m_cManager.m_cLabelMgr.GetLabelList(ECLabelManager.SCRAPFLAG_OFFSCRAP_SEARCH, ref rowLabel);
                     if (0 != iRet)
                     {
                         return iRet;
@@ -690,7 +690,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の取得
@@ -843,7 +843,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の取得
@@ -1056,7 +1056,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の設定
@@ -1123,7 +1123,7 @@ namespace NorviLia
             }
             else if (1 != rowHistory.Length)
             {
-                return 50530568;
+                return ECErrorDefine.ESDB2_STOREDHISTORYMULTIEXIST_ERR;
             }
 
             // The label link is checked before the file is touched, so a label-linked history
@@ -1227,7 +1227,7 @@ namespace NorviLia
             }
             if (1 != rowArray.Length)
             {
-                return 50530568;
+                return ECErrorDefine.ESDB2_STOREDHISTORYMULTIEXIST_ERR;
             }
 
             rowHistory = rowArray[0];
@@ -1253,7 +1253,7 @@ namespace NorviLia
             }
             if (1 != rowArray.Length)
             {
-                return 50530568;
+                return ECErrorDefine.ESDB2_STOREDHISTORYMULTIEXIST_ERR;
             }
 
             if (false == rowHistory.IsiProjectdataIDNull())
@@ -1436,7 +1436,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の取得
@@ -1548,7 +1548,7 @@ namespace NorviLia
             }
             catch
             {
-                return 50530566;
+                return ECErrorDefine.ESDB2_HISTORYIDMAXOVER_ERR;
             }
 
             // ヒストリ情報の取得
