@@ -8,20 +8,20 @@ namespace NorviLia
     /// </summary>
     public class ECClass
     {
-        public enum enumProjectSxPXsCondition
+        public enum enumProjectSearchCondition
         {
             E_NONE = 0,
         }
 
-        public enum enumSecuritylevelSxPXsCondition
+        public enum enumSecuritylevelSearchCondition
         {
-            E_SECURITYLEVEL_ID = 1,
-            E_ADMIN_PERMISSION_SECURITYLEVEL = 2,
+            E_SECURITYLEVEL_ID = ECUserManager.GETRECORDMODE_NOMAL,
+            E_ADMIN_PERMISSION_SECURITYLEVEL = ECUserManager.GETRECORDMODE_ALLDB2RECORD,
         }
 
-        public enum enumUserSxPXsCondition
+        public enum enumUserSearchCondition
         {
-            E_USER_NAME = 2,
+            E_USER_NAME = ECUserManager.GETRECORDMODE_ALLDB2RECORD,
         }
     }
 }

@@ -211,7 +211,7 @@ namespace NorviLia
         /// Renumbers the labels 1..n in ascending ID order and rewrites the label IDs of the link
         /// rows with the same map, and moves the label snapshots in the expanded _storedhdb
         /// (caller decompresses and packs it back) to the new IDs. Returns NOTNEEDCLEAN
-        /// (50528409), which the caller counts as success without writing, when the IDs are
+        /// (ESDB2_NOTNEEDCLEAN_MESSEAGE), which the caller counts as success without writing, when the IDs are
         /// already 1..n.
         /// </summary>
         public int CleanLabelID()

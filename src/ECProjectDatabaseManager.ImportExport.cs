@@ -453,8 +453,8 @@ namespace NorviLia
 			string szCropWorkspaceName = string.Empty;		// クロップ先WS名
 			string[] arrFiles = new string[] { };			// クロップ先deleteReadOnly付加ファイルパス
 			string szCropTempFolder = string.Empty;			// テンポラリフォルダフルパス
-			string szTempCorpWS = "Workspace";				// クロップ先WS名
-			string szTempCorpProject = "Project";			// クロップ先プロジェクト名
+			string szTempCropWS = "Workspace";				// クロップ先WS名
+			string szTempCropProject = "Project";			// クロップ先プロジェクト名
 			string szCropWorkspacePath = string.Empty;		// クロップ先WSフルパス
 			string szCropProjectPath = string.Empty;			// クロップ先PJフルパス
 			string szCompTempDirectory = string.Empty;		// 圧縮テンポラリフォルダ
@@ -542,14 +542,14 @@ namespace NorviLia
 			// The project is copied into the temporary folder under the fixed names "Workspace"
 			// and "Project". Its entry is renamed back to the original project name at the
 			// project-list step, so the exported list carries the real name.
-			iRet = cCropProjDBMgr.CopyProjectWithUserHistory(szCropTempFolder, szTempCorpWS, szTempCorpProject);
+			iRet = cCropProjDBMgr.CopyProjectWithUserHistory(szCropTempFolder, szTempCropWS, szTempCropProject);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
 			}
 
 			// プロジェクトフォルダ配下のファイル属性を更新
-			arrFiles = Directory.GetFiles(Path.Combine(Path.Combine(szCropTempFolder, szTempCorpWS), szTempCorpProject));
+			arrFiles = Directory.GetFiles(Path.Combine(Path.Combine(szCropTempFolder, szTempCropWS), szTempCropProject));
 			// Read-only attributes on the copied files are cleared so that the later rewrites of
 			// the copy can succeed.
 			for(int i = 0;i < arrFiles.Length;++i) {
@@ -584,14 +584,14 @@ namespace NorviLia
 				return iRet;
 			}
 			// ＷＳ再OPEN
-			iRet = cCropProjDBMgr.OpenWorkspace(szTempCorpWS);
+			iRet = cCropProjDBMgr.OpenWorkspace(szTempCropWS);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
 			}
 
 			// プロジェクトOPEN
-			iRet = cCropProjDBMgr.OpenProject(szTempCorpProject);
+			iRet = cCropProjDBMgr.OpenProject(szTempCropProject);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
@@ -706,7 +706,7 @@ namespace NorviLia
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
 			}
-			iRet = cCropProjDBMgr.m_cProjectMgr.RenameProject(szTempCorpProject, szExportProjectName);
+			iRet = cCropProjDBMgr.m_cProjectMgr.RenameProject(szTempCropProject, szExportProjectName);
 			if(iRet != (int)ECEnumDefine.Error.eIF_Success) {
 				cDirSupport.DeleteTempDirectory(szCropTempFolder);
 				return iRet;
@@ -718,8 +718,8 @@ namespace NorviLia
 			}
 
 			// Workspace配下のprojectlist.xmlをProject配下へコピー
-			szCropWorkspacePath = Path.Combine(szCropTempFolder, szTempCorpWS);
-			szCropProjectPath = Path.Combine(szCropWorkspacePath, szTempCorpProject);
+			szCropWorkspacePath = Path.Combine(szCropTempFolder, szTempCropWS);
+			szCropProjectPath = Path.Combine(szCropWorkspacePath, szTempCropProject);
 			// The renamed project list is copied into the project folder so that it is packed as
 			// one of the entries of the structured file.
 			iRet = cDirSupport.CopyFile(szCropWorkspacePath, szCropProjectPath, "projectlist.xml", true);

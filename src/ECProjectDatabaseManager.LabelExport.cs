@@ -66,7 +66,7 @@ namespace NorviLia
             if (m_cProjectdataMgr.CheckCheckoutProjectdata())
             {
                 // When CheckCheckoutProjectdata reports true, the labels are left unchanged and
-                // 50530052 is returned.
+                // ESDB2_CHECKOUTPROJECTDATAEXIST_ERR is returned.
                 m_cDupSupport.CloseAllDupFile(szProjectPath);
                 return ECErrorDefine.ESDB2_CHECKOUTPROJECTDATAEXIST_ERR;
             }
@@ -74,7 +74,7 @@ namespace NorviLia
             // confirm write enable file
             FileAttributes emFileAttributes = (FileAttributes)0;
             // label.xml and labellink.xml are both checked for write access before the label DBs
-            // are read or cleaned. A file that cannot be written stops the call with 50531342
+            // are read or cleaned. A file that cannot be written stops the call with ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR
             // before anything changes.
             if (!(cDirectorySupport.CheckFileAttributeOpenEnable(Path.Combine(szProjectPath, "label.xml"), FileMode.Create, FileAccess.Write, ref emFileAttributes)))
             {
@@ -146,7 +146,7 @@ namespace NorviLia
             if (iRetCode != 0)
             {
                 m_cDupSupport.CloseAllDupFile(szProjectPath);
-                // 50528409 from the label manager's clean counts as success. The locks are
+                // ESDB2_NOTNEEDCLEAN_MESSEAGE from the label manager's clean counts as success. The locks are
                 // released and nothing is written.
                 if (ECErrorDefine.ESDB2_NOTNEEDCLEAN_MESSEAGE == iRetCode)
                 {
@@ -282,7 +282,7 @@ namespace NorviLia
                 {
                     // read stored xmlDB
                     iRetCode = m_cProjectdataMgr.ReadStoredProjectdataProtectionXMLDB(iLabelID);
-                    // From the stored protection read, 50529548 is tolerated. The security levels
+                    // From the stored protection read, ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR is tolerated. The security levels
                     // are then not read and this call does not set the related-label flag, so the
                     // read check below runs only if the flag was set earlier.
                     if ((iRetCode != 0) && (ECErrorDefine.ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR != iRetCode))
@@ -292,8 +292,8 @@ namespace NorviLia
                     if (iRetCode == 0)
                     {
                         iRetCode = m_cUserMgr.ReadStoredSecuritylevelXMLDB(iLabelID);
-                        // Once protection data has been read, the same 50529548 from the
-                        // security-level read is not tolerated and is returned as 50531077.
+                        // Once protection data has been read, the same ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR from the
+                        // security-level read is not tolerated and is returned as ESDB2_XMLDBBROKEN_ERR.
                         if (ECErrorDefine.ESDB2_NOTSECURITYMODEPROJECTRELATEDLABEL_ERR == iRetCode)
                         {
                             return ECErrorDefine.ESDB2_XMLDBBROKEN_ERR;
@@ -386,7 +386,7 @@ namespace NorviLia
             // open dup file (labellink.xmldup)
             if ((ECDefine.OPEMODE_NORMAL == iOperationMode) || ((ECDefine.OPEMODE_ONMEMORY == iOperationMode) && (!m_bLinkLabelHistoryXMLDBLock)))
             {
-                // An already open labellink.xmldup makes the call fail with 50531073 rather than
+                // An already open labellink.xmldup makes the call fail with ESDB2_XMLDBEXCLUSIVEOPEN_ERR rather than
                 // share the file. A mode 0 call during an open mode 1 batch therefore fails here.
                 if (m_cDupSupport.IsOpenDupFile(szProjectPath, "labellink.xmldup"))
                 {
@@ -738,7 +738,7 @@ namespace NorviLia
         public int RestoreProjectdataRelatedLabel(int iLabelID)                                 // restore projectdata related label
         {
             // In user-managed mode the current user needs project write permission, level 1, or
-            // the call returns 50530314. The link DB is read without taking labellink.xmldup.
+            // the call returns ESDB2_DATACREATENOTPERMIT_ERR. The link DB is read without taking labellink.xmldup.
             int iRetCode = 0;
 
             // check initial history
@@ -889,7 +889,7 @@ namespace NorviLia
         {
             // Packs the temp directory's _storedhdb back into the project's _storedhdb. If the
             // temp directory holds no _storedhdb, the project's archive is deleted and that
-            // delete's result is returned. An empty temp path returns 50531331.
+            // delete's result is returned. An empty temp path returns ESDB2_FILENOTEXIST_ERR.
             int iRetCode = 0;
             string szTempDirectoryPath = string.Empty;
             string szProjectPath = string.Empty;
@@ -967,7 +967,7 @@ namespace NorviLia
         {
             // Rewrites an hdb file by copying it to name.bak with ECStructuredUtil.CopyTo, then
             // replacing the original with the copy. A missing file returns 0 with nothing done. A
-            // file that cannot be opened for writing returns 50531342 before any change.
+            // file that cannot be opened for writing returns ESDB2_FILEATTRIBUTEUNABLEWRITE_ERR before any change.
             int iRetCode = 0;
 
             // check file name
@@ -1041,7 +1041,7 @@ namespace NorviLia
             // Exports a project as one compressed archive, or as split parts when uiSplitSize is
             // not 0. The work runs on a copy in a temp directory through a second manager
             // instance. iHistoryMode 0 and 1 prune history in the copy, and 3 keeps it all. Any
-            // other value is refused with 50528258 after the copy is made.
+            // other value is refused with ESDB2_MODEWRONG_ERR after the copy is made.
             int iRetCode = 0;
 
             // get export file directory full path and file name
@@ -1074,7 +1074,7 @@ namespace NorviLia
             String szWorkspaceNameTemp2 = string.Empty;
             String szProjectNameTemp2 = string.Empty;
 
-            // labeled history exist flag
+            // deleted projectdata protection flag
             bool bDeleteProjectdataFlag = false;
 
             // check open state
@@ -1314,8 +1314,8 @@ namespace NorviLia
                 // delete all history in export project
                 iRetCode = cProjectDatabaseManagerTemp.m_cHistoryMgr.DeleteAllHistory(iHistoryMode);                           
                 // DeleteAllHistory receives the history mode, 0 or 1.
-                // LocalDeleteProjectdataUnnecessary then reports whether labeled history remains,
-                // and the projectdata and protection DBs are rewritten only when it does.
+                // LocalDeleteProjectdataUnnecessary then reports whether it removed protection data,
+                // and the projectdata and protection DBs are rewritten only when it did.
                 if (iRetCode != 0)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
@@ -1456,7 +1456,7 @@ namespace NorviLia
             if(!(cDirectorySupport.Compress(szExportFileNameTemp, szCompressDirectoryPathTemp, szCopyedFileDirectoryPathTemp2, false)))
             {
                 // The archive takes the export file's name and is written into its own temp
-                // directory. A failed compress removes both temp directories and returns 50531585.
+                // directory. A failed compress removes both temp directories and returns ESDB2_EXPORTPROJECTFAIL_ERR.
                 cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);
                 cDirectorySupport.DeleteTempDirectory(szCompressDirectoryPathTemp);
                 return ECErrorDefine.ESDB2_EXPORTPROJECTFAIL_ERR;
@@ -1468,7 +1468,7 @@ namespace NorviLia
                 // confirm export file size
                 szSplitFileNameList = System.IO.Directory.GetFiles(szCompressDirectoryPathTemp);
                 // Without splitting, the compress directory must hold exactly one file, the
-                // archive. Any other count returns 50531591.
+                // archive. Any other count returns ESDB2_EXPROTFILEOVERMAXSIZE_ERR.
                 if (1 != szSplitFileNameList.Length)
                 {
                     cDirectorySupport.DeleteTempDirectory(szTempDirectoryPath);

@@ -490,7 +490,7 @@ namespace NorviLia
 
 					// Optional resources missing from the storage file are skipped without error.
 					// The project list, data list and "_hdb" parts are required and fail with
-					// 50531586 when absent.
+					// ESDB2_IMPROTPROJECTFAIL_ERR when absent.
 					if (bResourceExist == true)
 					{
 						// 書き込み先がワークスペース内に収まるか確認

@@ -23,7 +23,7 @@ namespace NorviLia
             // ディレクトリ処理用クラスをインスタンス化する。
             try
             {
-                // Construction failure returns 50528257 before any lock is taken.
+                // Construction failure returns ESDB2_MEMORYALLOC_ERR before any lock is taken.
                 cDirSupport = new ECDirectorySupport();
             }
             catch
@@ -105,7 +105,7 @@ namespace NorviLia
             // 処理モードが"2"(検証)の場合ロックファイルのオープンチェックを行わない(projectdatalist.xml)。
             if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
-                // 50531073 means the lock file is already open, and 50531074 means it could not be
+                // ESDB2_XMLDBEXCLUSIVEOPEN_ERR means the lock file is already open, and ESDB2_XMLDBOPENFAIL_ERR means it could not be
                 // opened.
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
                 {
@@ -228,7 +228,7 @@ namespace NorviLia
             if (2 != iOperationMode)
             {
                 // Checkout state is read before history.xml is locked, so a checked-out item
-                // returns 50530049 without history or stored history being touched.
+                // returns ESDB2_PROJECTDATACHECKOUTED_ERR without history or stored history being touched.
                 ret = m_cProjectdataMgr.ReadProjectdataCheckoutXMLDB();
                 if (ret != 0)
                 {
@@ -844,7 +844,7 @@ namespace NorviLia
             if (true == m_cUserMgr.IsEntrySecurityKey())
             {
                 // When a security key is registered, the project must already be authenticated
-                // with it; otherwise the result is 50531848.
+                // with it; otherwise the result is ESDB2_SECURITYKEYNOTAUTHENTICATION_ERR.
                 if (false == m_cProjectMgr.IsSecurityKeyAuthentication())
                 {
                     // CLOSE前にロックフォルダの削除を行う。
@@ -861,7 +861,7 @@ namespace NorviLia
                 // カレントユーザの使用権限を取得する。
                 m_cUserMgr.GetCurrentUserSecuritylevel(ref iSecuritylevelID);
                 // A level ID of 0 means the current user has no level, and it is rejected with
-                // 50528517 before the security level database is read.
+                // ESDB2_USERNOTLOGIN_ERR before the security level database is read.
                 if (0 == iSecuritylevelID)
                 {
                     // CLOSE前にロックフォルダの削除を行う。
@@ -1077,7 +1077,7 @@ namespace NorviLia
             // folder type 2, folder number 3, reserve 0 and file type 4 give 0x0102000000030004.
             // This is the same layout that GetProjectdataInfo by name unpacks.
             ret = m_cProjectdataMgr.LookupProjectdataIDFromName(szNewProjectdataName, ulProjectdataAttribute, ref iProjectdataIDTmp);
-            // 戻り値が"50529795"以外場合かつ(リネームを要求されたIDと重複しているプロジェクトデータのIDが同一でない場合)はエラーで処理を戻す。
+            // 戻り値が"ESDB2_PROJECTDATANOTEXIST_ERR"以外場合かつ(リネームを要求されたIDと重複しているプロジェクトデータのIDが同一でない場合)はエラーで処理を戻す。
             if ((ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR != ret) &&
                (rowCandidateProjectdata.iID != iProjectdataIDTmp))
             {
@@ -1213,7 +1213,7 @@ namespace NorviLia
             // 場合はエラーで処理を戻す。
             if (ECStringSupport.CheckStringNGChars(szProjectdataName, "/*?<>|:%'\"") == false)
             {
-                // A name that fails the character checks returns 50529795, the same code the
+                // A name that fails the character checks returns ESDB2_PROJECTDATANOTEXIST_ERR, the same code the
                 // rename path reads as no item having that name, rather than a separate
                 // invalid-name code.
                 return ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR;
@@ -1541,7 +1541,7 @@ namespace NorviLia
                     ECDefine.PERMISSIONKIND_DATAREAD) == false)
                 {
                     // The security key is checked before permission. Refusal here returns
-                    // 50530312, distinct from the 50530314 returned by RestoreProjectdata.
+                    // ESDB2_DATAREADNOTPERMIT_ERR, distinct from the ESDB2_DATACREATENOTPERMIT_ERR returned by RestoreProjectdata.
                     return ECErrorDefine.ESDB2_DATAREADNOTPERMIT_ERR;
                 }
             }
@@ -1559,7 +1559,7 @@ namespace NorviLia
                 // 履歴テーブルから指定プロジェクトデータの最新履歴情報を取得する。
                 DSHISTORY.D_HistoryRow rowHistory = new DSHISTORY().D_History.NewD_HistoryRow();
                 ret = m_cHistoryMgr.GetLatestHistoryInfo(iProjectdataID, ref rowHistory);
-                // When the item has no history, GetLatestHistoryInfo returns 50530562. The method
+                // When the item has no history, GetLatestHistoryInfo returns ESDB2_HISTORYNOTEXIST_ERR. The method
                 // then returns 0 without setting uiDataSize or ucDataBody, so callers receive
                 // their own initial values.
                 if (ret != 0)

@@ -203,7 +203,7 @@ namespace NorviLia
 
             if (OPERATIONMODE_MANUAL != iOperationMode)
             {
-                // 同名・同属性のプロジェクトデータがあればエラー(50529795 = 見つからない)
+                // 同名・同属性のプロジェクトデータがあればエラー(ESDB2_PROJECTDATANOTEXIST_ERR = 見つからない)
                 ret = m_cProjectdataMgr.LookupProjectdataIDFromName(szProjectdataName, ulProjectdataAttribute, ref iProjectdataIDTmp);
                 if (ECErrorDefine.ESDB2_PROJECTDATANOTEXIST_ERR != ret)
                 {

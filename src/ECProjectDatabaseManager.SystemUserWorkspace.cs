@@ -25,7 +25,7 @@ namespace NorviLia{
             // Sorting by iRank DESC is what makes the clone rule below copy from a higher rank.
             // SCRAP_FALSE keeps scrapped levels out of the list.
             iErrorCode = m_cUserMgr.GetSecuritylevelList(
-                (int)ECClass.enumSecuritylevelSxPXsCondition.E_ADMIN_PERMISSION_SECURITYLEVEL,
+                (int)ECClass.enumSecuritylevelSearchCondition.E_ADMIN_PERMISSION_SECURITYLEVEL,
                 ECDataSetSupport.SCRAP_FALSE,
                 "iRank DESC",
                 ref rowSecuritylevelArray);
@@ -311,7 +311,7 @@ namespace NorviLia{
             }
 
             iErrorCode = m_cUserMgr.GetSecuritylevelList(
-                (int)ECClass.enumSecuritylevelSxPXsCondition.E_SECURITYLEVEL_ID,
+                (int)ECClass.enumSecuritylevelSearchCondition.E_SECURITYLEVEL_ID,
                 ECDataSetSupport.GetSelectStr("iID", iSystemSecuritylevelID),
                 ref rowsArraySecuritylevel);
             if (iErrorCode != 0)
@@ -324,7 +324,7 @@ namespace NorviLia{
                 return ECError.E_SECURITYLEVEL_NOT_FOUND;
             }
             // Two or more rows for one ID means the security level data is inconsistent. That case
-            // returns its own numeric code rather than a not-found error.
+            // returns ESDB2_SECURITYLEVELMULTIEXIST_ERR rather than a not-found error.
             if (2 <= rowsArraySecuritylevel.Length)
             {//DBに異常がある可能性がある
                 return ECErrorDefine.ESDB2_SECURITYLEVELMULTIEXIST_ERR;
@@ -361,7 +361,7 @@ namespace NorviLia{
 
             //ユーザ情報チェック
             iErrorCode = m_cUserMgr.GetUserListCoverSystemUser(
-                (int)ECClass.enumUserSxPXsCondition.E_USER_NAME,
+                (int)ECClass.enumUserSearchCondition.E_USER_NAME,
                 ECDataSetSupport.GetSelectStr("szName", szSystemUserName),
                 ref rowsArrayUser);
             if (iErrorCode != 0)
@@ -1124,7 +1124,7 @@ namespace NorviLia{
             //ワークスペース名に使用できない文字の確認
             if (!ECStringSupport.CheckStringNGChars(szWorkspaceName, "/*?<>|:\\%'\""))
             {
-                // Invalid names return this numeric code, not E_INVALID_WORKSPACE_NAME. Unlike
+                // Invalid names return ESDB2_WORKSPACENOTEXIST_ERR, not E_INVALID_WORKSPACE_NAME. Unlike
                 // creation, there is no length check here.
                 return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
@@ -1179,7 +1179,7 @@ namespace NorviLia{
             }
 
             // プロジェクト情報を削除チェック
-            iErrorCode = m_cProjectMgr.GetProjectList((int)ECClass.enumProjectSxPXsCondition.E_NONE, ref rowsArrayProject);
+            iErrorCode = m_cProjectMgr.GetProjectList((int)ECClass.enumProjectSearchCondition.E_NONE, ref rowsArrayProject);
             if (iErrorCode != 0)
             {
                 m_cDupSupport.CloseDupFile(szWorkspacehomePath, "workspacelist.xmldup");
@@ -1469,7 +1469,7 @@ namespace NorviLia{
             //ワークスペース名に使用できない文字の確認        
             if (!ECStringSupport.CheckStringNGChars(szWorkspaceName, "/*?<>|:\\%'\""))
             {
-                // A bad name gives the same numeric code as in DeleteWorkspace.
+                // A bad name gives the same ESDB2_WORKSPACENOTEXIST_ERR as in DeleteWorkspace.
                 return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
             if (!ECStringSupport.CheckStringEndNGChars(szWorkspaceName, " \u3000."))

@@ -817,8 +817,8 @@ namespace NorviLia
             //ログインユーザーの場合はエラーにします
             //---------------------------------------
             m_cUserMgr.GetCurrentUser(ref iCurUserID);
-            // The logged-in user cannot delete its own account. This case returns its own numeric
-            // code rather than a named ECBuildDBError constant.
+            // The logged-in user cannot delete its own account. This case returns
+            // ESDB2_CANNOTDELETECURRENTUSER_ERR, which no ECBuildDBError constant names.
             if (iCurUserID == rowUser.iID)
             {
                 m_cDupSupport.CloseDupFile(szProjectFullPath,
