@@ -832,12 +832,12 @@ namespace NorviLia
 							// DateTime.Now is wall-clock time, so a clock moved backwards gives a
 							// negative elapsed time. That case ends the retry too, rather than
 							// waiting indefinitely.
-							if(dtTime.TotalSeconds > 3 || dtTime.TotalSeconds < 0) {
+							if(dtTime.TotalSeconds > ECDefine.FILEMUTEXWAITSEC || dtTime.TotalSeconds < 0) {
 								cDirSupport.DeleteTempDirectory(szCropTempFolder);
 								cDirSupport.DeleteTempDirectory(szCompTempDirectory);
 								return ((int)ECEnumDefine.Error.eIF_ExportRetryError);
 							}
-							System.Threading.Thread.Sleep(10);
+							System.Threading.Thread.Sleep(ECDefine.FILEMUTEXSLEEPMSEC);
 						} else {
 							if(iRet != iRcdSuccess) {
 								cDirSupport.DeleteTempDirectory(szCropTempFolder);

@@ -1072,7 +1072,7 @@ namespace NorviLia
 					cTimeSpan = DateTime.Now - cNow;
 
 					// 他のThread等で変換中の可能性があるので約３秒待つ
-					if(3 < cTimeSpan.TotalSeconds || 0 > cTimeSpan.TotalSeconds)
+					if(ECDefine.FILEMUTEXWAITSEC < cTimeSpan.TotalSeconds || 0 > cTimeSpan.TotalSeconds)
 					{
 						// ３秒たってもまだ他のプロセスで変換中かもしれないのでERRORで返す
 						this.m_cWorkspaceMgr.Close();
@@ -1081,7 +1081,7 @@ namespace NorviLia
 					}
 					
 					// 0.01秒寝る
-					Thread.Sleep(10);
+					Thread.Sleep(ECDefine.FILEMUTEXSLEEPMSEC);
 
 				}else
 				{

@@ -43,7 +43,7 @@ namespace NorviLia
             // 処理モードが"両方"の場合ファイルのオープンチェックを行う。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はファイルのオープンチェックを行う。
             // 処理モードが"2"(検証)の場合ファイルのオープンチェックを行わない。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)) || (2 == iOperationMode))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)) || (OPERATIONMODE_MANUAL == iOperationMode))
             {
                 System.IO.FileAttributes iFileAttr = 0;
 
@@ -87,7 +87,7 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合検証データベースがオープンしていない場合処理を抜ける。
-            if (2 == iOperationMode)
+            if (OPERATIONMODE_MANUAL == iOperationMode)
             {
                 // Verify mode writes only when the update call has locked all three of
                 // dataprotection, projectdatalist and history. If any is missing, it returns 0,
@@ -103,7 +103,7 @@ namespace NorviLia
             // 処理モードが"両方"の場合ロックファイルのオープンチェックを行う(projectdatalist.xml)。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はロックファイルのオープンチェックを行う(projectdatalist.xml)。
             // 処理モードが"2"(検証)の場合ロックファイルのオープンチェックを行わない(projectdatalist.xml)。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 // ESDB2_XMLDBEXCLUSIVEOPEN_ERR means the lock file is already open, and ESDB2_XMLDBOPENFAIL_ERR means it could not be
                 // opened.
@@ -123,7 +123,7 @@ namespace NorviLia
             // 処理モードが"両方"の場合データベースファイルの読み込み処理を行う(projectdatalist.xml)。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はデータベースファイルの読み込み処理を行う(projectdatalist.xml)。
             // 処理モードが"2"(検証)の場合データベースファイルの読み込み処理を行わない(projectdatalist.xml)。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 ret = m_cProjectdataMgr.ReadProjectdataXMLDB();
                 if (ret != 0)
@@ -132,7 +132,7 @@ namespace NorviLia
                     // is closed. From the dataprotection step on, failures close every lock file
                     // in the folder. In mode 1, nothing is released on failure, and lock flags
                     // already set stay true.
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                     }
@@ -141,7 +141,7 @@ namespace NorviLia
                 }
                 else
                 {
-                    if (1 == iOperationMode)
+                    if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                     {
                         this.m_bProjectdataXMLDBLock = true;
                     }
@@ -149,7 +149,7 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータテーブルからプロジェクトデータ情報の取得を行わない。
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // This is only an existence check, and the row is discarded. A missing or scrapped
                 // item (SCRAP_FALSE filter) ends the call here, before any other file is locked.
@@ -158,7 +158,7 @@ namespace NorviLia
                 ret = m_cProjectdataMgr.GetProjectdataInfo(iProjectdataID, ECDataSetSupport.SCRAP_FALSE, ref rowCandidateProjectdata);
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                     }
@@ -170,12 +170,12 @@ namespace NorviLia
             // 処理モードが"両方"の場合ロックファイルのオープンチェックを行う(dataprotection.xml)。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はロックファイルのオープンチェックを行う(dataprotection.xml)。
             // 処理モードが"2"(検証)の場合ロックファイルのオープンチェックを行わない(dataprotection.xml)。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
             {
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "dataprotection.xmldup") == true)
                 {
                     // プロジェクトのロックファイルがオープンされている場合
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -188,7 +188,7 @@ namespace NorviLia
                     // プロジェクトのロックファイルがオープンされていない場合
                     if (m_cDupSupport.OpenDupFile(szProjFullPath, "dataprotection.xmldup") == false)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -202,12 +202,12 @@ namespace NorviLia
             // 処理モードが"両方"の場合データベースファイルの読み込み処理を行う(dataprotection.xml)。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はデータベースファイルの読み込み処理を行う(dataprotection.xml)。
             // 処理モードが"2"(検証)の場合データベースファイルの読み込み処理を行わない(dataprotection.xml)。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bDataprotectionXMLDBLock)))
             {
                 ret = m_cProjectdataMgr.ReadProjectdataProtectionXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -217,7 +217,7 @@ namespace NorviLia
                 }
                 else
                 {
-                    if (1 == iOperationMode)
+                    if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                     {
                         this.m_bDataprotectionXMLDBLock = true;
                     }
@@ -225,14 +225,14 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータ保護テーブルからデータ件数の取得を行わない。
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // Checkout state is read before history.xml is locked, so a checked-out item
                 // returns ESDB2_PROJECTDATACHECKOUTED_ERR without history or stored history being touched.
                 ret = m_cProjectdataMgr.ReadProjectdataCheckoutXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -244,7 +244,7 @@ namespace NorviLia
                 // プロジェクトデータがチェックアウトされていたらエラーで処理を戻す。
                 if (m_cProjectdataMgr.CheckProjectdataCheckout(iProjectdataID))
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -255,14 +255,14 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータラベルモードからデータベースファイルの読み込みを行わない。
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // The label history is loaded here because CheckProjectdataRelatedLabel below
                 // decides between scrapping and removing the row.
                 ret = m_cLabelMgr.ReadLinkLabelHistoryXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -273,18 +273,18 @@ namespace NorviLia
             }
 
             // 入力された引数の削除モードで処理を分岐する。
-            if ((0 == iDeleteMode) ||
-               (1 == iDeleteMode))
+            if ((ECDefine.ESPRJ2_TEMPORARYDELETE == iDeleteMode) ||
+               (ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL == iDeleteMode))
             {
                 // 処理モードが"両方"の場合ロックファイルのオープンチェックを行う(history.xml)。
                 // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はロックファイルのオープンチェックを行う(history.xml)。
                 // 処理モードが"2"(検証)の場合ロックファイルのオープンチェックを行わない(history.xml)。
-                if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bHistoryXMLDBLock)))
+                if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bHistoryXMLDBLock)))
                 {
                     if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "history.xmldup") == true)
                     {
                         // プロジェクトのロックファイルがオープンされている場合
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -297,7 +297,7 @@ namespace NorviLia
                         // プロジェクトのロックファイルがオープンされていない場合
                         if (m_cDupSupport.OpenDupFile(szProjFullPath, "history.xmldup") == false)
                         {
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -311,12 +311,12 @@ namespace NorviLia
                 // 処理モードが"両方"の場合データベースファイルの読み込み処理を行う(history.xml)。
                 // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はデータベースファイルの読み込み処理を行う(history.xml)。
                 // 処理モードが"2"(検証)の場合データベースファイルの読み込み処理を行わない(history.xml)。
-                if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bHistoryXMLDBLock)))
+                if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bHistoryXMLDBLock)))
                 {
                     ret = m_cHistoryMgr.ReadXMLDB();
                     if (ret != 0)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -326,7 +326,7 @@ namespace NorviLia
                     }
                     else
                     {
-                        if (1 == iOperationMode)
+                        if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                         {
                             this.m_bHistoryXMLDBLock = true;
                         }
@@ -334,14 +334,14 @@ namespace NorviLia
                 }
 
                 // 処理モードが"検証"(=2)の場合プロジェクトデータ情報の取得を行わない。
-                if (2 != iOperationMode)
+                if (OPERATIONMODE_MANUAL != iOperationMode)
                 {
                     DSPROJECTDATA.D_ProjectdataRow rowCandidateProjectdata = new DSPROJECTDATA().D_Projectdata.NewD_ProjectdataRow();
 
                     ret = m_cProjectdataMgr.GetProjectdataInfo(iProjectdataID, ECDataSetSupport.SCRAP_FALSE, ref rowCandidateProjectdata);
                     if (ret != 0)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -357,7 +357,7 @@ namespace NorviLia
                         ret = m_cHistoryMgr.DeleteHistoryRelatedProjectdata(iProjectdataID);
                         if (ret != 0)
                         {
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -375,7 +375,7 @@ namespace NorviLia
                         ret = cDirSupport.DeleteFile(szProjFullPath, rowCandidateProjectdata.szName);
                         if (ret != 0)
                         {
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -388,7 +388,7 @@ namespace NorviLia
                         ret = m_cHistoryMgr.GetHistoryList(iProjectdataID, ref arrayHistory);
                         if (ret != 0)
                         {
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -403,7 +403,7 @@ namespace NorviLia
                             ret = m_cHistoryMgr.DeleteHistoryWithFile(arrayHistory[i].iID);
                             if (ret != 0)
                             {
-                                if (0 == iOperationMode)
+                                if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                                 {
                                     // CLOSE前にロックフォルダの削除を行う。
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -424,18 +424,18 @@ namespace NorviLia
             }
 
             // 検索されたプロジェクトデータに関連するラベル情報がない場合とプロジェクトデータに関連するラベル情報を候補に変更する場合の条件に一致したら...
-            if ((0 == iDeleteMode) ||
-               ((1 == iDeleteMode) &&
+            if ((ECDefine.ESPRJ2_TEMPORARYDELETE == iDeleteMode) ||
+               ((ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL == iDeleteMode) &&
                 (true == m_cLabelMgr.CheckProjectdataRelatedLabel(iProjectdataID))))
             {
                 // 処理モードが"検証"(=2)の場合プロジェクトデータテーブルのスクラップ属性の更新を行わない。
-                if (2 != iOperationMode)
+                if (OPERATIONMODE_MANUAL != iOperationMode)
                 {
                     // プロジェクトデータテーブルのスクラップ属性を設定する。
                     ret = m_cProjectdataMgr.SetScrapFlagProjectdata(iProjectdataID);
                     if (ret != 0)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -447,17 +447,17 @@ namespace NorviLia
             }
             // 検索されたプロジェクトデータに関連するラベル情報がない場合かつ
             // プロジェクトデータに関連するラベル情報を全て削除する場合の条件に一致したら...
-            else if ((1 == iDeleteMode) &&
+            else if ((ECDefine.ESPRJ2_COMPLETEDELETEEXCLUDERELATEDLABEL == iDeleteMode) &&
                      (false == m_cLabelMgr.CheckProjectdataRelatedLabel(iProjectdataID)))
             {
                 // 処理モードが"検証"(=2)の場合データ削除処理を行わない。
-                if (2 != iOperationMode)
+                if (OPERATIONMODE_MANUAL != iOperationMode)
                 {
                     // プロジェクトデータテーブルから該当データを削除する。
                     ret = m_cProjectdataMgr.DeleteProjectdata(iProjectdataID);
                     if (ret != 0)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -468,12 +468,12 @@ namespace NorviLia
 
                     // 処理モードが"両方"の場合ロックファイルのオープンチェックを行う(storedhistory.xml)。
                     // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はロックファイルのオープンチェックを行う(storedhistory.xml)。
-                    if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bStoredHistoryXMLDBLock)))
+                    if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bStoredHistoryXMLDBLock)))
                     {
                         if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "storedhistory.xmldup") == true)
                         {
                             // プロジェクトのロックファイルがオープンされている場合
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -486,7 +486,7 @@ namespace NorviLia
                             // プロジェクトのロックファイルがオープンされていない場合
                             if (m_cDupSupport.OpenDupFile(szProjFullPath, "storedhistory.xmldup") == false)
                             {
-                                if (0 == iOperationMode)
+                                if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                                 {
                                     // CLOSE前にロックフォルダの削除を行う。
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -499,12 +499,12 @@ namespace NorviLia
 
                     // 処理モードが"両方"の場合データベースファイルの読み込み処理を行う(storedhistory.xml)。
                     // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はデータベースファイルの読み込み処理を行う(storedhistory.xml)。
-                    if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bStoredHistoryXMLDBLock)))
+                    if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bStoredHistoryXMLDBLock)))
                     {
                         ret = m_cHistoryMgr.ReadStoredXMLDB();
                         if (ret != 0)
                         {
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -514,7 +514,7 @@ namespace NorviLia
                         }
                         else
                         {
-                            if (1 == iOperationMode)
+                            if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                             {
                                 this.m_bStoredHistoryXMLDBLock = true;
                             }
@@ -534,7 +534,7 @@ namespace NorviLia
                         if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "_storedhdb.hdbdup"))
                         {
                             // CLOSE前にロックフォルダの削除を行う。
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
                             }
@@ -547,7 +547,7 @@ namespace NorviLia
                             if (m_cDupSupport.OpenDupFile(szProjFullPath, "_storedhdb.hdbdup") == false)
                             {
                                 // CLOSE前にロックフォルダの削除を行う。
-                                if (0 == iOperationMode)
+                                if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                                 {
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
                                 }
@@ -561,7 +561,7 @@ namespace NorviLia
                         if (ret != 0)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
-                            if (0 == iOperationMode)
+                            if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                             {
                                 m_cDupSupport.CloseAllDupFile(szProjFullPath);
                             }
@@ -580,7 +580,7 @@ namespace NorviLia
                             ret = m_cHistoryMgr.DeleteStoredHistory(arrayStoredHistory[i].iID);
                             if (ret != 0)
                             {
-                                if (0 == iOperationMode)
+                                if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                                 {
                                     // CLOSE前にロックフォルダの削除を行う。
                                     m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -595,14 +595,14 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータ保護テーブルの更新を行わない。
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 // 該当するプロジェクトデータを使用する全てのプロジェクトデータ保護情報を取得する。
                 DSPROJECTDATAPROTECTION.L_ProjectdataProtectionRow[] arrayProjectdataProtection = null;
                 ret = m_cProjectdataMgr.GetProjectdataProtectionList(iProjectdataID, ref arrayProjectdataProtection);
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         // CLOSE前にロックフォルダの削除を行う。
                         m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -620,7 +620,7 @@ namespace NorviLia
                     ret = m_cProjectdataMgr.DeleteProjectdataProtection(arrayProjectdataProtection[i].iSecuritylevelID, iProjectdataID);
                     if (ret != 0)
                     {
-                        if (0 == iOperationMode)
+                        if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                         {
                             // CLOSE前にロックフォルダの削除を行う。
                             m_cDupSupport.CloseAllDupFile(szProjFullPath);
@@ -633,7 +633,7 @@ namespace NorviLia
             }
 
             // 処理モードが"更新"(=1)の場合データベースファイルへの書き込み処理およびCLOSE処理を行わない。
-            if (1 != iOperationMode)
+            if (OPERATIONMODE_SEMIATUOMATIC != iOperationMode)
             {
                 // history.xmlのXMLDB情報を書き込む。
                 ret = m_cHistoryMgr.WriteXMLDB();
@@ -1381,7 +1381,7 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータベースがオープンしていない場合処理を抜ける。
-            if (2 == iOperationMode)
+            if (OPERATIONMODE_MANUAL == iOperationMode)
             {
                 // Verify mode with nothing locked by an update call returns 0 and writes nothing.
                 if (false == this.m_bProjectdataXMLDBLock)
@@ -1395,7 +1395,7 @@ namespace NorviLia
 
             // 処理モードが"両方"の場合ロックファイルのオープンチェックを行う。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はロックファイルのオープンチェックを行う。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 if (m_cDupSupport.IsOpenDupFile(szProjFullPath, "projectdatalist.xmldup") == true)
                 {
@@ -1412,12 +1412,12 @@ namespace NorviLia
 
             // 処理モードが"両方"の場合データベースファイルの読み込み処理を行う。
             // 処理モードが"1"(更新)の場合XMLDBロックモードが"0"以外はデータベースファイルの読み込み処理を行う。
-            if ((0 == iOperationMode) || ((1 == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
+            if ((OPERATIONMODE_FULLATUOMATIC == iOperationMode) || ((OPERATIONMODE_SEMIATUOMATIC == iOperationMode) && (false == m_bProjectdataXMLDBLock)))
             {
                 ret = m_cProjectdataMgr.ReadProjectdataXMLDB();
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                     }
@@ -1426,7 +1426,7 @@ namespace NorviLia
                 }
                 else
                 {
-                    if (1 == iOperationMode)
+                    if (OPERATIONMODE_SEMIATUOMATIC == iOperationMode)
                     {
                         this.m_bProjectdataXMLDBLock = true;
                     }
@@ -1434,12 +1434,12 @@ namespace NorviLia
             }
 
             // 処理モードが"検証"(=2)の場合プロジェクトデータの属性フラグ設定処理を行わない。
-            if (2 != iOperationMode)
+            if (OPERATIONMODE_MANUAL != iOperationMode)
             {
                 ret = m_cProjectdataMgr.SetProjectdataAttribute(iProjectdataID, ulProjectdataAttribute);
                 if (ret != 0)
                 {
-                    if (0 == iOperationMode)
+                    if (OPERATIONMODE_FULLATUOMATIC == iOperationMode)
                     {
                         m_cDupSupport.CloseDupFile(szProjFullPath, "projectdatalist.xmldup");
                     }
@@ -1449,7 +1449,7 @@ namespace NorviLia
             }
 
             // 処理モードが"更新"(=1)の場合データベースファイルへの書き込み処理を行わない。
-            if (1 != iOperationMode)
+            if (OPERATIONMODE_SEMIATUOMATIC != iOperationMode)
             {
                 ret = m_cProjectdataMgr.WriteProjectdataXMLDB();
                 // 作業ディレクトリ下のprojectdatalist.xmlのロックファイルを削除する。

@@ -14,7 +14,7 @@ namespace NorviLia
         {
             int iRet = 0;
             string szProjectFolderPath = string.Empty;
-            string szPlainPassword = string.Empty;
+            string szPasswordHashValue = string.Empty;
             string szWorkspacehomePath = string.Empty;
             string szWorkspaceName = string.Empty;
             string szEncryptedPasswordContractorsAdministrator = string.Empty;
@@ -100,7 +100,7 @@ namespace NorviLia
             // Kind 1 validates the password and passes its SHA-256 value to SetUser/AddUser. Kind
             // 2 passes szPassword through unchanged. Any other kind is rejected, but only after
             // the file and name checks above.
-            if (1 == iPasswordKind)
+            if (ECInArgsSupport.USERLOGIN_PASSWORD_KIND_SHA256 == iPasswordKind)
             {
                 if (rowProjectAdministrator.IsszPasswordNull())
                 {
@@ -110,19 +110,19 @@ namespace NorviLia
                 {
                     return (int)INTERFACE_RESULT_CODE.ELECPRJMGR_INVALID_PASSWORD;
                 }
-                iRet = m_cUserMgr.GetPasswordSHA256Value(rowProjectAdministrator.szPassword, ref szPlainPassword);
+                iRet = m_cUserMgr.GetPasswordSHA256Value(rowProjectAdministrator.szPassword, ref szPasswordHashValue);
                 if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL)
                 {
                     return iRet;
                 }
             }
-            else if (2 == iPasswordKind)
+            else if (ECInArgsSupport.USERLOGIN_PASSWORD_KIND_SHAB256VALUE == iPasswordKind)
             {
                 if (rowProjectAdministrator.IsszPasswordNull())
                 {
                     return (int)INTERFACE_RESULT_CODE.ELECPRJMGR_INVALID_PASSWORD;
                 }
-                szPlainPassword = rowProjectAdministrator.szPassword;
+                szPasswordHashValue = rowProjectAdministrator.szPassword;
             }
             else
             {
@@ -266,7 +266,7 @@ namespace NorviLia
             iRet = m_cUserMgr.GetUserInfo(ECDataSetSupport.GetSelectStr("szName", rowProjectAdministrator.szName), ref rowUser);
             if (iRet == (int)INTERFACE_RESULT_CODE.NORMAL)
             {
-                iRet = m_cUserMgr.SetUser(rowUser.iID, szPlainPassword, rowSecuritylevel.iID);
+                iRet = m_cUserMgr.SetUser(rowUser.iID, szPasswordHashValue, rowSecuritylevel.iID);
                 if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL)
                 {
                     m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
@@ -275,7 +275,7 @@ namespace NorviLia
             }
             else if ((int)INTERFACE_RESULT_CODE.ELECUMGR_NOT_EXIST_USER == iRet)
             {
-                iRet = m_cUserMgr.AddUser(rowProjectAdministrator.szName, szPlainPassword, rowSecuritylevel.iID);
+                iRet = m_cUserMgr.AddUser(rowProjectAdministrator.szName, szPasswordHashValue, rowSecuritylevel.iID);
                 if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL)
                 {
                     m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
@@ -321,8 +321,8 @@ namespace NorviLia
             // The two system accounts are optional. If one is absent, it is skipped without error.
             // If present, its password becomes the SHA-256 value of its own account name, and it
             // keeps its current security level.
-            DSUSER.D_UserRow rowSystemDNaviO = null;
-            iRet = m_cUserMgr.GetUserInfo(ECDataSetSupport.GetSelectStr("szName", ECUserManager.SYSTEMUSER_DNAVIZERO), ref rowSystemDNaviO);
+            DSUSER.D_UserRow rowSystemDNaviZero = null;
+            iRet = m_cUserMgr.GetUserInfo(ECDataSetSupport.GetSelectStr("szName", ECUserManager.SYSTEMUSER_DNAVIZERO), ref rowSystemDNaviZero);
             if (iRet == (int)INTERFACE_RESULT_CODE.NORMAL) 
             {
                 iRet = m_cUserMgr.GetPasswordSHA256Value(ECUserManager.SYSTEMUSER_DNAVIZERO, ref szEncryptedPasswordSystem);
@@ -331,7 +331,7 @@ namespace NorviLia
                     m_cDupSupport.CloseAllDupFile(szProjectFolderPath);
                     return iRet;
                 }
-                iRet = m_cUserMgr.SetUser(rowSystemDNaviO.iID, szEncryptedPasswordSystem, rowSystemDNaviO.iSecuritylevelID);
+                iRet = m_cUserMgr.SetUser(rowSystemDNaviZero.iID, szEncryptedPasswordSystem, rowSystemDNaviZero.iSecuritylevelID);
                 if (iRet != (int)INTERFACE_RESULT_CODE.NORMAL) 
                 {
                     m_cDupSupport.CloseAllDupFile(szProjectFolderPath);

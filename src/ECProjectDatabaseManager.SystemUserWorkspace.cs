@@ -997,7 +997,7 @@ namespace NorviLia{
             }
 
             //ワークスペース名に使用できない文字の確認       
-            if (!ECStringSupport.CheckStringLengthNGChars(szWorkspaceName, 1, 250, "/*?<>|:\\%'\""))
+            if (!ECStringSupport.CheckStringLengthNGChars(szWorkspaceName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH, "/*?<>|:\\%'\""))
             {
                 return ECError.E_INVALID_WORKSPACE_NAME;
             }
@@ -1295,7 +1295,7 @@ namespace NorviLia{
             {
                 return ECErrorDefine.ESDB2_WORKSPACENOTEXIST_ERR;
             }
-            if (!ECStringSupport.CheckStringLengthNGChars(szNewWorkspaceName, 1, 250, "/*?<>|:\\%'\""))
+            if (!ECStringSupport.CheckStringLengthNGChars(szNewWorkspaceName, ECDefine.MIN_FILENAME_LENGTH, ECDefine.MAX_FILENAME_LENGTH, "/*?<>|:\\%'\""))
             {
                 return ECError.E_INVALID_WORKSPACE_NAME;
             }
