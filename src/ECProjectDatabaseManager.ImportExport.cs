@@ -290,7 +290,7 @@ namespace NorviLia
 			int iRet = 0;							// 戻り値
 			string szImportFileFolder = String.Empty;				// インポートパス
 			string szImportFileFile = String.Empty;					// インポートファイル
-			string szTempWorkspacePath = string.Empty;				// テンポラリプロジェクトパス
+			string szTempWorkspacePath = string.Empty;				// テンポラリワークスペースパス
 			DSPROJECT.D_ProjectRow[] rowProjects = new DSPROJECT.D_ProjectRow[]{};					// プロジェクト情報
 			string szConcatenateTempDir = string.Empty;					// テンポラリフォルダフルパス
 			bool bWorkspacehomeCreated = false;										// 他作業エラー発生ワークスペースホームフラグ

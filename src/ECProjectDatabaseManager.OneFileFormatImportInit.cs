@@ -51,7 +51,6 @@ namespace NorviLia
 			string szImportTempDir = string.Empty;
 			DSPROJECT.D_ProjectRow[] rowProjects = new DSPROJECT.D_ProjectRow[0];
 
-            string szImportCopyDir = string.Empty;
             bool bWorkspacehomeCreated = false;
             ArrayList arrResourceFiles = new ArrayList();
             bool bChkExist = false;
@@ -176,7 +175,6 @@ namespace NorviLia
 			///////////////////////////////////////////////////////
 			// インポートファイル名初期化
 			///////////////////////////////////////////////////////
-			szImportCopyDir = szImportTempDir;
             #region 構造化ストレージライブラリインスタンス生成
 
             StructuredUtil.ECStructuredUtil cStructuredOperation;
@@ -200,7 +198,7 @@ namespace NorviLia
 
 			// The return value is not checked. A missing entry shows only as bChkExist staying
 			// false.
-			cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", ref bChkExist);
+			cStructuredOperation.Exists(System.IO.Path.Combine(szImportTempDir,  System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", ref bChkExist);
 			if (!bChkExist)
 			{
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -208,7 +206,7 @@ namespace NorviLia
 			}
 			
 			// 構造化ストレージファイルから読み込み
-			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
+			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
 			// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -217,7 +215,7 @@ namespace NorviLia
 
 			// 読み込んだサイズ分を確保する。
 			bytBuf = new byte[lSize];
-			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
+			nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectlist.xml", bytBuf, ref lSize);
 			// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 			if(nRetCode != 0){
 				cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -241,7 +239,7 @@ namespace NorviLia
 				bytBuf = new byte[0];
 				lSize = 0;			
 
-				cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", ref bChkExist);
+				cStructuredOperation.Exists(System.IO.Path.Combine(szImportTempDir,  System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", ref bChkExist);
 				if (!bChkExist)
 				{
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -249,7 +247,7 @@ namespace NorviLia
 				}
 				
 				// 構造化ストレージファイルから読み込み
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。	
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -258,7 +256,7 @@ namespace NorviLia
 				
 				// 読み込んだサイズ分を確保する。
 				bytBuf = new byte[lSize];
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "projectdatalist.xml", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -278,7 +276,7 @@ namespace NorviLia
 				/////////////////////////////////////////////////////////////
 				bytBuf = new byte[0];
 				lSize = 0;
-				cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb", ref bChkExist);
+				cStructuredOperation.Exists(System.IO.Path.Combine(szImportTempDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb", ref bChkExist);
 				if (!bChkExist)
 				{
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -286,7 +284,7 @@ namespace NorviLia
 				}
 				
 				// 構造化ストレージファイルから読み込み
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -295,7 +293,7 @@ namespace NorviLia
 
 				// 読み込んだサイズ分を確保する。
 				bytBuf = new byte[lSize];
-				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
+				nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb", bytBuf, ref lSize);
 				// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 				if(nRetCode != 0){
 					cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -336,7 +334,7 @@ namespace NorviLia
 							bytBuf = new byte[0];
 							lSize = 0;
 
-							cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), ref bChkExist);
+							cStructuredOperation.Exists(System.IO.Path.Combine(szImportTempDir,  System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), ref bChkExist);
 							if (!bChkExist)
 							{
 								cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -345,7 +343,7 @@ namespace NorviLia
 							}
 							
 							// 構造化ストレージファイルから読み込み
-							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
+							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
 							// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 							if(nRetCode != 0){
 								cDirSupport.DeleteTempDirectory(szImportTempDir);
@@ -359,7 +357,7 @@ namespace NorviLia
 							// index, e.g. ii=2 gives "_hdb.002" and ii=12 gives "_hdb.012". The
 							// loop skips ii=1 because "_hdb" itself is the first part and was
 							// copied into the join folder already.
-							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
+							nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), "_hdb." + ii.ToString("D3"), bytBuf, ref lSize);
 							// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 							if(nRetCode != 0){
 								
@@ -486,7 +484,7 @@ namespace NorviLia
 					bytBuf = new byte[0];
 					lSize = 0;
 					Boolean bResourceExist = false;
-					cStructuredOperation.Exists(System.IO.Path.Combine(szImportCopyDir,  System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), ref bResourceExist);
+					cStructuredOperation.Exists(System.IO.Path.Combine(szImportTempDir,  System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), ref bResourceExist);
 
 					// Optional resources missing from the storage file are skipped without error.
 					// The project list, data list and "_hdb" parts are required and fail with
@@ -501,7 +499,7 @@ namespace NorviLia
 						}
 
 						// 構造化ストレージファイルから読み込み
-						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
+						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
 						// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 						if(nRetCode != 0){
 							break;
@@ -509,7 +507,7 @@ namespace NorviLia
 
 						// 読み込んだサイズ分を確保する。
 						bytBuf = new byte[lSize];
-						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportCopyDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
+						nRetCode = cStructuredOperation.Read(System.IO.Path.Combine(szImportTempDir, System.IO.Path.GetFileName(szImportFileName)), arrResourceFiles[ii].ToString(), bytBuf, ref lSize);
 						// エラーがあったら、インポート関係の一時ファイルを消していったん終わる。
 						if(nRetCode != 0){
 							break;
